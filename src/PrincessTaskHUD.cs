@@ -1,0 +1,97 @@
+using UnityEngine;
+
+/// <summary>
+/// In-task overlay showing the search icon and instructions. Cancel asks for confirmation and
+/// pauses the task while the popup is open.
+/// </summary>
+public class PrincessTaskHUD : BaseMenu
+{
+    private PrincessTask mPrincessTask;
+    private Popup mQuitPopup;
+
+    public PrincessTaskHUD(PrincessTask task)
+        : base(UIHelper.MenuPrefab.PrincessTaskHUD)
+    {
+        this.mPrincessTask = task;
+        foreach (UIButton current in this.mPrefabSprite.mButtons)
+        {
+            if (current.name == "Cancel")
+            {
+                current.SetInputDelegate(new EZInputDelegate(this.InputDelegate_Cancel));
+            }
+        }
+        foreach (SpriteText current2 in this.mPrefabSprite.mSpriteText)
+        {
+            if (current2.name == "Instruction")
+            {
+                current2.Text = this.mPrincessTask.GetHUDInstructionText();
+            }
+        }
+        SimpleSprite componentInChildren = this.mPrefabSprite.mGob.GetComponentInChildren<SimpleSprite>();
+        SpriteAtlasManager.SetSpriteFrame(componentInChildren, SpriteAtlasManager.Atlas.Main, this.mPrincessTask.SearchIcon);
+    }
+
+    /// <summary>
+    /// Hides Cancel and dismisses any open quit popup, so the task can no longer be cancelled from
+    /// here.
+    /// </summary>
+    public void DisableCancelButton()
+    {
+        foreach (UIButton current in this.mPrefabSprite.mButtons)
+        {
+            if (current.name == "Cancel")
+            {
+                current.Hide(true);
+            }
+        }
+        if (this.mQuitPopup != null)
+        {
+            this.mQuitPopup.Close();
+            this.mQuitPopup = null;
+        }
+    }
+
+    private void InputDelegate_Cancel(ref POINTER_INFO ptr)
+    {
+        if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP && this.mPrincessTask != null)
+        {
+            this.HandleDelegateCancel();
+        }
+    }
+
+    public void HandleDelegateCancel()
+    {
+        // The task is paused until Yes cancels it or No resumes it and shows the Cancel button
+        // again.
+        this.mQuitPopup = Popup.CreateYesNo(GameText.GetString(GameText.ID.TaskQuit), new Popup.PopupDelegate(this.OnPopupQuit_Yes), new Popup.PopupDelegate(this.OnPopupQuit_No), false);
+        this.Visible = true;
+        UIButton uIButton = this.mPrefabSprite.ButtonEntry("Cancel");
+        uIButton.Hide(true);
+        this.mPrincessTask.Pause = true;
+    }
+
+    private void OnPopupQuit_Yes(Popup popup)
+    {
+        this.mPrincessTask.CancelTask();
+    }
+
+    private void OnPopupQuit_No(Popup popup)
+    {
+        UIButton uIButton = this.mPrefabSprite.ButtonEntry("Cancel");
+        uIButton.Hide(false);
+        this.mPrincessTask.Pause = false;
+    }
+
+    /// <summary>
+    /// An open quit popup is closed together with the HUD so that no popup outlives it.
+    /// </summary>
+    public override void CloseMenu()
+    {
+        if (this.mQuitPopup != null)
+        {
+            this.mQuitPopup.Close();
+            this.mQuitPopup = null;
+        }
+        base.CloseMenu();
+    }
+}

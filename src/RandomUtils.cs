@@ -1,0 +1,46 @@
+using System;
+using UnityEngine;
+
+public class RandomUtils
+{
+	public static void RandomizeSeed()
+	{
+		// Math.Abs throws OverflowException if the truncated tick count equals int.MinValue.
+		UnityEngine.Random.seed = Math.Abs((int)DateTime.Now.Ticks);
+	}
+
+	public static bool Chance(int nProbabilityFactor, int nProbabilitySpace)
+	{
+		// Range excludes its upper bound, so this is true with probability factor/space.
+		return UnityEngine.Random.Range(0, nProbabilitySpace) < nProbabilityFactor;
+	}
+
+	public static bool SplitChance()
+	{
+		return UnityEngine.Random.Range(0, 2) == 0;
+	}
+
+	/// <summary>
+	/// Returns an index drawn in proportion to its weight; for weights {1, 3} index 1 comes up 3
+	/// times in 4.
+	/// </summary>
+	public static int WeightedChoice(ref int[] nWeights)
+	{
+		int num = 0;
+		for (int i = 0; i < nWeights.Length; i++)
+		{
+			num += nWeights[i];
+		}
+		int num2 = UnityEngine.Random.Range(0, num);
+		for (int j = 0; j < nWeights.Length; j++)
+		{
+			if (num2 < nWeights[j])
+			{
+				num2 = j;
+				break;
+			}
+			num2 -= nWeights[j];
+		}
+		return num2;
+	}
+}
