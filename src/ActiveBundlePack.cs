@@ -9,7 +9,7 @@ using System.Text;
 /// </summary>
 public class ActiveBundlePack
 {
-	private enum State
+	public enum State
 	{
 		NotAvailable,
 		Available,
@@ -246,7 +246,7 @@ public class ActiveBundlePack
 			// floor's incubator is free.
 			if (IncubatorFloor.CanIncubateAnotherPet())
 			{
-				SpecialFloor.SpecialFloorType specialFloorType = (this.BundleItem == BundlePack.BundleItem.DragonEgg) ? SpecialFloor.SpecialFloorType.Volcano : SpecialFloor.SpecialFloorType.Sky;
+				SpecialFloor.SpecialFloorType specialFloorType = (this.BundleItem == BundlePack.BundleItem.DragonEgg) ? SpecialFloor.SpecialFloorType.DragonHatchery : SpecialFloor.SpecialFloorType.UnicornHatchery;
 				isAvailable = !this.IsEggIncubating(specialFloorType);
 			}
 			else

@@ -48,7 +48,7 @@ public class BaseMenu
 		// This is hacky - there's potential for different exit buttons by default in the
 		// prefabs to cause problems elsewhere - think about return probabilities.
 		// Slideshows get special treatment
-		if ((int)menuPrefab < (int)UIHelper.MenuPrefab.Minigame)
+		if ((int)menuPrefab < (int)UIHelper.MenuPrefab.EventNotification)
 		{
 			mPrefabSprite.SetInputDelegate("Exit", InputDelegate_ExitButton);
 		}
@@ -106,7 +106,7 @@ public class BaseMenu
 	
 	public bool IsOverlayMenu
 	{
-		get { return (int)mMenuPrefabType >= (int)UIHelper.MenuPrefab.Minigame; }
+		get { return (int)mMenuPrefabType >= (int)UIHelper.MenuPrefab.EventNotification; }
 	}
 
 	private void InputDelegate_ExitButton(ref POINTER_INFO ptr)

@@ -8,6 +8,7 @@ public class BundlePack
     public enum BundleItem
     {
         Wizard,
+        StarterPack = Wizard,
         Jester,
         Princess,
         DragonEgg,
@@ -692,7 +693,7 @@ public class BundlePackManager
             case BundlePack.BundleItem.DragonEgg:
             case BundlePack.BundleItem.UnicornEgg:
                 {
-                    SpecialFloor.SpecialFloorType floorToFind = (bundlePack.mBundleItem == BundlePack.BundleItem.DragonEgg) ? SpecialFloor.SpecialFloorType.Incubator : SpecialFloor.SpecialFloorType.Stables;
+                    SpecialFloor.SpecialFloorType floorToFind = (bundlePack.mBundleItem == BundlePack.BundleItem.DragonEgg) ? SpecialFloor.SpecialFloorType.DragonHatchery : SpecialFloor.SpecialFloorType.UnicornHatchery;
                     SpecialFloor floor = FloorManager.instance.GetSpecialFloor(floorToFind);
 
                     // An egg is only created, and a pending flag only set, when the found floor is

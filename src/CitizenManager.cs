@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
+using FloorType = Floor.FloorType;
 
 /// <summary>
 /// Serialized list of one character kind: its controller prefab, body prefab and texture variants.
@@ -61,6 +62,7 @@ public class CitizenManager : MonoBehaviour
 	{
 		None = -1,
 		Dragon,
+		DragonBaby = Dragon,
 		Unicorn,
 		Flywacket,
 		
@@ -471,7 +473,7 @@ public class CitizenManager : MonoBehaviour
         return MakeNewCitizen(WorkerType.None, -1, float.MinValue, float.MinValue, float.MinValue, -1);
     }
 
-    public GameObject MakeNewCitizen(WorkerType type, int textureIndex, float textureHue, float textureSat, float textureVal, int headIndex) 
+    public GameObject MakeNewCitizen(WorkerType type, int textureIndex = -1, float textureHue = float.MinValue, float textureSat = float.MinValue, float textureVal = float.MinValue, int headIndex = -1) 
 	{
         if (type == WorkerType.None)
         {
@@ -508,7 +510,7 @@ public class CitizenManager : MonoBehaviour
 		return null;
 	}
 
-	public GameObject MakeNewVIP(VIPType type, VIP.VIPAbility ability, int textureIndex, float textureHue, float textureSat, float textureVal, int headIndex)
+	public GameObject MakeNewVIP(VIPType type, VIP.VIPAbility ability, int textureIndex = -1, float textureHue = float.MinValue, float textureSat = float.MinValue, float textureVal = float.MinValue, int headIndex = -1)
 	{
 
 		// VIP type selection is weighted
@@ -544,7 +546,7 @@ public class CitizenManager : MonoBehaviour
 		return null;
 	}	
 	
-	public GameObject MakeNewPet(PetType type, int textureIndex, float textureHue, float textureSat, float textureVal, int headIndex, int petIndex)
+	public GameObject MakeNewPet(PetType type, int textureIndex, float textureHue = float.MinValue, float textureSat = float.MinValue, float textureVal = float.MinValue, int headIndex = -1, int petIndex = -1)
 	{
 		if (type == PetType.None)
 		{

@@ -127,7 +127,7 @@ public class CitizenThought : MonoBehaviour
 		}
 		
 		// Cache the thought popup and bubble
-		GameObject go = Instantiate( UIHelper.instance.mSpritePrebs[(int)UIHelper.PopupSprite.ThoughtPopup] ) as GameObject;
+		GameObject go = Instantiate( UIHelper.instance.mSpritePrebs[(int)UIHelper.SpritePrefab.ThoughtPopup] ) as GameObject;
 		
 		if(go)
 		{
@@ -185,7 +185,7 @@ public class CitizenThought : MonoBehaviour
 		PlayerData.instance.AddSoftMoney( tip );
 
 		moneyPos.z += kEarningsZBaseOffset; // so the text is in front of the citizen billboards 
-		Instantiate( CitizenManager.instance.mEffectPrefabs[(int)FloorManager.EFFECT_TYPE.GOLD_SPARKLE], moneyPos, Quaternion.identity );
+		Instantiate( CitizenManager.instance.mEffectPrefabs[(int)CitizenManager.Effect.Coins], moneyPos, Quaternion.identity );
 		AudioManager.PlayUIEvent( "GainSoftCurrency" );
 		// The earnings text sits higher and a further z step in front of the sparkle, so it ends 2
 		// * kEarningsZBaseOffset in front of the original position.

@@ -224,7 +224,7 @@ public class CollectibleManager
 			popup.mStinger = MusicManager.StingerID.CollectionComplete;
 			popup.mLaunchFireworks = true;
 			// OnPopupOK reads this index back to find the set that gets the reward.
-			popup.mPopupParameter = (object)setIndex;
+			popup.mPopupParameter = setIndex;
 			
 			if (firstCompletion)
 			{

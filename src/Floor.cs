@@ -40,7 +40,11 @@ public class Floor : MonoBehaviour
 		Retail,
 		Creative,
 		Residential,
+		NUM_PRODUCTFLOORTYPE = Residential,
+		Restaurant = Residential,
+		Bonus = Residential,
 		Lobby,
+		FloorLobby = Lobby,
 		CourtYard,
 		Empty,
 		Construction,
@@ -691,7 +695,7 @@ public class Floor : MonoBehaviour
 		}
 	}
 
-	public Citizen MoveInNewCitizen(CitizenAddedMethod addedMethod, Citizen.CitizenSaveData citizenSaveData)
+	public Citizen MoveInNewCitizen(CitizenAddedMethod addedMethod = CitizenAddedMethod.Unspecified, Citizen.CitizenSaveData citizenSaveData = null)
 	{
 		if (mCitizens == null)
 			return null;

@@ -1025,7 +1025,7 @@ public class FloorManager : MonoBehaviour
 						switch( incubatorFloor.GetSpecialFloorType ) 
 						{
 							case SpecialFloor.SpecialFloorType.DragonHatchery:
-								if (incubatorFloor.IncubatorManager().GetState() == Incubator.State.Idle) {
+								if (incubatorFloor.IncubatorManager().GetState() == Incubator.IncubatorState.Empty) {
 									// Only idle hatcheries count. This divides by the citizen
 									// count, so with zero citizens the result is NaN or infinity,
 									// and that fails the < comparison below.
@@ -1033,7 +1033,7 @@ public class FloorManager : MonoBehaviour
 								}
 								break;
 							case SpecialFloor.SpecialFloorType.UnicornHatchery:
-								if (incubatorFloor.IncubatorManager().GetState() == Incubator.State.Idle) {
+								if (incubatorFloor.IncubatorManager().GetState() == Incubator.IncubatorState.Empty) {
 									typePercent = CitizenManager.instance.GetNumCitizensOfType(CitizenManager.PetType.Unicorn) / (float)CitizenManager.instance.GetNumberOfCitizens();
 								}
 								break;
@@ -1123,7 +1123,7 @@ public class FloorManager : MonoBehaviour
 	public void InitElevatorMaterials (Material material)
 	{
 		if (mElevatorMaterial == null) {
-			mElevatorMaterial = new Material[(int)Floor.LightState.NumLightStates];
+			mElevatorMaterial = new Material[(int)Floor.LightState.Num];
 			Material temp = new Material (material);
 			temp.SetColor ("_MainColor", mElevatorOffColor);
 			mElevatorMaterial [(int)Floor.LightState.Off] = temp;

@@ -26,7 +26,7 @@ public class FloorTypeMenu : BaseMenu
 	MenuInfo mMenuButtonInfo = null;
 	bool mIsSaleGoingOn = false;	
 	public FloorTypeMenu(EmptyFloor floor, bool displaySpecialFloors = false)
-		: base(displaySpecialFloors? UIHelper.MenuPrefab.SelectFloorDragon : UIHelper.MenuPrefab.SelectFloorType)
+		: base(displaySpecialFloors? UIHelper.MenuPrefab.SelectSpecialFloor : UIHelper.MenuPrefab.SelectFloorType)
 	{
 		mFloor = floor;
 		mMenuMode = displaySpecialFloors ? MenuMode.Special : MenuMode.Normal;

@@ -19,6 +19,8 @@ public static class GameText
         /// shows.
         /// </summary>
         Empty = 0,
+        Undefined = Empty,
+        None = Empty,
 
         // Sale popup
         Sale,
@@ -103,7 +105,9 @@ public static class GameText
         OK,
 
         Enabled,
+        SM_All = Enabled,
         Disabled,
+        SM_None = Disabled,
 
         Welcome,
 
@@ -126,6 +130,7 @@ public static class GameText
         FloorType8,
         FloorType9,
         FloorType10,
+        BuildSpecialFloorTitle = FloorType10,
         DenzinMenuTitle,
 
         DenzinJobMenuTitle,
@@ -296,6 +301,7 @@ public static class GameText
         ResetGame,
 
         FloorDemand,
+        ZeroGoodAndBad = FloorDemand,
         FloorDemandVeryLow,
         FloorDemandLow,
         FloorDemandMedium,
@@ -634,6 +640,7 @@ public static class GameText
         IAPProduct14,
 
         IAPProduct1Name,
+        MM_Gems8 = IAPProduct1Name,
         IAPProduct2Name,
         IAPProduct3Name,
         IAPProduct4Name,
@@ -723,6 +730,7 @@ public static class GameText
         TributeCongrats,
         TributeDescription,
         TributeText0,
+        TributeBonus1 = TributeText0,
         TributeText1,
         TributeText2,
         TributeText3,
@@ -736,6 +744,7 @@ public static class GameText
         VisitFriendDungeonConfirm,
         VisitFriendDungeonLoadFailure,
         VisitFriendOpenFeintNotConfigured,
+        OpenFeint_Login = VisitFriendOpenFeintNotConfigured,
         VisitFriendGameCenterNotConfigured,
         VisitFriendNotLoggedIn,
         VisitFriendExit,
@@ -1229,6 +1238,7 @@ public static class GameText
         /// file needs a data line for them too.
         /// </summary>
         DragonFName_0,
+        DragonNameE3GloomBringer = DragonFName_0,
         DragonFName_1,
         DragonFName_2,
         DragonFName_3,
@@ -1349,6 +1359,7 @@ public static class GameText
         DragonFName_118,
         DragonFName_119,
         DragonFirstNamesEnd,
+        DragonNameKingKingDynasty = DragonFirstNamesEnd,
 
         // Last Names
         DragonLastNamesStart,
@@ -1640,6 +1651,7 @@ public static class GameText
         UnicornFirstNamesStart,
 
         UnicornFName_0,
+        Unicorn0PersonalName_E3TidalForce = UnicornFName_0,
         UnicornFName_1,
         UnicornFName_2,
         UnicornFName_3,
@@ -1761,6 +1773,7 @@ public static class GameText
         UnicornFName_119,
         UnicornFName_120,
         UnicornFirstNamesEnd,
+        Unicorn8PersonalName_Royalty = UnicornFirstNamesEnd,
 
         // Last Names
         UnicornLastNamesStart,
@@ -1773,6 +1786,7 @@ public static class GameText
         FlywacketFirstNamesStart,
 
         FlywacketFName_0,
+        DragonPlaceholder = FlywacketFName_0,
         FlywacketFName_1,
         FlywacketFName_2,
         FlywacketFName_3,
@@ -1974,6 +1988,7 @@ public static class GameText
         FlywacketFName_198,
         FlywacketFName_199,
         FlywacketFirstNamesEnd,
+        UnicornPlaceholder = FlywacketFirstNamesEnd,
 
         // Last Names
         FlywacketLastNamesStart,
@@ -1986,6 +2001,7 @@ public static class GameText
         ChigpickenFirstNamesStart,
 
         ChigpickenFName_0,
+        PetFirstName_Start = ChigpickenFName_0,
         ChigpickenFName_1,
         ChigpickenFName_2,
         ChigpickenFName_3,
@@ -2107,13 +2123,16 @@ public static class GameText
         ChigpickenFName_119,
         ChigpickenFName_120,
         ChigpickenFirstNamesEnd,
+        MOBIOauth_InvalidRefreshTokenErrorLabel = ChigpickenFirstNamesEnd,
 
         // Last Names
         ChigpickenLastNamesStart,
 
         ChigpickenLName0,
+        EarningsEncheanted = ChigpickenLName0,
 
         ChigpickenLastNamesEnd,
+        OnboardingPetsDeclineResponse = ChigpickenLastNamesEnd,
 
         // First Names
         PhoenixFirstNamesStart,
@@ -2754,6 +2773,7 @@ public static class GameText
         /// 341 female human first names, indices 0 through 340.
         /// </summary>
         HumanFemaleFName_0,
+        PrincessNameFirst = HumanFemaleFName_0,
         HumanFemaleFName_1,
         HumanFemaleFName_2,
         HumanFemaleFName_3,
@@ -3096,6 +3116,7 @@ public static class GameText
         HumanFemaleFName_338,
         HumanFemaleFName_339,
         HumanFemaleFName_340,
+        PrincessNameLast = HumanFemaleFName_340,
 
         HumanFemaleFirstNamesEnd,
 
@@ -3106,6 +3127,7 @@ public static class GameText
         /// 214 human last names, indices 0 through 213.
         /// </summary>
         HumanLName_0,
+        CastleNameFirst = HumanLName_0,
         HumanLName_1,
         HumanLName_2,
         HumanLName_3,
@@ -3323,6 +3345,7 @@ public static class GameText
         HumanLName_211,
         HumanLName_212,
         HumanLName_213,
+        CastleNameLast = HumanLName_213,
 
         HumanLastNamesEnd,
 
@@ -3336,6 +3359,7 @@ public static class GameText
         /// the member names.
         /// </summary>
         DefaultThought001,
+        MortalThoughtBubble_Start = DefaultThought001,
         DefaultThought002,
         DefaultThought003,
         DefaultThought004,
@@ -3521,6 +3545,7 @@ public static class GameText
         DefaultThought165,
 
         DefaultThought_End,
+        MortalThoughtBubble_End = DefaultThought_End,
 
         // Ogre thoughts
 
@@ -3530,6 +3555,7 @@ public static class GameText
         /// 62 ogre thoughts lie between the markers.
         /// </summary>
         OgreThought001,
+        OgreThoughtBubble_Start = OgreThought001,
         OgreThought002,
         OgreThought003,
         OgreThought004,
@@ -3598,6 +3624,7 @@ public static class GameText
         OgreThought061,
         OgreThought062,
         OgreThought_End,
+        OgreThoughtBubble_End = OgreThought_End,
 
         // Fairy thoughts
 
@@ -3607,6 +3634,7 @@ public static class GameText
         /// 62 fairy thoughts lie between the markers.
         /// </summary>
         FairyThought001,
+        FairyThoughtBubble_Start = FairyThought001,
         FairyThought002,
         FairyThought003,
         FairyThought004,
@@ -3676,6 +3704,7 @@ public static class GameText
         FairyThought062,
 
         FairyThought_End,
+        FairyThoughtBubble_End = FairyThought_End,
 
         // Princess thoughts
 
@@ -3685,6 +3714,7 @@ public static class GameText
         /// 40 princess thoughts lie between the markers.
         /// </summary>
         PrincessThought001,
+        PrincessThoughtBubble_Start = PrincessThought001,
         PrincessThought002,
         PrincessThought003,
         PrincessThought004,
@@ -3729,6 +3759,7 @@ public static class GameText
         PrincessThought040,
 
         PrincessThought_End,
+        PrincessThoughtBubble_End = PrincessThought_End,
 
         // Jester thoughts
 
@@ -3738,6 +3769,7 @@ public static class GameText
         /// 60 jester thoughts lie between the markers.
         /// </summary>
         JesterThought001,
+        JesterThoughtBubble_Start = JesterThought001,
         JesterThought002,
         JesterThought003,
         JesterThought004,
@@ -3804,6 +3836,7 @@ public static class GameText
         JesterThought060,
 
         JesterThought_End,
+        JesterThoughtBubble_End = JesterThought_End,
 
         // Dragon thoughts
 
@@ -3813,6 +3846,7 @@ public static class GameText
         /// 40 dragon thoughts lie between the markers.
         /// </summary>
         DragonThought001,
+        DragonThoughtBubble_Start = DragonThought001,
         DragonThought002,
         DragonThought003,
         DragonThought004,
@@ -3857,6 +3891,7 @@ public static class GameText
         DragonThought040,
 
         DragonThought_End,
+        DragonThoughtBubble_End = DragonThought_End,
 
         // Unicorn thoughts
 
@@ -3866,6 +3901,7 @@ public static class GameText
         /// 60 unicorn thoughts lie between the markers.
         /// </summary>
         UnicornThought001,
+        UnicornThoughtBubble_Start = UnicornThought001,
         UnicornThought002,
         UnicornThought003,
         UnicornThought004,
@@ -3932,6 +3968,7 @@ public static class GameText
         UnicornThought060,
 
         UnicornThought_End,
+        UnicornThoughtBubble_End = UnicornThought_End,
 
         // Credits
 
@@ -4048,8 +4085,8 @@ public static class GameText
         ExitGame,
 
         /// <summary>
-        /// Num equals the number of members before it. A fully matching language file yields
-        /// exactly this many data lines.
+        /// Num equals the number of members before it, leaving out the aliases (X = Y) that take
+        /// no slot of their own. A fully matching language file yields exactly this many data lines.
         /// </summary>
         Num
     };

@@ -855,13 +855,13 @@ public class GameTutorial
 					if (citizen.worker)
 					{
 						Worker worker = citizen.worker;
-						int startEnergy = worker[Worker.State.Energy];
+						int startEnergy = worker[(int)Floor.FloorType.Food];
 						// A recruit with energy below 5 is raised to a random 5–9. The integer
 						// Random.Range excludes 10.
 						if (startEnergy < 5)
 						{
 							int endEnergy = UnityEngine.Random.Range(5, 10);
-							worker.mStats.IncreaseSkill(Worker.State.Energy, endEnergy - startEnergy, worker.WorkerType);
+							worker.mStats.IncreaseSkill((int)Floor.FloorType.Food, endEnergy - startEnergy, worker.WorkerType);
 						}
 						
 						mMessageText.Text = string.Empty;

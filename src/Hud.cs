@@ -440,7 +440,7 @@ public class Hud : MonoBehaviour
 	
 	public void HandleGameEvent(GameEventHandler.GameMessageBase msg)
 	{
-		if ( msg.mID == GameEventHandler.MessageID.CurrentFloorCountChanged)
+		if ( msg.mID == GameEventHandler.MessageID.BuiltAFloor)
 		{
 			// The shown count is one less than GetFloorCount.
 			mHudSprites[(int)HudElements.FloorCount].Text = (FloorManager.instance.GetFloorCount() - 1).ToString();
@@ -623,12 +623,12 @@ public class Hud : MonoBehaviour
 		}
 	}
 	
-	public void AddNotification(HudNotificationManager.NotificationType type, int floorNumber, Citizen citizen = null)
+	public void AddNotification(HudNotificationManager.NotificationType type, int floorNumber = 0, Citizen citizen = null)
 	{
 		mHudNotificationManager.AddNotification(type, floorNumber, citizen);
 	}
 	
-	public void RemoveNotification(HudNotificationManager.NotificationType type, int floorNumber, Citizen citizen = null)
+	public void RemoveNotification(HudNotificationManager.NotificationType type, int floorNumber = 0, Citizen citizen = null)
 	{
 		mHudNotificationManager.RemoveNotification(type, floorNumber, citizen);
 	}

@@ -151,7 +151,7 @@ public class MenuManager
 		mMenuList.Push(menu);
 		
 		// Generally speaking if it's the hub, or the taxes menu, we want to unload
-		if (menu.mMenuPrefabType == UIHelper.MenuPrefab.Hub || menu.mMenuPrefabType == UIHelper.MenuPrefab.Taxes)
+		if (menu.mMenuPrefabType == UIHelper.MenuPrefab.Main || menu.mMenuPrefabType == UIHelper.MenuPrefab.Taxes)
 		{
 			mUnloadAssets = true;
 		}

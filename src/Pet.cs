@@ -15,6 +15,16 @@ public class Pet : Denizen
 		Num
 	}
 	
+	// Portrait states of the UI toggle button; Worker.ConfigureUIPortrait uses the numbers between them.
+	protected enum kUIPortStates
+	{
+		Original = 0,
+		Dragon = 7,
+		Unicorn = 12,
+		Percinous = 16,
+		Flywacket0 = 17
+	}
+	
 	protected CitizenManager.PetType mPetType = CitizenManager.PetType.None;
 	protected short mPetIndex = -1;
 	protected PetState mPetState = PetState.Num;

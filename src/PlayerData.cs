@@ -10,6 +10,7 @@ public class PlayerData : MonoBehaviour
 	public enum ElevatorLevel
 	{
 		One,
+		Iron = One,
 		Two,
 		Three,
 		Four,
@@ -17,7 +18,8 @@ public class PlayerData : MonoBehaviour
 		/// <summary>
 		/// Num is a count sentinel, not a real level.
 		/// </summary>
-		Num
+		Num,
+		Six = Num
 	}
 
 	public enum HardMoneySource

@@ -148,7 +148,7 @@ public class Popup : BaseMenu
 	/// A slide-in popup always goes to the slide-in list and ignores queuePopup. Otherwise false
 	/// shows it now and true puts it at the back of the queue.
 	/// </summary>
-	public Popup( string text, PopupDelegate onYes, PopupDelegate onNo, PopupType type, bool queuePopup, bool slideInPopup = false )
+	public Popup( string text, PopupDelegate onYes, PopupDelegate onNo, PopupType type, bool queuePopup = false, bool slideInPopup = false )
 	{
 		mText = text;		
 		mDelegateOnYes = onYes;

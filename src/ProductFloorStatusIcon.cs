@@ -77,7 +77,7 @@ public class ProductFloorStatusIcon
 			HudNotificationManager.NotificationType addNotify = HudNotificationManager.NotificationType.Num;
 			switch( state )
 			{
-			case FloorProduct.State.NoStock:
+			case FloorProduct.State.OutOfStock:
 				addNotify = HudNotificationManager.NotificationType.NoFloorStock;
 				break;
 

@@ -47,6 +47,7 @@ public class UIHelper : MonoBehaviour
 		ThoughtPopup,
 		Firecracker,
 		Fireworks,
+		EarningsFadeOut,
 
 		/// <summary>
 		/// Count of kinds, not a prefab; UNUSED still takes a slot, so later kinds keep their
@@ -91,6 +92,12 @@ public class UIHelper : MonoBehaviour
 		BannerMenu,
 
 		Num
+	}
+
+	public enum BannerMenuState
+	{
+		PrincessIcon,
+		PrincessEmote
 	}
 
 	static private UIHelper	s_instance = null;

@@ -25,7 +25,7 @@ public static class Utils
   }
 
   //=================================
-  public static void SetParticleEmittersEnabled(GameObject gob, bool enabled)
+  public static void SetParticleEmittersEnabled(this GameObject gob, bool enabled)
   {
     ParticleEmitter[] emitters = gob.GetComponentsInChildren<ParticleEmitter>(); 
     for (int i = 0; i < emitters.Length; i++)
@@ -35,7 +35,7 @@ public static class Utils
   }
 
   //=================================
-  public static void SetParticleEmittersEmit(GameObject gob, bool emit)
+  public static void SetParticleEmittersEmit(this GameObject gob, bool emit)
   {
     ParticleEmitter[] emitters = gob.GetComponentsInChildren<ParticleEmitter>(); 
     for (int i = 0; i < emitters.Length; i++)

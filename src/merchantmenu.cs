@@ -73,7 +73,7 @@ public class MerchantMenu : BaseMenu
 	/// A cost of -1 skips the purchase dialog and goes straight to the reveal, with no merchant to
 	/// send away.
 	/// </summary>
-	public MerchantMenu( int collectibleCost, int numRareCollectiblesEarned, ActiveBundlePack bundlePack ) : base( UIHelper.MenuPrefab.Merchant )
+	public MerchantMenu( int collectibleCost, int numRareCollectiblesEarned = 1, ActiveBundlePack bundlePack = null ) : base( UIHelper.MenuPrefab.Merchant )
 	{        
 		mCollectibleCost = collectibleCost;
 

@@ -1,0 +1,218 @@
+// The host's part of the game, as Unity's player does it on the device: it builds the main scene,
+// runs frames, turns typed commands into touches and keys, and prints what is on the screen.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+namespace Player
+{
+	public class Host
+	{
+		public const float kFrameTime = 1f / 30f;
+		public const float kFramesAfterCommand = 0.5f;
+
+		private TextWriter mOut;
+
+		public Host(TextWriter output)
+		{
+			mOut = output;
+		}
+
+		public bool Quit
+		{
+			get { return Engine.QuitRequested; }
+		}
+
+		// Builds the main scene and runs its first half second.
+		public void Start()
+		{
+			Engine.LoadScene("Scenes/Main");
+			RunFrames(kFramesAfterCommand, false);
+		}
+
+		public void RunFrames(float seconds, bool keepPace)
+		{
+			int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / kFrameTime));
+			Stopwatch clock = Stopwatch.StartNew();
+			for (int i = 0; i < frames && !Engine.QuitRequested; i++)
+			{
+				Engine.RunFrame();
+				if (keepPace)
+				{
+					int ahead = (int)((i + 1) * kFrameTime * 1000f - clock.ElapsedMilliseconds);
+					if (ahead > 0)
+					{
+						Thread.Sleep(ahead);
+					}
+				}
+			}
+		}
+
+		// Runs one command line; returns false when the line is not a command.
+		public bool Run(string line)
+		{
+			string[] words = line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#"))
+			{
+				return true;
+			}
+			string arg = words.Length > 1 ? words[1] : null;
+			switch (words[0])
+			{
+			case "tap":
+				Tap(arg, words.Length > 2 ? int.Parse(words[2]) : 1);
+				break;
+			case "touch":
+				Touch(arg, 0f);
+				break;
+			case "drag":
+				Touch(arg, float.Parse(words[2], CultureInfo.InvariantCulture));
+				break;
+			case "type":
+				string text = line.Trim().Substring(4).Trim();
+				if (!iPhoneKeyboard.HostType(text))
+				{
+					mOut.WriteLine("no keyboard is open");
+				}
+				break;
+			case "key":
+				Input.SetKeyDown(arg == "menu" ? KeyCode.Menu : KeyCode.Escape);
+				break;
+			case "wait":
+				RunFrames(float.Parse(arg, CultureInfo.InvariantCulture), true);
+				return true;
+			case "show":
+				mOut.Write(Show());
+				return true;
+			case "quit":
+				Leave();
+				return true;
+			default:
+				mOut.WriteLine("unknown command: " + words[0]);
+				return false;
+			}
+			RunFrames(kFramesAfterCommand, false);
+			return true;
+		}
+
+		// The user leaves the game: Android pauses the app, then it quits.
+		public void Leave()
+		{
+			Engine.SendApplicationPause(true);
+			Application.Quit();
+			Engine.RunFrame();
+		}
+
+		private static GameObject Root(GameObject gob)
+		{
+			Transform t = gob.transform;
+			while (t.parent != null)
+			{
+				t = t.parent;
+			}
+			return t.gameObject;
+		}
+
+		// Visible controls of that name, the newest top-level object (the top menu) first.
+		public List<AutoSpriteControlBase> Controls(string name)
+		{
+			return Engine.AllGameObjects()
+				.Where(g => g.name == name && g.activeInHierarchy)
+				.SelectMany(g => g.GetComponents<AutoSpriteControlBase>())
+				.Where(c => !c.IsHidden() && c.controlIsEnabled)
+				.OrderByDescending(c => Root(c.gameObject).GetInstanceID())
+				.ToList();
+		}
+
+		private void Tap(string name, int n)
+		{
+			List<AutoSpriteControlBase> controls = Controls(name);
+			if (n < 1 || n > controls.Count)
+			{
+				mOut.WriteLine("no visible control " + name + (n > 1 ? " " + n : ""));
+				return;
+			}
+			UIManager.instance.Tap(controls[n - 1]);
+		}
+
+		private GameObject WorldObject(string name)
+		{
+			return Engine.AllGameObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+		}
+
+		// A touch on a world object: down, moved by dy pixels over a few frames, up.
+		private void Touch(string name, float dy)
+		{
+			GameObject gob = WorldObject(name);
+			if (gob == null)
+			{
+				mOut.WriteLine("no object " + name);
+				return;
+			}
+			Vector3 p = Camera.main.WorldToScreenPoint(gob.transform.position);
+			Vector2 pos = new Vector2(p.x, p.y);
+			Input.SetTouch(TouchPhase.Began, pos, gob);
+			Engine.RunFrame();
+			int steps = dy == 0f ? 0 : 10;
+			for (int i = 1; i <= steps; i++)
+			{
+				Input.SetTouch(TouchPhase.Moved, pos + new Vector2(0f, dy * i / steps), gob);
+				Engine.RunFrame();
+			}
+			Input.SetTouch(TouchPhase.Ended, pos + new Vector2(0f, dy), gob);
+		}
+
+		// The screen as text: every visible text and control, under its top-level object.
+		public string Show()
+		{
+			StringBuilder sb = new StringBuilder();
+			var groups = new SortedDictionary<int, List<string>>();
+			var titles = new Dictionary<int, string>();
+			foreach (GameObject gob in Engine.AllGameObjects())
+			{
+				if (!gob.activeInHierarchy)
+				{
+					continue;
+				}
+				string line = null;
+				SpriteText text = gob.GetComponent<SpriteText>();
+				AutoSpriteControlBase control = gob.GetComponent<AutoSpriteControlBase>();
+				if (control != null && !control.IsHidden())
+				{
+					line = gob.name + ": " + (control.Text ?? "") + " [" + control.GetType().Name + "]";
+				}
+				else if (text != null && !text.IsHidden() && !string.IsNullOrEmpty(text.Text))
+				{
+					line = gob.name + ": " + text.Text;
+				}
+				if (line == null)
+				{
+					continue;
+				}
+				GameObject root = Root(gob);
+				int id = root.GetInstanceID();
+				if (!groups.ContainsKey(id))
+				{
+					groups[id] = new List<string>();
+					titles[id] = root.name;
+				}
+				groups[id].Add(line.Replace("\n", " / "));
+			}
+			foreach (var group in groups)
+			{
+				sb.AppendLine("[" + titles[group.Key] + "]");
+				foreach (string line in group.Value)
+				{
+					sb.AppendLine("  " + line);
+				}
+			}
+			return sb.ToString();
+		}
+	}
+}

@@ -1,0 +1,12 @@
+// Stand-in for IUIObject (EZ GUI): what every control (and a scroll list) offers to input.
+using UnityEngine;
+
+public interface IUIObject
+{
+	string name { get; set; }
+	GameObject gameObject { get; }
+	object Data { get; set; }
+	bool controlIsEnabled { get; set; }
+	bool IsHidden();
+	void OnInput(ref POINTER_INFO ptr);	// one pointer event: delegates first, then the control's own reaction
+}

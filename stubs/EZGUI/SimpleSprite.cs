@@ -1,0 +1,26 @@
+// Stand-in for SimpleSprite (SpriteManager 2): a sprite showing one area (UVs) of a material.
+using UnityEngine;
+
+public class SimpleSprite : SpriteRoot
+{
+	public Rect uvs;
+	public Material material;
+
+	public static SimpleSprite Create(string name, Vector3 pos, Quaternion rotation)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.position = pos;
+		go.transform.rotation = rotation;
+		return go.AddComponent<SimpleSprite>();
+	}
+
+	public void SetUVs(Rect uv)
+	{
+		uvs = uv;
+	}
+
+	public void SetMaterial(Material mat)
+	{
+		material = mat;
+	}
+}

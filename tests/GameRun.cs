@@ -1,0 +1,42 @@
+// Starts the game as the player does, in a fresh data folder, and runs the player's commands.
+using System;
+using System.IO;
+using Player;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class GameRun
+{
+	public Host mHost;
+	public StringWriter mOutput = new StringWriter();
+	public string mDataFolder;
+
+	// A new game in a new data folder; a data folder given again is the next start on that device.
+	public GameRun(string dataFolder = null)
+	{
+		mDataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Engine.Reset(mDataFolder);
+		mHost = new Host(mOutput);
+		mHost.Start();
+	}
+
+	public string Show()
+	{
+		return mHost.Show();
+	}
+
+	public GameRun Do(params string[] commands)
+	{
+		foreach (string command in commands)
+		{
+			Assert.True(mHost.Run(command), command);
+		}
+		return this;
+	}
+}
