@@ -168,7 +168,8 @@ namespace Player
 			Input.SetTouch(TouchPhase.Ended, pos + new Vector2(0f, dy), gob);
 		}
 
-		// The screen as text: every visible text and control, under its top-level object.
+		// The screen as text: every visible text and control, under its top-level object; a floor
+		// shows its number and name.
 		public string Show()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -183,13 +184,19 @@ namespace Player
 				string line = null;
 				SpriteText text = gob.GetComponent<SpriteText>();
 				AutoSpriteControlBase control = gob.GetComponent<AutoSpriteControlBase>();
+				AutoSpriteControlBase owner = gob.transform.parent != null ? gob.transform.parent.GetComponent<AutoSpriteControlBase>() : null;
+				Floor floor = gob.GetComponent<Floor>();
 				if (control != null && !control.IsHidden())
 				{
-					line = gob.name + ": " + (control.Text ?? "") + " [" + control.GetType().Name + "]";
+					line = gob.name + ": " + (control.spriteText != null ? control.spriteText.PlainText : control.Text ?? "") + " [" + control.GetType().Name + "]";
 				}
-				else if (text != null && !text.IsHidden() && !string.IsNullOrEmpty(text.Text))
+				else if (text != null && !text.IsHidden() && !string.IsNullOrEmpty(text.PlainText) && (owner == null || owner.spriteText != text))
 				{
-					line = gob.name + ": " + text.Text;
+					line = gob.name + ": " + text.PlainText;
+				}
+				else if (floor != null)
+				{
+					line = "floor " + floor.GetFloorNumber + ": " + floor.GetFloorName + " [" + floor.GetType().Name + "]";
 				}
 				if (line == null)
 				{

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Where the game's asset bundles are found. The data bundle is the local copy kept in Resources,
 /// so nothing is downloaded.
