@@ -32,8 +32,14 @@ namespace Player
 		// Builds the main scene and runs its first half second.
 		public void Start()
 		{
-			Engine.LoadScene("Scenes/Main");
+			Load();
 			RunFrames(kFramesAfterCommand, false);
+		}
+
+		// Builds the main scene; its objects have woken but no frame has run.
+		public GameObject[] Load()
+		{
+			return Engine.LoadScene("Scenes/Main");
 		}
 
 		public void RunFrames(float seconds, bool keepPace)

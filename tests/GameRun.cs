@@ -18,12 +18,23 @@ public class GameRun
 	public string mDataFolder;
 
 	// A new game in a new data folder; a data folder given again is the next start on that device.
-	public GameRun(string dataFolder = null)
+	// Without the tutorial, the game starts as the editor's "disable tutorial" setting starts it.
+	public GameRun(string dataFolder = null, bool tutorial = true)
 	{
 		mDataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset(mDataFolder);
 		mHost = new Host(mOutput);
-		mHost.Start();
+		mHost.Load();
+		PlayerData.instance.mEditorDisableTutorial = !tutorial;
+		mHost.RunFrames(Host.kFramesAfterCommand, false);
+	}
+
+	// A new game past the notification question and the loading, without the tutorial.
+	public static GameRun Playing()
+	{
+		GameRun game = new GameRun(null, false);
+		game.Do("tap Yes", "wait 1");
+		return game;
 	}
 
 	public string Show()
