@@ -39,7 +39,7 @@ namespace Player
 		// Builds the main scene; its objects have woken but no frame has run.
 		public GameObject[] Load()
 		{
-			return Engine.LoadScene("Scenes/Main");
+			return Engine.LoadScene("Scenes/MainScene");
 		}
 
 		public void RunFrames(float seconds, bool keepPace)
