@@ -22,12 +22,13 @@ namespace UnityEngine
 	{
 		private static bool s_runInBackground;
 
-		internal static void Reset() { s_runInBackground = false; }
+		internal static void Reset() { s_runInBackground = false; internetReachability = NetworkReachability.NotReachable; }
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static string dataPath { get { return Engine.DataFolder; } }
 		public static string persistentDataPath { get { return Engine.DataFolder; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+		// no network here; the host may say otherwise (tests of the game's online branches)
+		public static NetworkReachability internetReachability { get; set; }
 		public static bool runInBackground { get { return s_runInBackground; } set { s_runInBackground = value; } }
 
 		public static void OpenURL(string url)
