@@ -4195,8 +4195,8 @@ public static class GameText
     public static bool InitGameText( GetDeviceLanguageSet.Language language )
     {
         // A repeat request for the stored language returns at once and leaves the current array as
-        // it is.
-        if( mLanguage == language )
+        // it is, once a text has been loaded.
+        if( mLanguage == language && mGameText != null )
         {
             return true;
         }

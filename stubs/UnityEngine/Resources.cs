@@ -49,7 +49,8 @@ namespace UnityEngine
 				GameObject go = new GameObject(name, true);
 				return go;
 			}
-			if (!typeof(Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type))
+			// text is data, not art: a missing text asset is null, as in Unity
+			if (!typeof(Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type) || typeof(TextAsset).IsAssignableFrom(type))
 				return null;
 			if (type == typeof(Texture))
 				type = typeof(Texture2D);
