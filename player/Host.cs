@@ -125,11 +125,17 @@ namespace Player
 			return t.gameObject;
 		}
 
+		// PrefabSprite hides a menu by sliding it to x = 2.5, off the screen.
+		public static bool OnScreen(GameObject gob)
+		{
+			return gob.activeInHierarchy && Root(gob).transform.position.x < 2.5f;
+		}
+
 		// Visible controls of that name, the newest top-level object (the top menu) first.
 		public List<AutoSpriteControlBase> Controls(string name)
 		{
 			return Engine.AllGameObjects()
-				.Where(g => g.name == name && g.activeInHierarchy)
+				.Where(g => g.name == name && OnScreen(g))
 				.SelectMany(g => g.GetComponents<AutoSpriteControlBase>())
 				.Where(c => !c.IsHidden() && c.controlIsEnabled)
 				.OrderByDescending(c => Root(c.gameObject).GetInstanceID())
@@ -183,7 +189,7 @@ namespace Player
 			var titles = new Dictionary<int, string>();
 			foreach (GameObject gob in Engine.AllGameObjects())
 			{
-				if (!gob.activeInHierarchy)
+				if (!OnScreen(gob))
 				{
 					continue;
 				}
