@@ -28,7 +28,7 @@ public class FloorUnderConstructionMenu : BaseMenu
 		int floorType1 = (int)mFloor.GetFloorBuiltType();
 		
 		//Find the name I need for the built floor
-		int floorName = floorType1 + (int)GameText.ID.FloorType1;
+		int floorName = floorType1 + (int)GameText.ID.FloorType0;
 		string floorTypeName = GameText.GetString((GameText.ID)floorName);
 		
 		//Set the colors and the type

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 namespace Tests;
@@ -6,11 +7,12 @@ using Assert = Xunit.Assert;
 
 public class StartTests
 {
-	// Job 1: a new game asks about notifications first, then stands with its floors and the HUD.
+	// Job 1: a new game asks about notifications first, then stands with its floors and the HUD
+	// (started without the first-play tutorial, whose first step hides the HUD).
 	[Fact]
 	public void NewGameAsksAboutNotificationsThenShowsTheHud()
 	{
-		GameRun game = new GameRun();
+		GameRun game = new GameRun(null, false);
 		string screen = game.Show();
 		Assert.Contains("Initial Push Message", screen);
 		Assert.Contains("Yes:", screen);
@@ -20,5 +22,29 @@ public class StartTests
 		Assert.DoesNotContain("Initial Push Message", screen);
 		Assert.Contains("Coin: 7,500", screen);
 		Assert.Contains("FloorCount: 1", screen);
+	}
+
+	// Job 1, the other answer: "No" turns notifications off, so leaving schedules none, and the
+	// question is not asked again at the next start. The cover over the loading game goes once
+	// answered, and the music starts.
+	[Fact]
+	public void AnsweringNoLeavesNotificationsOff()
+	{
+		GameRun game = new GameRun(null, false);
+		Assert.NotNull(GameObject.Find("ScreenCover(Clone)"));
+		game.Do("tap No", "wait 1.5");
+		Assert.Null(GameObject.Find("ScreenCover(Clone)"));
+		Assert.Null(GameObject.Find("FriendsLoading(Clone)"));
+		Assert.Contains(Object.FindObjectsOfType(typeof(AudioSource)), a => ((AudioSource)a).clip != null && ((AudioSource)a).clip.name.EndsWith("BGM_Ambient_Base_01"));
+		Assert.Contains("Coin: 7,500", game.Show());
+		Assert.False(ANotificationManager.Enabled);
+		Assert.Contains("Notifications: Disabled", game.Do("key menu", "tap Settings").Show());
+		game.Do("quit");
+		Assert.Empty(ANotificationManager.Notifications);
+
+		string screen = new GameRun(game.mDataFolder, false).Do("wait 0.5").Show();
+		Assert.DoesNotContain("Initial Push Message", screen);
+		Assert.False(PlayerData.instance.AllowNotifications);
+		Assert.False(ANotificationManager.Enabled);
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for the carrier SDK's Java class com.zenmetor.android.zalvodorIAP.ZalvodorIAP as src calls it:
-// ExitGame ends the app, and CheckSDKBeginMusicSeting answers the Main object with the SDK's sound setting
+// ExitGame is the SDK's exit question, confirmed: it answers the Hud object (ConfirmExitGame), which saves
+// and ends the app; CheckSDKBeginMusicSeting answers the Main object with the SDK's sound setting
 // ("1": sound on, as nothing here turns it off).
 using UnityEngine;
 
@@ -9,7 +10,7 @@ namespace AndroidJava
 	{
 		public static void ExitGame()
 		{
-			Application.Quit();
+			UnityPlayer.UnitySendMessage("Hud", "ConfirmExitGame", "");
 		}
 
 		public static void CheckSDKBeginMusicSeting()

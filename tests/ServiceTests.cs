@@ -1,0 +1,276 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+// Jobs 21, 23, 26 and 27: friends and achievements, notifications, gift code and offers, music and sound;
+// with the service checks of issue 8 (achievements kept, notifications cleared when turned off).
+public class ServiceTests
+{
+	private const string kHighScoreBoard = "955136";
+	private const string kVisitingBoard = "955126";
+
+	public ServiceTests()
+	{
+		// GrOpenFeint is a plain singleton that outlives a run; a start makes it anew.
+		typeof(GrOpenFeint).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	// The OpenFeint stand-in's server: the local user, who has approved OpenFeint, and the friends' scores.
+	private static void OpenFeintServer(GameRun game, params string[] scores)
+	{
+		string folder = Path.Combine(game.mDataFolder, "OpenFeint");
+		Directory.CreateDirectory(folder);
+		File.WriteAllText(Path.Combine(folder, "player.txt"), "me\tMe\n");
+		File.WriteAllLines(Path.Combine(folder, "leaderboard_" + kHighScoreBoard + ".txt"), scores);
+	}
+
+	// OpenFeint starts with its first use, and signs the approved user in a frame later.
+	private static void SignInToOpenFeint(GameRun game)
+	{
+		Assert.False(GrOpenFeint.instance.IsOnline);
+		game.Do("wait 0.2");
+		Assert.True(GrOpenFeint.instance.IsOnline);
+	}
+
+	private static List<AudioSource> Playing(string clipName)
+	{
+		return Engine.AllGameObjects().Select(g => g.GetComponent<AudioSource>())
+			.Where(a => a != null && a.clip != null && a.clip.name == clipName).ToList();
+	}
+
+	// Job 21: the friends' dungeons from the leaderboard, tallest first with the player's own among
+	// them; visiting one downloads the file on the friend's score and shows that dungeon.
+	[Fact]
+	public void FriendsDungeonsAreComparedAndOneIsVisited()
+	{
+		GameRun game = GameRun.Playing();
+		OpenFeintServer(game, "f1\tAlice\t12", "f2\tBob\t3", "me\tMe\t1");
+		string blob = Path.Combine(game.mDataFolder, "OpenFeint", "blobs", kVisitingBoard, "f1");
+		Directory.CreateDirectory(Path.GetDirectoryName(blob));
+		using (BinaryWriter writer = new BinaryWriter(File.Create(blob)))
+		{
+			writer.Write("ver");
+			writer.Write(200);
+		}
+		SignInToOpenFeint(game);
+
+		// The main menu's Friends button is removed on this build; the compare menu opens as the
+		// OpenFeint cheat menu and the return from a visit open it.
+		new FriendDungeonCompareMenu(DungeonNeighborhood.Type.OpenFeint);
+		game.Do("wait 0.2");
+		string screen = game.Show();
+		int alice = screen.IndexOf("ptext: Alice");
+		int bob = screen.IndexOf("ptext: Bob");
+		int me = screen.IndexOf("ptext: Me");
+		Assert.True(alice >= 0 && alice < bob && bob < me, screen);
+		Assert.Contains("FloorCountText: 12", screen);
+		Assert.Contains("FloorCountText: 3", screen);
+		// The player's own entry counts the completed floors of the tower, not the old score.
+		Assert.Contains("FloorCountText: 0", screen);
+		Assert.Equal(2, game.mHost.Controls("VisitButton(Clone)").Count);
+
+		game.Do("tap VisitButton(Clone)");
+		Assert.Contains("Text: Visit Friend Dungeon Confirm Alice", game.Show());
+		game.Do("tap Yes", "wait 1");
+		Assert.True(FloorManager.instance.IsVisiting);
+		Assert.True(File.Exists(SaveManager.VisitingSavePath));
+		screen = game.Show();
+		Assert.DoesNotContain("FriendDungeonCompare", screen);
+		Assert.Contains("ReturnButton: Return", screen);
+	}
+
+	// Without OpenFeint the game's failure message shows and closes the menu; with no friends the
+	// player stands alone; Game Center, never signed in on this build, answers with no connection.
+	[Fact]
+	public void FriendsWithoutServiceOrFriendsShowTheGameMessages()
+	{
+		GameRun game = GameRun.Playing();
+		new FriendDungeonCompareMenu(DungeonNeighborhood.Type.OpenFeint);
+		game.Do("wait 0.2");
+		Assert.Contains("Text: Visit Friend Dungeon Load Failure", game.Show());
+		game.Do("tap OK");
+		Assert.DoesNotContain("FriendDungeonCompare", game.Show());
+
+		OpenFeintServer(game);
+		SignInToOpenFeint(game);
+		new FriendDungeonCompareMenu(DungeonNeighborhood.Type.OpenFeint);
+		game.Do("wait 0.2");
+		string screen = game.Show();
+		Assert.Contains("ptext: Me", screen);
+		Assert.DoesNotContain("ptext: Alice", screen);
+		Assert.Empty(game.mHost.Controls("VisitButton(Clone)"));
+		game.Do("tap Exit");
+
+		new FriendDungeonCompareMenu(DungeonNeighborhood.Type.GameCenter);
+		game.Do("wait 0.2");
+		Assert.Contains("Text: No Internet Connection", game.Show());
+	}
+
+	// Issue 8: an achievement the game reports is kept across a restart and unlocked on OpenFeint
+	// when the player signs in.
+	[Fact]
+	public void AnEarnedAchievementIsKeptAndUnlockedOnOpenFeint()
+	{
+		GameRun game = GameRun.Playing();
+		Assert.False(Achievements.instance[Achievements.eType.Earn25Gems]);
+		PlayerData.instance.AddHardMoney(25, PlayerData.HardMoneySource.Unspecified);
+		Assert.True(Achievements.instance[Achievements.eType.Earn25Gems]);
+		game.Do("quit");
+
+		GameRun next = new GameRun(game.mDataFolder, false);
+		next.Do("wait 0.5");
+		Assert.True(Achievements.instance[Achievements.eType.Earn25Gems]);
+		Assert.False(Achievements.instance[Achievements.eType.Earn250Gems]);
+
+		OpenFeintServer(next);
+		SignInToOpenFeint(next);
+		string unlocked = File.ReadAllText(Path.Combine(next.mDataFolder, "OpenFeint", "achievements.txt"));
+		Assert.Equal("1412752", unlocked.Trim());
+	}
+
+	// Job 23: leaving the game schedules the reminders (a floor's construction, the return to the
+	// game); coming back clears them.
+	[Fact]
+	public void LeavingSchedulesRemindersAndComingBackClearsThem()
+	{
+		GameRun game = GameRun.Playing();
+		game.Do("touch Construction", "tap Yes", "wait 0.5", "tap OK", "tap Menu5");
+		Engine.SendApplicationPause(true);
+		List<ANotificationManager.Notification> list = ANotificationManager.Notifications;
+		Assert.Equal(2, list.Count);
+		Assert.Equal("Notification Construction Complete 2", list[0].Text);
+		Assert.InRange((list[0].FireTime - DateTime.UtcNow).TotalMinutes, 14, 15);
+		Assert.StartsWith("Notification Return To Game", list[1].Text);
+		Assert.InRange((list[1].FireTime - DateTime.UtcNow).TotalHours, 71.9, 72);
+
+		Engine.SendApplicationPause(false);
+		Assert.Empty(ANotificationManager.Notifications);
+	}
+
+	// Issue 8: turning notifications off in the settings clears the list, and then leaving
+	// schedules none; a player who said no at the first start gets none either.
+	[Fact]
+	public void NotificationsTurnedOffClearTheListAndScheduleNone()
+	{
+		GameRun game = GameRun.Playing();
+		game.Do("quit");
+		Assert.NotEmpty(ANotificationManager.Notifications);
+
+		GameRun next = new GameRun(game.mDataFolder, false);
+		next.Do("wait 0.5", "key menu", "tap Settings", "tap Notifications");
+		Assert.Contains("Notifications: Disabled", next.Show());
+		Assert.Empty(ANotificationManager.Notifications);
+		Assert.False(ANotificationManager.Enabled);
+		next.Do("quit");
+		Assert.Empty(ANotificationManager.Notifications);
+
+		GameRun no = new GameRun(null, false);
+		no.Do("tap No", "wait 1", "quit");
+		Assert.Empty(ANotificationManager.Notifications);
+		Assert.False(ANotificationManager.Enabled);
+	}
+
+	// Job 26: the gift code button asks the maker's server, which can't be reached, so nothing is
+	// given; free gems and more games are not offered; the Tapjoy check on coming back finds no points.
+	[Fact]
+	public void GiftCodeAndOffersGiveNothingWithoutTheirServers()
+	{
+		GameRun game = GameRun.Playing();
+		int gems = PlayerData.instance.HardMoney;
+		game.Do("key menu");
+		string screen = game.Show();
+		Assert.Contains("GGN(Clone):", screen);
+		Assert.DoesNotContain("FreeGems", screen);
+		Assert.DoesNotContain("MoreGames", screen);
+		Assert.DoesNotContain("Friends", screen);
+
+		game.Do("tap GGN(Clone)", "wait 0.2");
+		Assert.DoesNotContain("[Popup(Clone)]", game.Show());
+		Engine.SendApplicationPause(true);
+		Engine.SendApplicationPause(false);
+		game.Do("wait 0.2");
+		Assert.DoesNotContain("[Popup(Clone)]", game.Show());
+		Assert.Equal(gems, PlayerData.instance.HardMoney);
+	}
+
+	// The gift code's goods, as the maker's Java side sends them: "A" and an amount of gold, "B"
+	// and an amount of gems; anything shorter is ignored.
+	[Fact]
+	public void GiftCodeGoodsArriveAsGoldOrGems()
+	{
+		GameRun game = GameRun.Playing();
+		GameObject iap = GameObject.Find("ZenmetorIap");
+		int coins = PlayerData.instance.SoftMoney;
+		int gems = PlayerData.instance.HardMoney;
+
+		iap.SendMessage("GoodsComplete", "B");
+		Assert.Equal(gems, PlayerData.instance.HardMoney);
+
+		iap.SendMessage("GoodsComplete", "B25");
+		game.Do("wait 0.2");
+		Assert.Equal(gems + 25, PlayerData.instance.HardMoney);
+		Assert.Contains("Text: MM Get Gems25", game.Show());
+		game.Do("tap OK");
+
+		iap.SendMessage("GoodsComplete", "a1000");
+		game.Do("wait 0.2");
+		Assert.Equal(coins + 1000, PlayerData.instance.SoftMoney);
+		Assert.Contains("Text: MM Get Gold1000", game.Show());
+	}
+
+	// Job 27: the ambient music starts after the load and plays at the music volume; turning music
+	// off in the settings silences it, and the stinger of a finished floor fades in to that volume.
+	[Fact]
+	public void MusicAndStingersPlayAtTheMusicVolume()
+	{
+		GameRun game = GameRun.Playing();
+		game.Do("wait 1.5");
+		AudioSource music = Assert.Single(Playing("BGM_Ambient_Base_01"));
+		Assert.Equal(1f, music.volume);
+
+		game.Do("key menu", "tap Settings", "tap Music");
+		Assert.Equal(0f, AudioManager.instance.MusicVolume);
+		Assert.Equal(0f, music.volume);
+		game.Do("tap Music");
+		Assert.Equal(1f, music.volume);
+		game.Do("tap Exit", "tap Exit");
+
+		game.Do("touch Construction", "tap Yes", "wait 0.5", "tap OK", "tap Menu0", "touch Construction(Clone)", "tap Button", "wait 1");
+		AudioSource stinger = Assert.Single(Playing("Sting_Floor_Complete_01"));
+		Assert.Equal(1f, stinger.volume);
+	}
+
+	// Sound effects play through the sound themes (the engine scene's, set up here as that scene
+	// would hold it) at the sound volume; with sound off none plays.
+	[Fact]
+	public void SoundEffectsPlayFromTheirThemeUnlessSoundIsOff()
+	{
+		GameRun game = GameRun.Playing();
+		GameObject themeObject = new GameObject("SFXTheme_UI");
+		SoundTheme theme = themeObject.AddComponent<SoundTheme>();
+		SoundThemeEvent select = new SoundThemeEvent();
+		select.name = "Select";
+		select.clips = new AudioClip[] { Resources.Load("Sounds/UI_Select", typeof(AudioClip)) as AudioClip };
+		theme.soundEvents = new SoundThemeEvent[] { select };
+		SoundThemeManager.RegisterTheme(theme);
+
+		game.Do("key menu", "tap Settings");
+		AudioSource played = Assert.Single(Playing("UI_Select"));
+		Assert.Equal(1f, played.volume);
+
+		game.Do("tap Sound");
+		Assert.True(AudioManager.instance.SFXDisabled);
+		Assert.Equal(0f, SoundThemeManager.Instance.masterVolume);
+		played.clip = null;
+		game.Do("tap Legal");
+		Assert.Empty(Playing("UI_Select"));
+	}
+}
