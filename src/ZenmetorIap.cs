@@ -169,11 +169,12 @@ public class ZenmetorIap : MonoBehaviour {
     }
 
     public static string GetProductPriceString(int index, bool forBank = false, int alternateIndex = -1) {
-        return null;
+        return (index < mProducts.Length) ? GetProductPriceString(mProducts[index].GetProductIdentifier()) : null;
     }
 
     public static string GetProductPriceString(string name) {
-        return null;
+        CInAppPurchaseProduct ret = FindProductInfo(name);
+        return (ret != null) ? ret.GetPrice().ToString() : null;
     }
 
     public static string GetProductCurrencySymbol(int index, bool forBank = false, int alternateIndex = -1) {

@@ -1,6 +1,7 @@
 // Starts the game as the player does, in a fresh data folder, and runs the player's commands.
 using System;
 using System.IO;
+using System.Reflection;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -23,10 +24,27 @@ public class GameRun
 	{
 		mDataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset(mDataFolder);
+		RestartGameStatics();
 		mHost = new Host(mOutput);
 		mHost.Load();
 		PlayerData.instance.mEditorDisableTutorial = !tutorial;
 		mHost.RunFrames(Host.kFramesAfterCommand, false);
+	}
+
+	// Each start is a new process on the device: the game's singletons (a static field of the
+	// class's own type) are made anew.
+	private static void RestartGameStatics()
+	{
+		foreach (Type type in typeof(Main).Assembly.GetTypes())
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.FieldType == type && !field.IsLiteral && !field.IsInitOnly && !type.ContainsGenericParameters)
+				{
+					field.SetValue(null, null);
+				}
+			}
+		}
 	}
 
 	// A new game past the notification question and the loading, without the tutorial.

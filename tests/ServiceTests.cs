@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,12 +15,6 @@ public class ServiceTests
 {
 	private const string kHighScoreBoard = "955136";
 	private const string kVisitingBoard = "955126";
-
-	public ServiceTests()
-	{
-		// GrOpenFeint is a plain singleton that outlives a run; a start makes it anew.
-		typeof(GrOpenFeint).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-	}
 
 	// The OpenFeint stand-in's server: the local user, who has approved OpenFeint, and the friends' scores.
 	private static void OpenFeintServer(GameRun game, params string[] scores)
