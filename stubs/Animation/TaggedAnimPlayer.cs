@@ -1,6 +1,8 @@
 // Stand-in for the TaggedAnimPlayer component: plays named animations on the Animation it is given
 // (jointAnimation) and tells which is playing and when the last one is done; with the engine's placeholder
-// clips an animation ends at once.
+// clips an animation ends at once. The events tagged in an animation (tags, set in the character's view)
+// are sent as messages to this object when that animation is played.
+using System;
 using UnityEngine;
 
 public class TaggedAnimPlayer : MonoBehaviour
@@ -8,6 +10,15 @@ public class TaggedAnimPlayer : MonoBehaviour
 	public Animation jointAnimation;
 	// Whether an ended animation hands back to a base one; src turns it off, and no base animation is played here.
 	public bool autoReturnToBaseAnim = true;
+
+	[Serializable]
+	public class AnimTag
+	{
+		public string anim;
+		public string message;
+	}
+
+	public AnimTag[] tags = new AnimTag[0];
 
 	private string mCurrentAnim;
 
@@ -23,6 +34,18 @@ public class TaggedAnimPlayer : MonoBehaviour
 		{
 			jointAnimation.CrossFade(animName);
 			mCurrentAnim = animName;
+			SendTags(animName);
+		}
+	}
+
+	private void SendTags(string animName)
+	{
+		foreach (AnimTag tag in tags)
+		{
+			if (tag.anim == animName)
+			{
+				SendMessage(tag.message);
+			}
 		}
 	}
 
@@ -39,6 +62,7 @@ public class TaggedAnimPlayer : MonoBehaviour
 				jointAnimation.Play(animName);
 			}
 			mCurrentAnim = animName;
+			SendTags(animName);
 		}
 	}
 
