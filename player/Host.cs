@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -180,6 +181,13 @@ namespace Player
 			Input.SetTouch(TouchPhase.Ended, pos + new Vector2(0f, dy), gob);
 		}
 
+		// A world object that takes a touch (OnTouch sends it OnPlayerSelected).
+		private static bool Touchable(GameObject gob)
+		{
+			return gob.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod("OnPlayerSelected",
+				BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+		}
+
 		// The screen as text: every visible text and control, under its top-level object; a floor
 		// shows its number and name.
 		public string Show()
@@ -209,6 +217,10 @@ namespace Player
 				else if (floor != null)
 				{
 					line = "floor " + floor.GetFloorNumber + ": " + floor.GetFloorName + " [" + floor.GetType().Name + "]";
+				}
+				else if (Touchable(gob))
+				{
+					line = gob.name + " [touch]";
 				}
 				if (line == null)
 				{
