@@ -126,10 +126,11 @@ namespace Player
 			return t.gameObject;
 		}
 
-		// PrefabSprite hides a menu by sliding it to x = 2.5, off the screen.
+		// PrefabSprite hides a menu by sliding it to x = 2.5, off the screen; menus move single
+		// controls off the screen too.
 		public static bool OnScreen(GameObject gob)
 		{
-			return gob.activeInHierarchy && Root(gob).transform.position.x < 2.5f;
+			return gob.activeInHierarchy && Root(gob).transform.position.x < 2.5f && gob.transform.position.x < 2.5f;
 		}
 
 		// Visible controls of that name, the newest top-level object (the top menu) first.

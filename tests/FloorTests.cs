@@ -239,9 +239,10 @@ public class FloorTests
 		game.Do("tap Yes");
 		Assert.Equal(1, FloorAt(2).FloorUpgradeLevel);
 		Assert.Equal(8, PlayerData.instance.HardMoney);
+		game.Do("tap OK");
 		Assert.Contains("Upgrade: PM Upgrade 2", game.Show());
 
-		game.Do("tap OK", "tap MoveFloor");
+		game.Do("tap MoveFloor");
 		Assert.Contains("Text: Move Floor Popup " + product + " 2", game.Show());
 		game.Do("tap Yes");
 		Assert.Equal(UIHelper.MenuPrefab.MoveFloor, MenuManager.GetActiveMenuType());
