@@ -14,11 +14,6 @@ using Assert = Xunit.Assert;
 
 public class CheatTests
 {
-	private static List<string> Lines(GameRun game)
-	{
-		return game.Show().Split('\n').Select(l => l.Trim()).ToList();
-	}
-
 	// Opens the cheat menu on the page of that cheat; returns the button that shows it.
 	private static string OpenCheatMenu(GameRun game, int cheat)
 	{
@@ -42,25 +37,25 @@ public class CheatTests
 	public void CurrencyCheatsGiveAndTakeCoinsAndGems()
 	{
 		GameRun game = GameRun.Playing();
-		List<string> lines = Lines(game.Do("key menu"));
+		List<string> lines = game.Do("key menu").Lines();
 		Assert.Contains("[MainMenu(Clone)]", lines);
 		Assert.DoesNotContain(lines, l => l.StartsWith("Cheat:"));
 		game.Do("key back");
 
 		new CheatMenu();
-		lines = Lines(game.Do("wait 0.1"));
+		lines = game.Do("wait 0.1").Lines();
 		Assert.Contains("Menu0: Give Soft Currency [UIButton]", lines);
 		Assert.Contains("Menu3: Remove All Currency [UIButton]", lines);
 
-		lines = Lines(game.Do("tap Menu0", "tap Menu1", "tap Menu2"));
+		lines = game.Do("tap Menu0", "tap Menu1", "tap Menu2").Lines();
 		Assert.Contains("Coin: 33,500 [UIButton]", lines);
 		Assert.Contains("Gem: 25 [UIButton]", lines);
 
-		lines = Lines(game.Do("tap Menu3"));
+		lines = game.Do("tap Menu3").Lines();
 		Assert.Contains("Coin: 0 [UIButton]", lines);
 		Assert.Contains("Gem: 0 [UIButton]", lines);
 
-		Assert.DoesNotContain("[CheatMenu(Clone)]", Lines(game.Do("tap Exit")));
+		Assert.DoesNotContain("[CheatMenu(Clone)]", game.Do("tap Exit").Lines());
 	}
 
 	// Five cheats a page: Prev stops on the first page, Next on the last, whose empty slots are
@@ -70,15 +65,15 @@ public class CheatTests
 	{
 		GameRun game = GameRun.Playing();
 		new CheatMenu();
-		List<string> lines = Lines(game.Do("wait 0.1", "tap Prev"));
+		List<string> lines = game.Do("wait 0.1", "tap Prev").Lines();
 		Assert.Contains("Menu0: Give Soft Currency [UIButton]", lines);
 
-		lines = Lines(game.Do("tap Next", "tap Next", "tap Next", "tap Next", "tap Next", "tap Next"));
+		lines = game.Do("tap Next", "tap Next", "tap Next", "tap Next", "tap Next", "tap Next").Lines();
 		Assert.Contains("Menu0: IAP Google Cancelled [UIButton]", lines);
 		Assert.Contains("Menu1: IAP Google Failed [UIButton]", lines);
 		Assert.DoesNotContain(lines, l => l.StartsWith("Menu2:") || l.StartsWith("Menu4:"));
 
-		lines = Lines(game.Do("tap Prev"));
+		lines = game.Do("tap Prev").Lines();
 		Assert.Contains("Menu0: Give Characters Thought [UIButton]", lines);
 		Assert.Contains("Menu4: IAP Purchase Successful [UIButton]", lines);
 	}
@@ -90,31 +85,31 @@ public class CheatTests
 	{
 		GameRun game = GameRun.Playing();
 		Cheat(game, 11);
-		List<string> lines = Lines(game);
+		List<string> lines = game.Lines();
 		Assert.Contains("Menu0: Floor Type 0 [UIButton]", lines);
 		Assert.Contains("Menu1: Brewery 0/12 [UIButton]", lines);
 
-		lines = Lines(game.Do("tap Menu1", "tap Menu2"));
+		lines = game.Do("tap Menu1", "tap Menu2").Lines();
 		Assert.Contains("floor 2: Potion [ProductFloor]", lines);
 
 		for (int i = 0; i < 12; i++)
 		{
 			game.Do("tap Menu1");
 		}
-		Assert.Contains("Menu1: Brewery 0/12 [UIButton]", Lines(game));
-		Assert.Contains("Menu1: Potion 1/12 [X] [UIButton]", Lines(game.Do("tap Menu1")));
+		Assert.Contains("Menu1: Brewery 0/12 [UIButton]", game.Lines());
+		Assert.Contains("Menu1: Potion 1/12 [X] [UIButton]", game.Do("tap Menu1").Lines());
 
 		for (int i = 0; i < 6; i++)
 		{
 			game.Do("tap Menu0");
 		}
-		lines = Lines(game);
+		lines = game.Lines();
 		Assert.Contains("Menu0: " + GameText.GetString(GameText.ID.BuildSpecialFloorTitle) + " [UIButton]", lines);
 		Assert.Contains("Menu1: Wheelof Rewards 0/4 [UIButton]", lines);
-		lines = Lines(game.Do("tap Menu1", "tap Menu1", "tap Menu2"));
+		lines = game.Do("tap Menu1", "tap Menu1", "tap Menu2").Lines();
 		Assert.Contains("floor 3: Gnome Punter [GnomePuntingFloor]", lines);
 
-		Assert.Contains("Menu1: Brewery 0/12 [UIButton]", Lines(game.Do("tap Menu0")));
+		Assert.Contains("Menu1: Brewery 0/12 [UIButton]", game.Do("tap Menu0").Lines());
 	}
 
 	// Build Mini Dungeon builds a floor of each product type and two homes; Move Residents In
@@ -140,7 +135,7 @@ public class CheatTests
 			game.Do("tap OK");
 		}
 		Assert.All(FloorManager.instance.FloorList.OfType<ResidentialFloor>(), f => Assert.Equal(5, f.NumCitizens()));
-		Assert.Contains("CitizenCount: 10 [UIButton]", Lines(game));
+		Assert.Contains("CitizenCount: 10 [UIButton]", game.Lines());
 
 		game.Do("tap Next", "tap Menu1");
 		Assert.All(FloorManager.instance.GetProductFloors(), f => Assert.True(((ProductFloor)f).ProductManager.IsAnyProductSelling()));
@@ -158,7 +153,7 @@ public class CheatTests
 		}
 		Assert.Equal(expected + 2, floors.Count);
 		Assert.Equal(floors.Count, floors.Select(f => f.GetFloorName).Distinct().Count());
-		Assert.Contains("FloorCount: " + (expected + 1) + " [UIButton]", Lines(game));
+		Assert.Contains("FloorCount: " + (expected + 1) + " [UIButton]", game.Lines());
 		Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(BuildAllFloorsCheat)));
 	}
 
@@ -169,17 +164,17 @@ public class CheatTests
 	{
 		GameRun game = GameRun.Playing();
 		Cheat(game, 7);
-		List<string> lines = Lines(game);
+		List<string> lines = game.Lines();
 		Assert.Contains("Menu0: None [UIButton]", lines);
 		Assert.Contains("Menu1: Piece: 0 [UIButton]", lines);
 		Assert.Contains("Menu2: Time - default [UIButton]", lines);
 
-		lines = Lines(game.Do("tap Menu0", "tap Menu0", "tap Menu1", "tap Menu1", "tap Menu1", "tap Menu2"));
+		lines = game.Do("tap Menu0", "tap Menu0", "tap Menu1", "tap Menu1", "tap Menu1", "tap Menu2").Lines();
 		Assert.Contains("Menu0: " + (CollectibleManager.CollectibleType.SmugglerDen + 1) + " [UIButton]", lines);
 		Assert.Contains("Menu1: Piece: 3 [UIButton]", lines);
 		Assert.Contains("Menu2: Time - short [UIButton]", lines);
 		Assert.Equal(0.2f, Princess.instance.TaskDelayPlayTimeMinutes);
-		Assert.Contains("Menu2: Time - default [UIButton]", Lines(game.Do("tap Menu2")));
+		Assert.Contains("Menu2: Time - default [UIButton]", game.Do("tap Menu2").Lines());
 		Assert.Equal(10f, Princess.instance.TaskDelayPlayTimeMinutes);
 		game.Do("tap Exit", "tap Exit");
 
@@ -215,14 +210,14 @@ public class CheatTests
 		FloorManager.instance.CreateFloor(Floor.FloorType.Residential, 0);
 		FloorManager.instance.CreateFloor(Floor.FloorType.Food, 0);
 		Cheat(game, 8);
-		List<string> lines = Lines(game.Do("tap Menu0", "tap Menu0"));
+		List<string> lines = game.Do("tap Menu0", "tap Menu0").Lines();
 		Assert.Contains("Menu0: Worker [UIButton]", lines);
 		Assert.Contains("Menu1: PeasantMale [UIButton]", lines);
-		lines = Lines(game.Do("tap Menu0"));
+		lines = game.Do("tap Menu0").Lines();
 		Assert.Contains("Menu0: None [UIButton]", lines);
 		Assert.Contains("Menu1: None [UIButton]", lines);
 
-		lines = Lines(game.Do("tap Menu0", "tap Menu1", "tap Menu1", "tap Menu1", "tap Menu2", "tap Menu2"));
+		lines = game.Do("tap Menu0", "tap Menu1", "tap Menu1", "tap Menu1", "tap Menu2", "tap Menu2").Lines();
 		Assert.Contains("Menu0: VIP [UIButton]", lines);
 		Assert.Contains("Menu1: Wizard [UIButton]", lines);
 		Assert.Contains("Menu2: ElfWorkerBonus [UIButton]", lines);
@@ -243,13 +238,13 @@ public class CheatTests
 	{
 		GameRun game = GameRun.Playing();
 		Cheat(game, 19);
-		Assert.Contains("Menu0: day 1 [UIButton]", Lines(game));
-		Assert.Contains("Menu0: day 1 [UIButton]", Lines(game.Do("tap Menu0", "tap Menu0", "tap Menu0", "tap Menu0", "tap Menu0")));
-		Assert.Contains("Menu0: day 5 [UIButton]", Lines(game.Do("tap Menu0", "tap Menu0", "tap Menu0", "tap Menu0")));
+		Assert.Contains("Menu0: day 1 [UIButton]", game.Lines());
+		Assert.Contains("Menu0: day 1 [UIButton]", game.Do("tap Menu0", "tap Menu0", "tap Menu0", "tap Menu0", "tap Menu0").Lines());
+		Assert.Contains("Menu0: day 5 [UIButton]", game.Do("tap Menu0", "tap Menu0", "tap Menu0", "tap Menu0").Lines());
 
 		game.Do("tap Menu1");
 		game.mHost.RunFrames(3f, false);
-		List<string> lines = Lines(game);
+		List<string> lines = game.Lines();
 		Assert.Contains("[TaxesMenu(Clone)]", lines);
 		Assert.DoesNotContain("[CheatMenu(Clone)]", lines);
 		Assert.DoesNotContain("[BuildFloorCheatMenu(Clone)]", lines);
@@ -263,18 +258,18 @@ public class CheatTests
 	{
 		GameRun game = GameRun.Playing();
 		Cheat(game, 17);
-		List<string> lines = Lines(game.Do("tap Next"));
+		List<string> lines = game.Do("tap Next").Lines();
 		Assert.Contains("Menu0: Dashboard [UIButton]", lines);
 		Assert.Contains("Menu4: Leaderboard [UIButton]", lines);
 
-		lines = Lines(game.Do("tap Menu4", "tap Menu3", "wait 1"));
+		lines = game.Do("tap Menu4", "tap Menu3", "wait 1").Lines();
 		Assert.Contains("[FriendDungeonCompare(Clone)]", lines);
 		Assert.DoesNotContain("Menu0: Dashboard [UIButton]", lines);
 
 		// Back on the cheat menu: Open Feint again, then its Dashboard.
 		game.Do("key back", "tap Menu2", "tap Menu0");
-		Assert.DoesNotContain("Menu0: Dashboard [UIButton]", Lines(game));
-		Assert.Contains("Menu0: Reset Game [UIButton]", Lines(game));
+		Assert.DoesNotContain("Menu0: Dashboard [UIButton]", game.Lines());
+		Assert.Contains("Menu0: Reset Game [UIButton]", game.Lines());
 	}
 
 	// Toggle Mem Display turns the memory line of the HUD on and off again.
@@ -285,9 +280,9 @@ public class CheatTests
 		try
 		{
 			string button = OpenCheatMenu(game, 5);
-			Assert.DoesNotContain(Lines(game), l => l.StartsWith("debugHeap:"));
-			Assert.Contains(Lines(game.Do("tap " + button)), l => l.StartsWith("debugHeap:"));
-			Assert.DoesNotContain(Lines(game.Do("tap " + button)), l => l.StartsWith("debugHeap:"));
+			Assert.DoesNotContain(game.Lines(), l => l.StartsWith("debugHeap:"));
+			Assert.Contains(game.Do("tap " + button).Lines(), l => l.StartsWith("debugHeap:"));
+			Assert.DoesNotContain(game.Do("tap " + button).Lines(), l => l.StartsWith("debugHeap:"));
 		}
 		finally
 		{
@@ -341,11 +336,11 @@ public class CheatTests
 	{
 		GameRun game = GameRun.Playing();
 		OpenCheatMenu(game, 24);
-		Assert.Contains("Text: IAP Server Fail", Lines(game.Do("tap Menu4")));
+		Assert.Contains("Text: IAP Server Fail", game.Do("tap Menu4").Lines());
 		game.Do("tap OK", "tap Next");
-		Assert.Contains("Text: IAP Transaction Cancelled", Lines(game.Do("tap Menu0")));
+		Assert.Contains("Text: IAP Transaction Cancelled", game.Do("tap Menu0").Lines());
 		game.Do("tap OK");
-		Assert.Contains("Text: IAP Server Fail", Lines(game.Do("tap Menu1")));
+		Assert.Contains("Text: IAP Server Fail", game.Do("tap Menu1").Lines());
 		game.Do("tap OK", "tap Prev");
 		Assert.Equal(0, PlayerData.instance.HardMoney);
 
@@ -369,14 +364,14 @@ public class CheatTests
 		Assert.Equal(9, FloorManager.instance.FloorList.Count);
 
 		game.Do("tap Menu0");
-		Assert.DoesNotContain("[CheatMenu(Clone)]", Lines(game));
+		Assert.DoesNotContain("[CheatMenu(Clone)]", game.Lines());
 		Assert.Equal(new[] { "Lobby", "Court Yard" }, FloorManager.instance.FloorList.Select(f => f.GetFloorName));
 		Assert.Equal(7500, PlayerData.instance.SoftMoney);
 		Assert.Equal(bought, PlayerData.instance.HardMoney);
 
 		// The next start goes on from the new game, in its first-play tutorial.
 		game.Do("quit");
-		Assert.Contains("[TapIndicator(Clone)]", Lines(new GameRun(game.mDataFolder, false).Do("wait 0.5")));
+		Assert.Contains("[TapIndicator(Clone)]", (new GameRun(game.mDataFolder, false).Do("wait 0.5")).Lines());
 		Assert.Equal(new[] { "Lobby", "Court Yard" }, FloorManager.instance.FloorList.Select(f => f.GetFloorName));
 		Assert.Equal(7500, PlayerData.instance.SoftMoney);
 		Assert.Equal(bought, PlayerData.instance.HardMoney);

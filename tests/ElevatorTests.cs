@@ -15,33 +15,6 @@ using Assert = Xunit.Assert;
 
 public class ElevatorTests
 {
-	private static GameRun Tower(params Floor.FloorType[] types)
-	{
-		GameRun game = GameRun.Playing();
-		foreach (Floor.FloorType type in types)
-		{
-			FloorManager.instance.CreateFloor(type, 0);
-		}
-		game.Do("wait 0.1");
-		return game;
-	}
-
-	// Runs frames without keeping pace with the clock.
-	private static void Run(GameRun game, float seconds)
-	{
-		game.mHost.RunFrames(seconds, false);
-	}
-
-	// Runs frames until the game is in that state (at most a minute of game time).
-	private static void RunUntil(GameRun game, Func<bool> done)
-	{
-		for (int i = 0; i < 600 && !done(); i++)
-		{
-			game.mHost.RunFrames(0.1f, false);
-		}
-		Assert.True(done(), game.Show());
-	}
-
 	private static CourtYardFloor Court
 	{
 		get { return FloorManager.instance.GetCourtYardFloor; }
@@ -52,11 +25,6 @@ public class ElevatorTests
 		get { return Court.GetElevatorControl; }
 	}
 
-	private static List<string> Lines(GameRun game)
-	{
-		return game.Show().Split('\n').Select(l => l.Trim()).ToList();
-	}
-
 	private static bool Driving
 	{
 		get { return Court.GetDeliveryState() == CourtYardFloor.DeliveryState.ElevatorActive && Elevator.GetControlState() == ElevatorControl.ControlState.User; }
@@ -65,8 +33,8 @@ public class ElevatorTests
 	// Runs until the elevator has settled on a floor, and a moment more for what happens there.
 	private static void Settle(GameRun game)
 	{
-		RunUntil(game, () => Elevator.IsStopped());
-		Run(game, 1f);
+		game.RunUntil(() => Elevator.IsStopped());
+		game.Run(1f);
 	}
 
 	// Drives the elevator one floor down: a drag from the elevator to the bottom of the screen.
@@ -83,38 +51,29 @@ public class ElevatorTests
 		Settle(game);
 	}
 
-	// Closes the popups that are open (such as the dream-job reward a job may bring).
-	private static void Dismiss(GameRun game)
-	{
-		for (int i = 0; i < 5 && game.mHost.Controls("OK").Count > 0; i++)
-		{
-			game.Do("tap OK");
-		}
-	}
-
 	// Waits for the knock and opens the door; an ordinary visitor then boards the elevator.
 	private static void LetIn(GameRun game)
 	{
-		RunUntil(game, () => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.DoorKnocking);
+		game.RunUntil(() => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.DoorKnocking);
 		game.Do("touch CourtYard(Clone)");
-		RunUntil(game, () => Driving);
+		game.RunUntil(() => Driving);
 	}
 
 	private static int Destination(GameRun game)
 	{
-		return int.Parse(Lines(game).First(l => l.StartsWith("FloorNumber: ")).Split(' ')[1]);
+		return int.Parse(game.Lines().First(l => l.StartsWith("FloorNumber: ")).Split(' ')[1]);
 	}
 
 	// The next knocker is this VIP; it knocks, is let in, walks up and is acknowledged, then boards.
 	private static void LetInVIP(GameRun game, CitizenManager.VIPType type, VIP.VIPAbility ability, string enterDialog)
 	{
 		Court.SetForcedNextDoorKnocker(CitizenManager.CitizenType.VIP, (int)type, ability, 1);
-		RunUntil(game, () => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.DoorKnocking);
+		game.RunUntil(() => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.DoorKnocking);
 		game.Do("touch CourtYard(Clone)");
-		RunUntil(game, () => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.VIPAcknowledge);
-		Assert.Contains("Text: " + enterDialog, Lines(game));
+		game.RunUntil(() => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.VIPAcknowledge);
+		Assert.Contains("Text: " + enterDialog, game.Lines());
 		game.Do("tap OK", "touch CourtYard(Clone)");
-		RunUntil(game, () => Driving);
+		game.RunUntil(() => Driving);
 	}
 
 	// Runs a part of a test and fails it if a script threw meanwhile (the engine logs and goes on).
@@ -139,30 +98,30 @@ public class ElevatorTests
 	[Fact]
 	public void AVisitorRidesToItsFloorAndTips()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential);
 		ResidentialFloor home = FloorManager.instance.GetFloor(2) as ResidentialFloor;
 		home.Debug_AddCitizens();
-		RunUntil(game, () => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.DoorKnocking);
+		game.RunUntil(() => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.DoorKnocking);
 		Assert.True(Court.GetComponentInChildren<DoorController>().GetComponent<ParticleEmitter>().emit);
-		Assert.Contains("[HudNotifications(Clone)]", Lines(game));
+		Assert.Contains("[HudNotifications(Clone)]", game.Lines());
 
 		game.Do("touch CourtYard(Clone)");
-		RunUntil(game, () => Driving);
+		game.RunUntil(() => Driving);
 		Assert.False(Court.GetComponentInChildren<DoorController>().GetComponent<ParticleEmitter>().emit);
-		List<string> lines = Lines(game);
+		List<string> lines = game.Lines();
 		Assert.Contains("FloorNumber: 2 [UIButton]", lines);
 		Assert.Contains("ElevatorDown:  [UIButton]", lines);
 
 		DriveDown(game);
-		RunUntil(game, () => PlayerData.instance.SoftMoney != 7500 || PlayerData.instance.HardMoney != 0);
+		game.RunUntil(() => PlayerData.instance.SoftMoney != 7500 || PlayerData.instance.HardMoney != 0);
 		Assert.Equal(5, home.NumCitizens());
 		// (2 floors * 2) ^ 1.5 = 8 coins, or now and then a gem instead.
 		bool coins = PlayerData.instance.SoftMoney == 7508;
 		bool gem = PlayerData.instance.HardMoney == 1;
 		Assert.True(coins != gem);
-		Assert.Contains(Lines(game), l => coins ? l == "Text: 8" : l.StartsWith("Text: Tipped Gem Popup "));
-		RunUntil(game, () => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.Idle);
-		RunUntil(game, () => Elevator.IsStopped());
+		Assert.Contains(game.Lines(), l => coins ? l == "Text: 8" : l.StartsWith("Text: Tipped Gem Popup "));
+		game.RunUntil(() => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.Idle);
+		game.RunUntil(() => Elevator.IsStopped());
 		Assert.Equal(1, Elevator.GetClosestFloor());
 	}
 
@@ -172,7 +131,7 @@ public class ElevatorTests
 	[Fact]
 	public void TheVisitorLeavesOnlyAtItsOwnFloor()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential, Floor.FloorType.Food);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential, Floor.FloorType.Food);
 		(FloorManager.instance.GetFloor(2) as ResidentialFloor).Debug_AddCitizens();
 		// Ordinary visitors only (a count below zero keeps the choice for every knock).
 		Court.SetForcedNextDoorKnocker(CitizenManager.CitizenType.Worker, (int)CitizenManager.WorkerType.PeasantMale, VIP.VIPAbility.None, -1);
@@ -186,7 +145,7 @@ public class ElevatorTests
 			{
 				DriveDown(game);
 				Assert.NotEqual(CourtYardFloor.DeliveryState.ElevatorActive, Court.GetDeliveryState());
-				RunUntil(game, () => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.Idle);
+				game.RunUntil(() => Court.GetDeliveryState() == CourtYardFloor.DeliveryState.Idle);
 				if (game.mHost.Controls("OK").Count > 0)
 				{
 					game.Do("tap OK");
@@ -205,7 +164,7 @@ public class ElevatorTests
 
 		DriveDown(game);
 		Assert.NotEqual(CourtYardFloor.DeliveryState.ElevatorActive, Court.GetDeliveryState());
-		RunUntil(game, () => PlayerData.instance.SoftMoney != coins || PlayerData.instance.HardMoney != gems);
+		game.RunUntil(() => PlayerData.instance.SoftMoney != coins || PlayerData.instance.HardMoney != gems);
 		// (3 floors * 2) ^ 1.5 = 14.7: a tip of 14 coins, or now and then a gem instead.
 		Assert.True(PlayerData.instance.SoftMoney == coins + 14 || PlayerData.instance.HardMoney == gems + 1);
 	}
@@ -220,15 +179,15 @@ public class ElevatorTests
 		ElevatorControl elevator = Court.GetElevatorControl;
 		Assert.Equal(3f, elevator.mMaxElevatorSpeed);
 		game.Do("key menu", "tap Elevator");
-		Assert.Contains("Price: 60 [UIButton]", Lines(game));
+		Assert.Contains("Price: 60 [UIButton]", game.Lines());
 		game.Do("tap ConfirmButton");
-		Assert.Contains("Text: Not Enough Gems To Purchase", Lines(game));
+		Assert.Contains("Text: Not Enough Gems To Purchase", game.Lines());
 		game.Do("tap OK");
 		Assert.Equal(PlayerData.ElevatorLevel.One, PlayerData.instance.CurrentElevatorLevel);
 
 		PlayerData.instance.AddHardMoney(100, PlayerData.HardMoneySource.Unspecified);
 		game.Do("tap ConfirmButton");
-		Assert.Contains("Text: Upgrade Elevator Elevator Name 1 60", Lines(game));
+		Assert.Contains("Text: Upgrade Elevator Elevator Name 1 60", game.Lines());
 		game.Do("tap Yes");
 		Assert.Equal(PlayerData.ElevatorLevel.Two, PlayerData.instance.CurrentElevatorLevel);
 		Assert.Equal(40, PlayerData.instance.HardMoney);
@@ -237,12 +196,12 @@ public class ElevatorTests
 		Assert.Null(GameObject.Find("Elevator_01(Clone)"));
 
 		game.Do("tap Elevator");
-		Assert.Contains("Price: 120 [UIButton]", Lines(game));
+		Assert.Contains("Price: 120 [UIButton]", game.Lines());
 		game.Do("tap Exit");
 
 		PlayerData.instance.CurrentElevatorLevel = PlayerData.ElevatorLevel.Five;
 		game.Do("tap Elevator");
-		List<string> lines = Lines(game);
+		List<string> lines = game.Lines();
 		Assert.Contains("textName: Elevator Upgrade At Max", lines);
 		Assert.Empty(game.mHost.Controls("ConfirmButton"));
 	}
@@ -252,7 +211,7 @@ public class ElevatorTests
 	[Fact]
 	public void AnElfRaisesAResidentsSkill()
 	{
-		GameRun game = Tower(Floor.FloorType.Food, Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Food, Floor.FloorType.Residential);
 		ResidentialFloor home = FloorManager.instance.GetFloor(3) as ResidentialFloor;
 		home.Debug_AddCitizens();
 		List<Worker> residents = Enumerable.Range(0, 5).Select(i => home.GetCitizen(i).worker).ToList();
@@ -266,14 +225,14 @@ public class ElevatorTests
 		LetInVIP(game, CitizenManager.VIPType.Elf, VIP.VIPAbility.ElfWorkerBonus, "Elf Worker Bonus Enter Dialog");
 
 		DriveDown(game);
-		Assert.Contains("Text: Elevator Deliver VIP To Unusable Floor", Lines(game));
+		Assert.Contains("Text: Elevator Deliver VIP To Unusable Floor", game.Lines());
 		game.Do("tap No");
 		Assert.Equal(ElevatorControl.ControlState.User, Court.GetElevatorControl.GetControlState());
 
 		// At the deepest floor the elevator goes no further, and the question is not asked again
 		// until the elevator comes back to the floor.
 		DriveDown(game);
-		Assert.Contains("Text: Elevator Deliver To This Floor Pretty Princess Apts", Lines(game));
+		Assert.Contains("Text: Elevator Deliver To This Floor Pretty Princess Apts", game.Lines());
 		game.Do("tap No");
 		DriveDown(game);
 		Assert.Equal(-15f, Elevator.GetTransform().position.y);
@@ -283,27 +242,27 @@ public class ElevatorTests
 		game.Do("tap No");
 		DriveDown(game);
 		game.Do("tap Yes");
-		RunUntil(game, () => Lines(game).Any(l => l.StartsWith("Text: Elf Buffed Citizen Skill Popup ")));
+		game.RunUntil(() => game.Lines().Any(l => l.StartsWith("Text: Elf Buffed Citizen Skill Popup ")));
 
 		Worker raised = residents.Single(w => Enumerable.Range(0, 5).Any(s => w.mStats[s] != 1));
 		int skill = Enumerable.Range(0, 5).Single(s => raised.mStats[s] != 1);
 		Assert.InRange(raised.mStats[skill], 2, 3);
-		Assert.Contains("Text: Elf Buffed Citizen Skill Popup " + raised.Name + " " + raised.mStats.StatName(skill) + " " + raised.mStats[skill], Lines(game));
+		Assert.Contains("Text: Elf Buffed Citizen Skill Popup " + raised.Name + " " + raised.mStats.StatName(skill) + " " + raised.mStats[skill], game.Lines());
 	}
 
 	// A champion carrying a worker drops the worker into a residential floor with room.
 	[Fact]
 	public void AChampionBringsANewResident()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential, Floor.FloorType.Food);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential, Floor.FloorType.Food);
 		LetInVIP(game, CitizenManager.VIPType.Champion, VIP.VIPAbility.ChampionWorker, "Champion Worker Enter Dialog");
 		DriveDown(game);
 		game.Do("tap Yes");
 		Floor home = FloorManager.instance.GetFloor(2);
-		RunUntil(game, () => home.NumCitizens() == 1);
-		Run(game, 4f);
+		game.RunUntil(() => home.NumCitizens() == 1);
+		game.Run(4f);
 		Assert.Equal(1, home.NumCitizens());
-		Assert.Contains("Text: Champion Delivered Worker Popup " + home.GetCitizen(0).Name + " Pretty Princess Apts", Lines(game));
+		Assert.Contains("Text: Champion Delivered Worker Popup " + home.GetCitizen(0).Name + " Pretty Princess Apts", game.Lines());
 		Assert.Contains(home.GetCitizen(0), CitizenManager.instance.GetCitizenList());
 	}
 
@@ -311,17 +270,17 @@ public class ElevatorTests
 	[Fact]
 	public void AWizardCastsHisSpellOnAStaffedProductFloor()
 	{
-		GameRun game = Tower(Floor.FloorType.Food, Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Food, Floor.FloorType.Residential);
 		ResidentialFloor home = FloorManager.instance.GetFloor(3) as ResidentialFloor;
 		home.Debug_AddCitizens();
 		home.GetCitizen(0).worker.AssignJob(FloorManager.instance.GetFloor(2) as ProductFloor);
-		Run(game, 0.5f);
-		Dismiss(game);
+		game.Run(0.5f);
+		game.Dismiss();
 		LetInVIP(game, CitizenManager.VIPType.Wizard, VIP.VIPAbility.WizardInstaStocking, "Wizard Gold Transfer Enter Dialog");
 		DriveDown(game);
-		Assert.Contains("Text: Elevator Deliver To This Floor Brewery", Lines(game));
+		Assert.Contains("Text: Elevator Deliver To This Floor Brewery", game.Lines());
 		game.Do("tap Yes");
-		RunUntil(game, () => Lines(game).Contains("Text: Wizard Stocked Floor Popup Brewery"));
+		game.RunUntil(() => game.Lines().Contains("Text: Wizard Stocked Floor Popup Brewery"));
 	}
 
 	// A dwarf let off at a floor under construction takes three hours off its five-hour build.
@@ -333,7 +292,7 @@ public class ElevatorTests
 
 	private static void DwarfSpeedsUpAConstruction()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential);
 		EmptyFloor empty = FloorManager.instance.CreateFloor(Floor.FloorType.Empty) as EmptyFloor;
 		FloorManager.instance.StartConstruction(empty, Floor.FloorType.Food, 0, 300);
 		game.Do("wait 0.1");
@@ -342,9 +301,9 @@ public class ElevatorTests
 		DriveDown(game);
 		game.Do("tap No");
 		DriveDown(game);
-		Assert.Contains("Text: Elevator Deliver To This Floor Under Construction", Lines(game));
+		Assert.Contains("Text: Elevator Deliver To This Floor Under Construction", game.Lines());
 		game.Do("tap Yes");
-		RunUntil(game, () => Lines(game).Contains("Text: Adventurer Sped Up Construction Popup"));
+		game.RunUntil(() => game.Lines().Contains("Text: Adventurer Sped Up Construction Popup"));
 		// Of 300 minutes, 180 are taken off: 40% is left (GetPercentBuilt gives the part left).
 		Assert.InRange(site.GetPercentBuilt(), 0.39f, 0.41f);
 		Assert.InRange(site.GetTimeLeft(), 119f, 121f);
@@ -354,13 +313,13 @@ public class ElevatorTests
 	[Fact]
 	public void TheDoorKnocksOnlyOnceAResidentialFloorExists()
 	{
-		GameRun game = Tower(Floor.FloorType.Food);
-		Run(game, 15f);
+		GameRun game = GameRun.Tower(Floor.FloorType.Food);
+		game.Run(15f);
 		Assert.Equal(CourtYardFloor.DeliveryState.Idle, Court.GetDeliveryState());
 		Assert.False(Court.GetComponentInChildren<DoorController>().GetComponent<ParticleEmitter>().emit);
 
 		FloorManager.instance.CreateFloor(Floor.FloorType.Residential, 0);
-		Run(game, 1.5f);
+		game.Run(1.5f);
 		Assert.Equal(CourtYardFloor.DeliveryState.DoorKnocking, Court.GetDeliveryState());
 	}
 
@@ -369,11 +328,11 @@ public class ElevatorTests
 	[Fact]
 	public void AThoughtBubblePaysWhenTapped()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential, Floor.FloorType.Food, Floor.FloorType.Food, Floor.FloorType.Food);
-		RunUntil(game, () => GameObject.Find("ThoughtBubble(Clone)") != null);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential, Floor.FloorType.Food, Floor.FloorType.Food, Floor.FloorType.Food);
+		game.RunUntil(() => GameObject.Find("ThoughtBubble(Clone)") != null);
 		GameObject bubble = GameObject.Find("ThoughtBubble(Clone)");
 		game.Do("touch ThoughtBubble(Clone)");
-		List<string> lines = Lines(game);
+		List<string> lines = game.Lines();
 		Assert.Equal(1, PlayerData.instance.HardMoney);
 		Assert.Contains(lines, l => l.StartsWith("Text: Tipped Thought Bubble "));
 		Assert.Contains(lines, l => l.StartsWith("ThoughtButton: ") && l.Contains(" Thought "));
@@ -391,7 +350,7 @@ public class ElevatorTests
 	{
 		WithoutExceptions(() =>
 		{
-			GameRun game = Tower(Floor.FloorType.Residential);
+			GameRun game = GameRun.Tower(Floor.FloorType.Residential);
 			LetIn(game);
 			CitizenController jester = Court.mJester;
 			Assert.NotNull(jester.PropTransform);
@@ -401,9 +360,9 @@ public class ElevatorTests
 			for (int i = 0; i < 20000 && PlayerData.instance.HardMoney == 0; i++)
 			{
 				jester.OnPlayerSelected();
-				Run(game, 0f);
+				game.Run(0f);
 			}
-			Assert.Contains("Text: Jester Poke Gem", Lines(game));
+			Assert.Contains("Text: Jester Poke Gem", game.Lines());
 			Assert.Equal(1, PlayerData.instance.HardMoney);
 		});
 	}

@@ -1,5 +1,7 @@
 // Starts the game as the player does, in a fresh data folder, and runs the player's commands.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using Player;
@@ -67,5 +69,55 @@ public class GameRun
 			Assert.True(mHost.Run(command), command);
 		}
 		return this;
+	}
+
+	// A new game past the first question, with these floors built at once (lobby 0, courtyard 1,
+	// then 2, 3, ...), as the build cheat builds them.
+	public static GameRun Tower(params Floor.FloorType[] types)
+	{
+		GameRun game = Playing();
+		foreach (Floor.FloorType type in types)
+		{
+			FloorManager.instance.CreateFloor(type, 0);
+		}
+		game.Do("wait 0.1");
+		return game;
+	}
+
+	// Runs frames without keeping pace with the clock.
+	public void Run(float seconds)
+	{
+		mHost.RunFrames(seconds, false);
+	}
+
+	// Runs frames until the game is in that state (at most a minute of game time).
+	public void RunUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 600 && !done(); i++)
+		{
+			mHost.RunFrames(0.1f, false);
+		}
+		Assert.True(done(), Show());
+	}
+
+	// Closes the popups that are open (such as a reward that a job may bring).
+	public void Dismiss()
+	{
+		for (int i = 0; i < 5 && mHost.Controls("OK").Count > 0; i++)
+		{
+			Do("tap OK");
+		}
+	}
+
+	// The lines of the screen, trimmed.
+	public List<string> Lines()
+	{
+		return Show().Split('\n').Select(l => l.Trim()).ToList();
+	}
+
+	// The game's text for an ID, built with its values.
+	public static string Text(GameText.ID id, params object[] p)
+	{
+		return p.Length == 0 ? GameText.GetString(id) : GameText.BuildString(id, p);
 	}
 }

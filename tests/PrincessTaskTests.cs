@@ -21,11 +21,6 @@ public class PrincessTaskTests
 		return TutorialTests.Play(game, "touch Construction", "tap Yes", "wait 2", "tap OK", "wait 1", "tap Exit", "wait 16");
 	}
 
-	private static string Text(GameText.ID id, params object[] p)
-	{
-		return p.Length == 0 ? GameText.GetString(id) : GameText.BuildString(id, p);
-	}
-
 	private static string Product()
 	{
 		return ((ProductFloor)FloorManager.instance.GetFloor(3)).ProductManager[0].Name;
@@ -64,14 +59,14 @@ public class PrincessTaskTests
 
 		TutorialTests.Play(game, "touch Princess", "wait 1");
 		string screen = game.Show();
-		Assert.Contains("Instruction: " + Text(GameText.ID.TaskInstructionMenu, Product()), screen);
-		Assert.Contains("PrincessName: " + Text(GameText.ID.Princess, "Aurora"), screen);
+		Assert.Contains("Instruction: " + GameRun.Text(GameText.ID.TaskInstructionMenu, Product()), screen);
+		Assert.Contains("PrincessName: " + GameRun.Text(GameText.ID.Princess, "Aurora"), screen);
 		Assert.Contains("BonusTime: ", screen);
 
 		TutorialTests.Play(game, "tap Yes", "wait 1");
 		screen = game.Show();
 		Assert.Contains("[PrincessTaskHUD(Clone)]", screen);
-		Assert.Contains("Instruction: " + Text(GameText.ID.TaskInstructionHUD, Product()), screen);
+		Assert.Contains("Instruction: " + GameRun.Text(GameText.ID.TaskInstructionHUD, Product()), screen);
 		Assert.Contains("Cancel:", screen);
 		Assert.DoesNotContain("Coin:", screen);
 
@@ -80,8 +75,8 @@ public class PrincessTaskTests
 		TutorialTests.Play(game, "wait 9", "drag Empty(Clone) 1", "drag Empty(Clone) 1", "drag Empty(Clone) 1",
 			"drag Empty(Clone) 1", "drag Empty(Clone) 1", "wait 5");
 		screen = game.Show();
-		Assert.Contains("Instruction: " + Text(GameText.ID.TaskResultMenuSad), screen);
-		Assert.Contains("BonusTimeFooting: " + Text(GameText.ID.TaskBonusLost), screen);
+		Assert.Contains("Instruction: " + GameRun.Text(GameText.ID.TaskResultMenuSad), screen);
+		Assert.Contains("BonusTimeFooting: " + GameRun.Text(GameText.ID.TaskBonusLost), screen);
 		int reward = ShownReward(game);
 		Assert.InRange(reward, 3 * 15, 3 * 19);
 		Assert.InRange(PlayerData.instance.SoftMoney - coins - reward, 0, kSales);
@@ -113,7 +108,7 @@ public class PrincessTaskTests
 		TutorialTests.Play(game, "wait 10");
 
 		string screen = game.Show();
-		Assert.Contains("Instruction: " + Text(GameText.ID.TaskResultMenu, Product()), screen);
+		Assert.Contains("Instruction: " + GameRun.Text(GameText.ID.TaskResultMenu, Product()), screen);
 		int reward = ShownReward(game);
 		Assert.InRange(reward, 5 * 3 * 15, 5 * 3 * 19);
 		Assert.Equal(0, reward % 5);
@@ -162,9 +157,9 @@ public class PrincessTaskTests
 		TutorialTests.Play(game, "wait 605", "touch Princess", "wait 1", "tap Yes", "wait 1");
 		coins = PlayerData.instance.SoftMoney;
 		TutorialTests.Play(game, "tap Cancel");
-		Assert.Contains(Text(GameText.ID.TaskQuit), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TaskQuit), game.Show());
 		TutorialTests.Play(game, "tap No");
-		Assert.DoesNotContain(Text(GameText.ID.TaskQuit), game.Show());
+		Assert.DoesNotContain(GameRun.Text(GameText.ID.TaskQuit), game.Show());
 		Assert.Contains("Cancel:", game.Show());
 		Assert.Equal(Princess.TaskState.Active, Princess.instance.taskState);
 

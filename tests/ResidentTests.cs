@@ -13,49 +13,11 @@ using Assert = Xunit.Assert;
 
 public class ResidentTests
 {
-	// A new game past the first question, with these floors built at once (lobby 0, courtyard 1,
-	// then 2, 3, ...).
-	private static GameRun Tower(params Floor.FloorType[] types)
-	{
-		GameRun game = GameRun.Playing();
-		foreach (Floor.FloorType type in types)
-		{
-			FloorManager.instance.CreateFloor(type, 0);
-		}
-		game.Do("wait 0.1");
-		return game;
-	}
-
-	// Runs frames without keeping pace with the clock.
-	private static void Run(GameRun game, float seconds)
-	{
-		game.mHost.RunFrames(seconds, false);
-	}
-
-	// Runs frames until the game is in that state (at most a minute of game time).
-	private static void RunUntil(GameRun game, System.Func<bool> done)
-	{
-		for (int i = 0; i < 600 && !done(); i++)
-		{
-			game.mHost.RunFrames(0.1f, false);
-		}
-		Assert.True(done(), game.Show());
-	}
-
-	// Closes the popups that are open (such as the dream-job reward a job may bring).
-	private static void Dismiss(GameRun game)
-	{
-		for (int i = 0; i < 5 && game.mHost.Controls("OK").Count > 0; i++)
-		{
-			game.Do("tap OK");
-		}
-	}
-
 	// A touch on a floor opens its menu.
 	private static void Open(GameRun game, string floor, string menu)
 	{
 		game.Do("touch " + floor);
-		Assert.True(Lines(game).Contains("[" + menu + "]"), game.Show());
+		Assert.True(game.Lines().Contains("[" + menu + "]"), game.Show());
 	}
 
 	private static Worker Resident(Floor floor, int index)
@@ -66,12 +28,6 @@ public class ResidentTests
 	private static void AddGems(int gems)
 	{
 		PlayerData.instance.AddHardMoney(gems, PlayerData.HardMoneySource.Unspecified);
-	}
-
-	// The screen's lines, without the indent.
-	private static List<string> Lines(GameRun game)
-	{
-		return game.Show().Split('\n').Select(l => l.Trim()).ToList();
 	}
 
 	// The rows of a scroll list in the order show prints them, with the text of one child each.
@@ -86,17 +42,17 @@ public class ResidentTests
 	[Fact]
 	public void AVisitorMovesInThroughTheElevatorAndShowsInTheResidentsMenu()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential);
 		CourtYardFloor court = FloorManager.instance.GetCourtYardFloor;
-		RunUntil(game, () => court.GetDeliveryState() == CourtYardFloor.DeliveryState.DoorKnocking);
+		game.RunUntil(() => court.GetDeliveryState() == CourtYardFloor.DeliveryState.DoorKnocking);
 		game.Do("touch CourtYard(Clone)");
-		RunUntil(game, () => court.GetDeliveryState() == CourtYardFloor.DeliveryState.ElevatorActive);
-		Assert.Contains("FloorNumber: 2 [UIButton]", Lines(game));
+		game.RunUntil(() => court.GetDeliveryState() == CourtYardFloor.DeliveryState.ElevatorActive);
+		Assert.Contains("FloorNumber: 2 [UIButton]", game.Lines());
 
 		game.Do("drag Elevator -2400");
 		Floor home = FloorManager.instance.GetFloor(2);
-		RunUntil(game, () => home.NumCitizens() == 1);
-		Run(game, 1f);
+		game.RunUntil(() => home.NumCitizens() == 1);
+		game.Run(1f);
 		Worker resident = Resident(home, 0);
 		string screen = game.Show();
 		Assert.Contains("Residential Move In " + resident.Name + " Pretty Princess Apts", screen);
@@ -104,7 +60,7 @@ public class ResidentTests
 
 		game.Do("tap OK");
 		Open(game, "Residential(Clone)", "ResidentsMenu(Clone)");
-		List<string> lines = Lines(game);
+		List<string> lines = game.Lines();
 		Assert.Contains("Name0: " + resident.Name, lines);
 		Assert.Contains("Job0: No Job", lines);
 		Assert.Contains("Name1: Move New Citizen In", lines);
@@ -125,7 +81,7 @@ public class ResidentTests
 	[Fact]
 	public void MovingInWithGemsChargesThePriceUntilTheFloorIsFull()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential);
 		Floor home = FloorManager.instance.GetFloor(2);
 		Open(game, "Residential(Clone)", "ResidentsMenu(Clone)");
 		game.Do("tap pnocit0");
@@ -140,8 +96,8 @@ public class ResidentTests
 		Assert.Contains("Text: Move New Citizen In Price 2", game.Show());
 		game.Do("tap Yes");
 		Assert.Equal(1, home.NumCitizens());
-		Assert.Contains("Gem: 7 [UIButton]", Lines(game));
-		Assert.Contains("Name0: " + Resident(home, 0).Name, Lines(game));
+		Assert.Contains("Gem: 7 [UIButton]", game.Lines());
+		Assert.Contains("Name0: " + Resident(home, 0).Name, game.Lines());
 
 		for (int i = 1; i < 5; i++)
 		{
@@ -159,20 +115,20 @@ public class ResidentTests
 	[Fact]
 	public void AFinishedResidentialFloorOffersToFillItForGems()
 	{
-		GameRun game = Tower(Floor.FloorType.Food);
+		GameRun game = GameRun.Tower(Floor.FloorType.Food);
 		AddGems(20);
 		EmptyFloor empty = FloorManager.instance.CreateFloor(Floor.FloorType.Empty) as EmptyFloor;
 		FloorManager.instance.StartConstruction(empty, Floor.FloorType.Residential, 0, 0);
-		RunUntil(game, () => game.mHost.Controls("OK").Count > 0);
+		game.RunUntil(() => game.mHost.Controls("OK").Count > 0);
 		game.Do("tap OK");
-		RunUntil(game, () => game.mHost.Controls("CitizenButton").Count > 0);
-		Assert.Contains("Text: PR Move In Denizens 8", Lines(game));
+		game.RunUntil(() => game.mHost.Controls("CitizenButton").Count > 0);
+		Assert.Contains("Text: PR Move In Denizens 8", game.Lines());
 
 		game.Do("tap CitizenButton");
 		Assert.Contains("PR Move In Text 8", game.Show());
 		game.Do("tap Yes");
 		Floor home = FloorManager.instance.GetFloor(3);
-		RunUntil(game, () => home.NumCitizens() == 5);
+		game.RunUntil(() => home.NumCitizens() == 5);
 		Assert.Equal(12, PlayerData.instance.HardMoney);
 		Assert.Contains("CitizenCount: 5", game.Show());
 	}
@@ -182,7 +138,7 @@ public class ResidentTests
 	[Fact]
 	public void EvictingAResidentRemovesThemAfterTheQuestion()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential);
 		ResidentialFloor home = FloorManager.instance.GetFloor(2) as ResidentialFloor;
 		home.Debug_AddCitizens();
 		Worker first = Resident(home, 0);
@@ -196,7 +152,7 @@ public class ResidentTests
 		Assert.Equal(4, home.NumCitizens());
 		Assert.DoesNotContain(first, CitizenManager.instance.GetCitizenList());
 		Assert.True(first.IsKilled);
-		List<string> lines = Lines(game);
+		List<string> lines = game.Lines();
 		Assert.DoesNotContain("[CitizenMenu(Clone)]", lines);
 		Assert.DoesNotContain(lines, l => l.EndsWith(": " + first.Name));
 		Assert.Contains("CitizenCount: 4 [UIButton]", lines);
@@ -208,7 +164,7 @@ public class ResidentTests
 	[Fact]
 	public void AResidentTakesAJobOnAProductFloor()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential, Floor.FloorType.Food);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential, Floor.FloorType.Food);
 		ResidentialFloor home = FloorManager.instance.GetFloor(2) as ResidentialFloor;
 		home.Debug_AddCitizens();
 		Worker worker = Resident(home, 0);
@@ -218,8 +174,8 @@ public class ResidentTests
 		game.Do("tap ResidentsJobListItem1(Clone) 2");
 		Assert.Contains("Assign Citizen Job " + worker.Name + " Brewery", game.Show());
 		game.Do("tap Yes");
-		RunUntil(game, () => worker.CurrentFloor == FloorManager.instance.GetFloor(3));
-		Dismiss(game);
+		game.RunUntil(() => worker.CurrentFloor == FloorManager.instance.GetFloor(3));
+		game.Dismiss();
 
 		Floor shop = FloorManager.instance.GetFloor(3);
 		Assert.Same(shop, worker.WorkFloor);
@@ -246,13 +202,13 @@ public class ResidentTests
 	[Fact]
 	public void JobListsSortBySkillByJobAndByFloorType()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential, Floor.FloorType.Food, Floor.FloorType.Service, Floor.FloorType.Recreation);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential, Floor.FloorType.Food, Floor.FloorType.Service, Floor.FloorType.Recreation);
 		ResidentialFloor home = FloorManager.instance.GetFloor(2) as ResidentialFloor;
 		home.Debug_AddCitizens();
 		Worker employed = Resident(home, 0);
 		employed.AssignJob(FloorManager.instance.GetFloor(4) as ProductFloor);
-		Run(game, 0.5f);
-		Dismiss(game);
+		game.Run(0.5f);
+		game.Dismiss();
 
 		Open(game, "Product(Clone)", "ProductMenu(Clone)");
 		game.Do("tap pnocit0");
@@ -285,7 +241,7 @@ public class ResidentTests
 	[Fact]
 	public void TheDreamJobPaysItsGemsOnlyOnce()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential);
 		ResidentialFloor home = FloorManager.instance.GetFloor(2) as ResidentialFloor;
 		home.Debug_AddCitizens();
 		Worker worker = Resident(home, 0);
@@ -293,7 +249,7 @@ public class ResidentTests
 		int index = Enumerable.Range(0, FloorData.instance.NumFloorsOfType(type)).First(i => FloorData.instance.GetFloorEntry(type, i) == worker.DreamJobFloorEntry);
 		ProductFloor dream = FloorManager.instance.CreateFloor(type, index) as ProductFloor;
 		ProductFloor other = FloorManager.instance.CreateFloor(type == Floor.FloorType.Food ? Floor.FloorType.Service : Floor.FloorType.Food, 0) as ProductFloor;
-		Run(game, 0.5f);
+		game.Run(0.5f);
 
 		Open(game, "Residential(Clone)", "ResidentsMenu(Clone)");
 		game.Do("tap pcit0", "tap JobIcon", "tap ResidentsJobListItem1(Clone) 2", "tap Yes");
@@ -307,7 +263,7 @@ public class ResidentTests
 		Assert.False(worker.InDreamJob);
 		worker.AssignJob(dream);
 		Assert.True(worker.InDreamJob);
-		Run(game, 0.5f);
+		game.Run(0.5f);
 		Assert.DoesNotContain("Citizen Placed In Dream Job", game.Show());
 		Assert.Equal(3, PlayerData.instance.HardMoney);
 	}
@@ -317,14 +273,14 @@ public class ResidentTests
 	[Fact]
 	public void AFullProductFloorTakesNobodyMore()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential, Floor.FloorType.Food);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential, Floor.FloorType.Food);
 		ResidentialFloor home = FloorManager.instance.GetFloor(2) as ResidentialFloor;
 		home.Debug_AddCitizens();
 		ProductFloor shop = FloorManager.instance.GetFloor(3) as ProductFloor;
 		Resident(home, 0).AssignJob(shop);
 		Resident(home, 1).AssignJob(shop);
-		Run(game, 0.5f);
-		Dismiss(game);
+		game.Run(0.5f);
+		game.Dismiss();
 
 		Open(game, "Residential(Clone)", "ResidentsMenu(Clone)");
 		game.Do("tap pcit3", "tap JobIcon", "tap ResidentsJobListItem1(Clone) 2");
@@ -334,7 +290,7 @@ public class ResidentTests
 		Assert.Equal(3, shop.NumCitizens());
 		Assert.False(shop.CanAddCitizen());
 
-		Dismiss(game);
+		game.Dismiss();
 		game.Do("tap Exit", "tap Exit", "tap Exit");
 		Open(game, "Residential(Clone)", "ResidentsMenu(Clone)");
 		game.Do("tap pcit3", "tap JobIcon");
@@ -349,7 +305,7 @@ public class ResidentTests
 	[Fact]
 	public void TheCitizensListScrollsToTheLaterResidents()
 	{
-		GameRun game = Tower(Floor.FloorType.Residential, Floor.FloorType.Residential, Floor.FloorType.Residential, Floor.FloorType.Residential);
+		GameRun game = GameRun.Tower(Floor.FloorType.Residential, Floor.FloorType.Residential, Floor.FloorType.Residential, Floor.FloorType.Residential);
 		foreach (Floor floor in FloorManager.instance.GetFloorsOfType(Floor.FloorType.Residential))
 		{
 			((ResidentialFloor)floor).Debug_AddCitizens();
@@ -371,6 +327,6 @@ public class ResidentTests
 
 		int row = after.IndexOf(later[0]) + 1;
 		game.Do("tap ResidentsListItem1(Clone) " + row);
-		Assert.Contains("Name: " + later[0], Lines(game));
+		Assert.Contains("Name: " + later[0], game.Lines());
 	}
 }

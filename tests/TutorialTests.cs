@@ -49,11 +49,6 @@ public class TutorialTests
 		return game;
 	}
 
-	private static string Text(GameText.ID id, params object[] p)
-	{
-		return p.Length == 0 ? GameText.GetString(id) : GameText.BuildString(id, p);
-	}
-
 	// Job 3: the tutorial names the castle, then moves on only when the asked thing is done, up to
 	// naming the princess and the starting gems.
 	[Fact]
@@ -61,43 +56,43 @@ public class TutorialTests
 	{
 		GameRun game = new GameRun();
 		Play(game, "tap Yes", "wait 8");
-		Assert.Contains(Text(GameText.ID.EnterNameQuestCastleName), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.EnterNameQuestCastleName), game.Show());
 
 		Play(game, "type Camelot", "wait 8");
 		Assert.DoesNotContain(Engine.ScriptExceptions, e => e.ToString().Contains("GameTutorial"));
 		Assert.Equal("Camelot", PlayerData.instance.CastleName);
 		Assert.Contains("Castle Camelot", game.Show());
-		Assert.Contains(Text(GameText.ID.TutorialJesterIntro1, "Camelot"), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialJesterIntro1, "Camelot"), game.Show());
 
 		Play(game, kJesterIntro);
-		Assert.Contains(Text(GameText.ID.TutorialFirstFloor1), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialFirstFloor1), game.Show());
 		Play(game, kFirstFloor);
 		Assert.Contains("FloorCount: 2", game.Show());
 		Play(game, kAssignHomeFloor);
-		Assert.Contains(Text(GameText.ID.TutorialHurryHome1), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialHurryHome1), game.Show());
 		Play(game, kHurryHomeFloor);
-		Assert.Contains(Text(GameText.ID.TutorialAnswerDoor1), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialAnswerDoor1), game.Show());
 		Play(game, kRecruitDenizens);
 		Floor home = FloorManager.instance.GetFloor(2);
 		Assert.Equal(Floor.FloorType.Residential, home.GetFloorType);
-		Assert.Contains(Text(GameText.ID.TutorialRecruitDenizens2, home.GetCitizen(0).Name, home.GetFloorName), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialRecruitDenizens2, home.GetCitizen(0).Name, home.GetFloorName), game.Show());
 		Play(game, kSecondFloor);
 		ProductFloor shop = FloorManager.instance.GetFloor(3) as ProductFloor;
 		Assert.Equal(Floor.FloorType.Food, shop.GetFloorType);
-		Assert.Contains(Text(GameText.ID.TutorialAssignWorkers1, shop.GetFloorName, home.GetFloorName), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialAssignWorkers1, shop.GetFloorName, home.GetFloorName), game.Show());
 		Play(game, kAssignWorkers);
 		string product = shop.ProductManager[0].Name;
-		Assert.Contains(Text(GameText.ID.TutorialStartProject1, shop.GetCitizen(0).Name, product), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialStartProject1, shop.GetCitizen(0).Name, product), game.Show());
 		Play(game, kStartProject);
-		Assert.Contains(Text(GameText.ID.TutorialCompleteProject1, product), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialCompleteProject1, product), game.Show());
 		Play(game, kCompleteProject);
-		Assert.Contains(Text(GameText.ID.NamePrincessPeasantIntro), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.NamePrincessPeasantIntro), game.Show());
 
 		Play(game, "tap Yes", "wait 4");
-		Assert.Contains(Text(GameText.ID.EnterNameQuestPrincessName), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.EnterNameQuestPrincessName), game.Show());
 		Play(game, "type Aurora", "wait 1");
 		Assert.Equal("Aurora", PlayerData.instance.PrincessName);
-		Assert.Contains(Text(GameText.ID.NamePrincessPrincessIntro, "Aurora"), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.NamePrincessPrincessIntro, "Aurora"), game.Show());
 
 		int gems = PlayerData.instance.HardMoney;
 		Play(game, kPrincessIntro);
@@ -138,13 +133,13 @@ public class TutorialTests
 		Assert.Equal(Floor.FloorType.Construction, FloorManager.instance.GetFloor(2).GetFloorType);
 
 		Play(game, "touch Construction", "wait 1");
-		Assert.DoesNotContain(Text(GameText.ID.PurchaseFloor, "500"), game.Show());
+		Assert.DoesNotContain(GameRun.Text(GameText.ID.PurchaseFloor, "500"), game.Show());
 		Assert.Equal(3, FloorManager.instance.GetFloorCount());
 
 		Play(game, kHurryHomeFloor);
 		Play(game, kRecruitDenizens);
 		Play(game, "tap Yes", "wait 2", "touch Construction");
-		Assert.Contains(Text(GameText.ID.PurchaseFloor, "500"), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.PurchaseFloor, "500"), game.Show());
 		Play(game, "tap Yes", "wait 2", "tap OK", "touch Empty(Clone)", "tap Menu5", "tap Menu0", "wait 1");
 		Assert.Contains("no visible control Menu5", game.mOutput.ToString());
 		Assert.Equal(Floor.FloorType.Construction, FloorManager.instance.GetFloor(3).GetFloorType);
@@ -162,7 +157,7 @@ public class TutorialTests
 		Play(game, "quit");
 		game = Play(new GameRun(game.mDataFolder), "wait 3");
 		Assert.True(Princess.instance.IsInTutorial());
-		Assert.Contains(Text(GameText.ID.TutorialFirstFloor1), game.Show());
+		Assert.Contains(GameRun.Text(GameText.ID.TutorialFirstFloor1), game.Show());
 		Assert.Contains("CastleName: Castle Camelot", game.Show());
 		Play(game, kFirstFloor);
 		Assert.Contains("FloorCount: 2", game.Show());

@@ -14,16 +14,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	bool m_controlIsEnabled = true;
 	[NonSerialized] EZInputDelegate inputDelegate;
 
-	public int Count
-	{
-		get { return m_items.Count; }
-	}
-
-	public IUIListObject GetItem(int index)
-	{
-		return m_items[index];
-	}
-
 	public void AddItem(GameObject itemGO)
 	{
 		InsertItem(itemGO.GetComponent(typeof(IUIListObject)) as IUIListObject, m_items.Count);
@@ -75,12 +65,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 			item.gameObject.SetActiveRecursively(false);
 		}
 		PositionItems();
-	}
-
-	public void ClearList(bool doDestroy)
-	{
-		while (m_items.Count > 0)
-			RemoveItem(m_items.Count - 1, doDestroy);
 	}
 
 	// Numbers the items in list order and lays them out top to bottom.
