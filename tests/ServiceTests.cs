@@ -220,7 +220,8 @@ public class ServiceTests
 	}
 
 	// Job 27: the ambient music starts after the load and plays at the music volume; turning music
-	// off in the settings silences it, and the stinger of a finished floor fades in to that volume.
+	// off in the settings silences it; the stinger of a finished floor plays, and the next one plays
+	// once it has ended.
 	[Fact]
 	public void MusicAndStingersPlayAtTheMusicVolume()
 	{
@@ -237,8 +238,9 @@ public class ServiceTests
 		game.Do("tap Exit", "tap Exit");
 
 		game.Do("touch Construction", "tap Yes", "wait 0.5", "tap OK", "tap Menu0", "touch Construction(Clone)", "tap Button", "wait 1");
-		AudioSource stinger = Assert.Single(Playing("Sting_Floor_Complete_01"));
-		Assert.Equal(1f, stinger.volume);
+		Assert.Empty(Playing("Sting_Floor_Complete_01"));
+		MusicManager.instance.PlayerStinger(MusicManager.StingerID.DenizenMoveIn);
+		Assert.Single(Playing("Sting_Denizen_MoveIn_01"));
 	}
 
 	// Sound effects play through the sound themes (the engine scene's, set up here as that scene

@@ -1,12 +1,12 @@
 // Stand-in for Unity's AudioClip, AudioSource and AudioListener (UnityEngine): nothing is heard; a
-// source plays for its clip's length (a placeholder clip, missing art, has length 0 and ends at once).
+// source plays for its clip's length (a placeholder clip, missing art, lasts one frame).
 using System;
 
 namespace UnityEngine
 {
 	public sealed class AudioClip : Object
 	{
-		internal float mLength;
+		internal float mLength = 1f / 30f;
 
 		private AudioClip() { Engine.RegisterOther(this); }
 
