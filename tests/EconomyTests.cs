@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -25,7 +26,18 @@ public class EconomyTests : IDisposable
 			start.Year, start.Month, start.Day, start.Hour, start.Minute, end.Year, end.Month, end.Day, end.Hour, end.Minute);
 		Regex line = new Regex("(\"" + saleId + "\": \\{)\"mStart[^}]*\\}");
 		Assert.Matches(line, text);
-		return line.Replace(text, "${1}" + dates + "}", 1);
+		return StoreProducts(line.Replace(text, "${1}" + dates + "}", 1));
+	}
+
+	// The packs sell as the store products that ZenmetorIap lists after its six gem products, in
+	// the packs' order.
+	private static string StoreProducts(string text)
+	{
+		ZenmetorIap iap = new GameObject("ProductList").AddComponent<ZenmetorIap>();
+		string[] ids = (string[])typeof(ZenmetorIap).GetField("s_productIds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(iap);
+		UnityEngine.Object.DestroyImmediate(iap.gameObject);
+		int pack = 6;
+		return new Regex("\"mIAP\": \"\"").Replace(text, m => "\"mIAP\": \"" + ids[pack++] + "\"");
 	}
 
 	// Loads changed tables into the running game: a sale that is on from now.
