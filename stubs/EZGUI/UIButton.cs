@@ -14,11 +14,6 @@ public class UIButton : AutoSpriteControlBase
 
 	protected CONTROL_STATE m_ctrlState;
 
-	public CONTROL_STATE controlState
-	{
-		get { return m_ctrlState; }
-	}
-
 	public void SetState(int s)
 	{
 		m_ctrlState = (CONTROL_STATE)s;

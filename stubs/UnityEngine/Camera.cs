@@ -4,22 +4,12 @@ using System;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags
-	{
-		Skybox = 1,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
-	}
-
 	public sealed class Camera : Behaviour
 	{
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public float depth;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 
 		// the enabled camera tagged "MainCamera", else the one named "Main Camera"
 		public static Camera main

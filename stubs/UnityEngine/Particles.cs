@@ -10,7 +10,6 @@ namespace UnityEngine
 	{
 		private bool mEnabled = true;
 		public bool emit = true;
-		public float minEnergy = 3f;
 		public float maxEnergy = 3f;
 		public float minEmission = 50f;
 		public float maxEmission = 50f;

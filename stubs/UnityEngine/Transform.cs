@@ -57,10 +57,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int childCount { get { return mChildren.Count; } }
-
-		public Transform GetChild(int index) { return mChildren[index]; }
-
 		// keeps the world position, rotation and scale, as Unity's parent setter does
 		internal void SetParent(Transform newParent, bool worldPositionStays)
 		{
