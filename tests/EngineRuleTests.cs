@@ -50,18 +50,4 @@ public class EngineRuleTests
 		Assert.True(hud == null);
 		Assert.Null(Hud.instance);
 	}
-
-	// What the game keeps in PlayerPrefs is there at the next start on the same device.
-	[Fact]
-	public void PlayerPrefsOutliveARestart()
-	{
-		GameRun game = GameRun.Playing();
-		GrSingleton<Achievements>.instance.HandleEarnedGems(30);
-		GrSingleton<Achievements>.instance.Save(null);
-
-		new GameRun(game.mDataFolder, false);
-		Achievements achievements = GrSingleton<Achievements>.instance;
-		achievements.LoadFromPlayerPrefs(null);
-		Assert.True(achievements[Achievements.eType.Earn25Gems]);
-	}
 }

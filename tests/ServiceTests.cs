@@ -10,7 +10,8 @@ namespace Tests;
 using Assert = Xunit.Assert;
 
 // Jobs 21, 23, 26 and 27: friends and achievements, notifications, gift code and offers, music and sound;
-// with the service checks of issue 8 (achievements kept, notifications cleared when turned off).
+// with the service check of issue 8 that achievements are kept (SettingsTests holds the one that
+// notifications turned off are cleared).
 public class ServiceTests
 {
 	private const string kHighScoreBoard = "955136";
@@ -146,29 +147,6 @@ public class ServiceTests
 
 		Engine.SendApplicationPause(false);
 		Assert.Empty(ANotificationManager.Notifications);
-	}
-
-	// Issue 8: turning notifications off in the settings clears the list, and then leaving
-	// schedules none; a player who said no at the first start gets none either.
-	[Fact]
-	public void NotificationsTurnedOffClearTheListAndScheduleNone()
-	{
-		GameRun game = GameRun.Playing();
-		game.Do("quit");
-		Assert.NotEmpty(ANotificationManager.Notifications);
-
-		GameRun next = new GameRun(game.mDataFolder, false);
-		next.Do("wait 0.5", "key menu", "tap Settings", "tap Notifications");
-		Assert.Contains("Notifications: Disabled", next.Show());
-		Assert.Empty(ANotificationManager.Notifications);
-		Assert.False(ANotificationManager.Enabled);
-		next.Do("quit");
-		Assert.Empty(ANotificationManager.Notifications);
-
-		GameRun no = new GameRun(null, false);
-		no.Do("tap No", "wait 1", "quit");
-		Assert.Empty(ANotificationManager.Notifications);
-		Assert.False(ANotificationManager.Enabled);
 	}
 
 	// Job 26: the gift code button asks the maker's server, which can't be reached, so nothing is

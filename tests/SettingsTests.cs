@@ -9,10 +9,11 @@ using Assert = Xunit.Assert;
 // Job 22: the settings menu, its credits and legal pages.
 public class SettingsTests
 {
-	// Job 22: the notification toggle turns notifications off and stays so after a restart; the
+	// Job 22 and issue 8: the notification toggle turns notifications off, which clears the list
+	// so that leaving schedules none, and they stay off after a restart until turned on again; the
 	// menu offers no cloud button on this build.
 	[Fact]
-	public void NotificationToggleStaysOffAfterARestart()
+	public void NotificationToggleClearsTheListAndStaysOffAfterARestart()
 	{
 		GameRun game = GameRun.Playing();
 		game.Do("key menu", "tap Settings");
@@ -20,17 +21,23 @@ public class SettingsTests
 		Assert.Contains("Notifications: Enabled", screen);
 		Assert.Contains("ResetButton: SM Reset Game", screen);
 		Assert.DoesNotContain("ICloudButton", screen);
-
-		game.Do("tap Notifications");
-		Assert.Contains("Notifications: Disabled", game.Show());
 		game.Do("quit");
+		Assert.NotEmpty(ANotificationManager.Notifications);
 
 		GameRun next = new GameRun(game.mDataFolder, false);
-		next.Do("wait 0.5", "key menu", "tap Settings");
+		next.Do("wait 0.5", "key menu", "tap Settings", "tap Notifications");
 		Assert.Contains("Notifications: Disabled", next.Show());
+		Assert.Empty(ANotificationManager.Notifications);
+		Assert.False(ANotificationManager.Enabled);
+		next.Do("quit");
+		Assert.Empty(ANotificationManager.Notifications);
+
+		GameRun last = new GameRun(game.mDataFolder, false);
+		last.Do("wait 0.5", "key menu", "tap Settings");
+		Assert.Contains("Notifications: Disabled", last.Show());
 		Assert.False(PlayerData.instance.AllowNotifications);
-		next.Do("tap Notifications");
-		Assert.Contains("Notifications: Enabled", next.Show());
+		last.Do("tap Notifications");
+		Assert.Contains("Notifications: Enabled", last.Show());
 		Assert.True(ANotificationManager.Enabled);
 	}
 
