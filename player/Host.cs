@@ -116,21 +116,11 @@ namespace Player
 			Engine.RunFrame();
 		}
 
-		private static GameObject Root(GameObject gob)
-		{
-			Transform t = gob.transform;
-			while (t.parent != null)
-			{
-				t = t.parent;
-			}
-			return t.gameObject;
-		}
-
 		// PrefabSprite hides a menu by sliding it to x = 2.5, off the screen; menus move single
 		// controls off the screen too.
 		public static bool OnScreen(GameObject gob)
 		{
-			return gob.activeInHierarchy && Root(gob).transform.position.x < 2.5f && gob.transform.position.x < 2.5f;
+			return gob.activeInHierarchy && gob.transform.root.position.x < 2.5f && gob.transform.position.x < 2.5f;
 		}
 
 		// Visible controls of that name, the newest top-level object (the top menu) first.
@@ -140,7 +130,7 @@ namespace Player
 				.Where(g => g.name == name && OnScreen(g))
 				.SelectMany(g => g.GetComponents<AutoSpriteControlBase>())
 				.Where(c => !c.IsHidden() && c.controlIsEnabled)
-				.OrderByDescending(c => Root(c.gameObject).GetInstanceID())
+				.OrderByDescending(c => c.transform.root.gameObject.GetInstanceID())
 				.ToList();
 		}
 
@@ -227,7 +217,7 @@ namespace Player
 				{
 					continue;
 				}
-				GameObject root = Root(gob);
+				GameObject root = gob.transform.root.gameObject;
 				int id = root.GetInstanceID();
 				if (!groups.ContainsKey(id))
 				{

@@ -189,7 +189,7 @@ public class CheatTests
 			task.UpdateTask();
 			game.Do("tap No");
 			new PrincessTaskMenu(task, true);
-			game.mHost.RunFrames(8f, false);
+			game.Run(8f);
 			Assert.Equal(1, CollectibleManager.instance.mCollectibleSets[1].mCollectedCount[3]);
 			Assert.Equal(1, CollectibleManager.instance.mCollectibleSets.Sum(set => set.mCollectedCount.Sum()));
 			Assert.False(TaskRewardCheatMenu.isCheatActive());
@@ -222,7 +222,7 @@ public class CheatTests
 		Assert.Contains("Menu1: Wizard [UIButton]", lines);
 		Assert.Contains("Menu2: ElfWorkerBonus [UIButton]", lines);
 		game.Do("tap Menu3", "tap Exit", "tap Exit");
-		game.mHost.RunFrames(2f, false);
+		game.Run(2f);
 		game.Do("touch CourtYard(Clone)");
 
 		CitizenController visitor = FloorManager.instance.GetCourtYardFloor.DeliveryCharOnDeck;
@@ -243,7 +243,7 @@ public class CheatTests
 		Assert.Contains("Menu0: day 5 [UIButton]", game.Do("tap Menu0", "tap Menu0", "tap Menu0", "tap Menu0").Lines());
 
 		game.Do("tap Menu1");
-		game.mHost.RunFrames(3f, false);
+		game.Run(3f);
 		List<string> lines = game.Lines();
 		Assert.Contains("[TaxesMenu(Clone)]", lines);
 		Assert.DoesNotContain("[CheatMenu(Clone)]", lines);

@@ -170,7 +170,7 @@ public class EconomyTests : IDisposable
 	{
 		GameRun game = PlayingDuringSale("BundleSale");
 		// Ten seconds in, a banner offers the first pack.
-		game.mHost.RunFrames(10.5f, false);
+		game.Run(10.5f);
 		string screen = game.Show();
 		Assert.Contains("ButtonText: Bundle Pack Item Button Text", screen);
 		Assert.Contains("title0: Bundle Pack Beginner Title - 4.99", screen);
@@ -243,7 +243,7 @@ public class EconomyTests : IDisposable
 		courtYard.SetNextKnockerTimes(0.1f, 0.2f);
 		game.Do("wait 0.5", "touch CourtYard(Clone)");
 		// The merchant walks in from the door.
-		game.mHost.RunFrames(8, false);
+		game.Run(8);
 	}
 
 	// Jobs 14 and 17: the merchant sells a collectible for gems; it is revealed and earned, and
@@ -259,7 +259,7 @@ public class EconomyTests : IDisposable
 		game.Do("tap OK");
 		Assert.Equal(15, PlayerData.instance.HardMoney);
 		// The merchant's nod, then the collectibles spin, slow down and one slams into its tray.
-		game.mHost.RunFrames(9, false);
+		game.Run(9);
 		string screen = game.Show();
 		Assert.Matches("TrayHeading: Task Collectible Incomplete Collection ", screen);
 		Assert.Equal(1f / 50f, CollectibleManager.instance.GetPercentComplete());
@@ -282,7 +282,7 @@ public class EconomyTests : IDisposable
 		game.Do("tap OK");
 		Assert.Contains("Text: Merchant Enter Dialog 5", game.Show());
 		game.Do("tap No");
-		game.mHost.RunFrames(9, false);
+		game.Run(9);
 		Assert.DoesNotContain("TrayHeading", game.Show());
 		Assert.Equal(4, PlayerData.instance.HardMoney);
 		Assert.Equal(0f, CollectibleManager.instance.GetPercentComplete());
@@ -377,7 +377,7 @@ public class EconomyTests : IDisposable
 		Assert.Contains("ptitle: Tribute Received", screen);
 		Assert.Contains("amount0: 100", screen);
 		Assert.Contains("amount4: 5", screen);
-		game.mHost.RunFrames(3, false);
+		game.Run(3);
 		screen = game.Show();
 		Assert.Contains("numCoins: " + (residents * 100 * 3), screen);
 		Assert.Contains("numCitizens: Tribute Num Citizens " + residents, screen);
@@ -428,14 +428,14 @@ public class EconomyTests : IDisposable
 	{
 		GameRun game = GameRun.Playing();
 		FloorManager.instance.CreateFloor(Floor.FloorType.Residential, 0);
-		game.mHost.RunFrames(6 * 60 + 1, false);
+		game.Run(6 * 60 + 1);
 		Assert.Single(Engine.AllGameObjects(), g => g.name == "Firecracker(Clone)");
 		int softMoney = PlayerData.instance.SoftMoney;
 		int hardMoney = PlayerData.instance.HardMoney;
 
 		game.Do("touch Firecracker(Clone)");
 		Assert.True(PlayerData.instance.SoftMoney > softMoney || PlayerData.instance.HardMoney == hardMoney + 1);
-		game.mHost.RunFrames(3.5f, false);
+		game.Run(3.5f);
 		Assert.DoesNotContain(Engine.AllGameObjects(), g => g.name == "Firecracker(Clone)");
 	}
 
@@ -454,7 +454,7 @@ public class EconomyTests : IDisposable
 		game.Do("tap DealPack1", "tap OK");
 		for (int i = 0; i < 15; i++)
 		{
-			game.mHost.RunFrames(8, false);
+			game.Run(8);
 			Assert.Contains("PrincessName: Bundle Pack Collectors Item Title", game.Show());
 			game.Do("tap Yes");
 		}

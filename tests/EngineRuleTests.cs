@@ -28,7 +28,7 @@ public class EngineRuleTests
 
 		Main.instance.SetOverlayEnabled(false);
 		Assert.Equal(1, Covers());
-		game.mHost.RunFrames(Host.kFrameTime, false);
+		game.Run(Host.kFrameTime);
 		Assert.Equal(0, Covers());
 
 		Main.instance.SetOverlayEnabled(false);
@@ -46,7 +46,7 @@ public class EngineRuleTests
 		Assert.Same(Object.FindObjectOfType(typeof(Hud)), hud);
 
 		Object.Destroy(hud.gameObject);
-		game.mHost.RunFrames(Host.kFrameTime, false);
+		game.Run(Host.kFrameTime);
 		Assert.True(hud == null);
 		Assert.Null(Hud.instance);
 	}

@@ -40,7 +40,7 @@ public class FloorTests
 		game.Do("drag Product(Clone) 200");
 		Assert.True(Camera.main.transform.position.y < y - 1f);
 		Assert.False(MenuManager.IsMenuActive());
-		game.mHost.RunFrames(2f, false);
+		game.Run(2f);
 		Assert.InRange(Camera.main.transform.position.y, -2 * FloorManager.kFloorYOffset - 0.5f, 5f);
 
 		game.Do("touch Product(Clone)");

@@ -30,7 +30,7 @@ public class GameRun
 		mHost = new Host(mOutput);
 		mHost.Load();
 		PlayerData.instance.mEditorDisableTutorial = !tutorial;
-		mHost.RunFrames(Host.kFramesAfterCommand, false);
+		Run(Host.kFramesAfterCommand);
 	}
 
 	// Each start is a new process on the device: the game's singletons (a static field of the
@@ -95,7 +95,7 @@ public class GameRun
 	{
 		for (int i = 0; i < 600 && !done(); i++)
 		{
-			mHost.RunFrames(0.1f, false);
+			Run(0.1f);
 		}
 		Assert.True(done(), Show());
 	}

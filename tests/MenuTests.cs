@@ -151,7 +151,7 @@ public class MenuTests
 				names.UnionWith(NewEntries(before));
 			}
 			MenuManager.instance.CloseAllMenus();
-			game.mHost.RunFrames(0.2f, false);
+			game.Run(0.2f);
 		}
 		return names;
 	}

@@ -51,7 +51,7 @@ public class PetTests
 		game.Do("touch " + hatcheryName, "tap PButton0", "tap Yes");
 		Assert.Contains(readyDialog, game.Show());
 		game.Do("tap OK", "touch Egg(Clone)");
-		game.mHost.RunFrames(3f, false);
+		game.Run(3f);
 		Assert.Single(CitizenManager.instance.GetPetList());
 		return CitizenManager.instance.GetPetList()[0];
 	}
@@ -72,7 +72,7 @@ public class PetTests
 			}
 			else
 			{
-				game.mHost.RunFrames(1f, false);
+				game.Run(1f);
 			}
 		}
 		Assert.Equal(Pet.PetState.Active, pet.State);
@@ -113,7 +113,7 @@ public class PetTests
 		game.Do("tap OK");
 
 		ActivateOn(game, pet, food);
-		game.mHost.RunFrames(1f, false);
+		game.Run(1f);
 		Assert.True(food.ProductManager.mProductModifierMgr.HasModifier(ProductModifier.Type.StockAndSellTime));
 		float power = PetData.instance.GetPetEntry(CitizenManager.PetType.Dragon, pet.Index).GetModifierValue(CitizenManager.PetType.Dragon);
 		game.Do("touch Product(Clone)");
@@ -139,7 +139,7 @@ public class PetTests
 		Assert.DoesNotContain("Text: 59Minutes Init", game.Show());
 
 		game.Do("tap OK", "touch Egg(Clone)");
-		game.mHost.RunFrames(3f, false);
+		game.Run(3f);
 		game.Do("tap OK");
 		Assert.Equal(0, HudCount(HudNotificationManager.NotificationType.ReadyToHatchEgg));
 		Assert.Equal(noStock + 1, HudCount(HudNotificationManager.NotificationType.NoFloorStock));
@@ -218,7 +218,7 @@ public class PetTests
 			coins = PlayerData.instance.SoftMoney;
 		});
 		int stock = food.ProductManager[0].Quantity;
-		game.mHost.RunFrames(1f, false);
+		game.Run(1f);
 		Assert.Equal(coins + Mathf.CeilToInt(1 * stock * (1f + bonus)) + Mathf.CeilToInt(2 * stock * (1f + bonus)), PlayerData.instance.SoftMoney);
 		// Sold out, except that a unicorn of full power (Royal, 100%) stocks them again at once.
 		Assert.Equal(bonus == 1f ? 3 : 0, food.ProductManager.ProductsSellingMask());
@@ -230,11 +230,11 @@ public class PetTests
 		game.Do("wait 0.5");
 		GiveGems(1);
 		game.Do("touch DragonHatchery(Clone)", "tap PButton0", "tap Yes", "tap OK", "touch Egg(Clone)");
-		game.mHost.RunFrames(3f, false);
+		game.Run(3f);
 		game.Do("tap OK");
 		Pet dragon = CitizenManager.instance.GetPetList().Single(p => p.PetType == CitizenManager.PetType.Dragon);
 		ActivateOn(game, dragon, food2);
-		game.mHost.RunFrames(1f, false);
+		game.Run(1f);
 		Assert.True(food2.ProductManager.mProductModifierMgr.HasModifier(ProductModifier.Type.StockAndSellTime));
 
 		// Past its active hours it falls asleep and its bonus ends; it rests before it can wake again.
@@ -242,7 +242,7 @@ public class PetTests
 		dragon.TimeActivated = DateTime.Now.AddHours(-activeHours - 0.5);
 		for (int i = 0; i < 30 && dragon.State != Pet.PetState.Sleeping; i++)
 		{
-			game.mHost.RunFrames(1f, false);
+			game.Run(1f);
 		}
 		Assert.Equal(Pet.PetState.Sleeping, dragon.State);
 		Assert.False(food2.ProductManager.mProductModifierMgr.HasModifier(ProductModifier.Type.StockAndSellTime));

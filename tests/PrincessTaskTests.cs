@@ -130,14 +130,14 @@ public class PrincessTaskTests
 		Assert.True(product.IsSelling);
 
 		product.NumStocked = 9;
-		game.mHost.RunFrames(0f, false);
+		game.Run(0f);
 		Assert.Equal(Princess.TaskState.None, Princess.instance.taskState);
 		Assert.DoesNotContain("[TapIndicator(Clone)]", game.Show());
 		TutorialTests.Play(game, "touch Princess", "wait 1");
 		Assert.DoesNotContain("[PrincessTaskMenu(Clone)]", game.Show());
 
 		product.NumStocked = 10;
-		game.mHost.RunFrames(0f, false);
+		game.Run(0f);
 		Assert.Equal(Princess.TaskState.Ready, Princess.instance.taskState);
 	}
 

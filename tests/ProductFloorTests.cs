@@ -109,7 +109,7 @@ public class ProductFloorTests
 		// One sale every 30 s / demand, give or take 9 s: product 0 sells for 1 coin each.
 		int stocked = product.NumStocked;
 		coins = PlayerData.instance.SoftMoney;
-		game.mHost.RunFrames(50f, false);
+		game.Run(50f);
 		int sold = stocked - product.NumStocked;
 		Assert.InRange(sold, 1, 2);
 		Assert.Equal(coins + sold, PlayerData.instance.SoftMoney);
@@ -232,7 +232,7 @@ public class ProductFloorTests
 
 		product.NumStocked = 1;
 		int coins = PlayerData.instance.SoftMoney;
-		game.mHost.RunFrames(50f, false);
+		game.Run(50f);
 		Assert.Equal(coins + 3, PlayerData.instance.SoftMoney);
 		Assert.Equal(FloorProduct.State.OutOfStock, product.CurState);
 		Assert.True(HudShows(HudNotificationManager.NotificationType.NoFloorStock));

@@ -39,7 +39,7 @@ public class TutorialTests
 		{
 			if (command.StartsWith("wait "))
 			{
-				game.mHost.RunFrames(float.Parse(command.Substring(5), CultureInfo.InvariantCulture), false);
+				game.Run(float.Parse(command.Substring(5), CultureInfo.InvariantCulture));
 			}
 			else
 			{
