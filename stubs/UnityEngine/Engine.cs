@@ -98,13 +98,13 @@ namespace UnityEngine
 			Input.BeginFrame();
 
 			RunStarts();
-			SendToAll("FixedUpdate", true);
+			SendUpdate("FixedUpdate");
 			Coroutines.Run(Coroutines.Phase.FixedUpdate);
-			SendToAll("Update", true);
+			SendUpdate("Update");
 			Coroutines.Run(Coroutines.Phase.Update);
 			RunWaiting();
-			SendToAll("LateUpdate", true);
-			SendToAll("OnGUI", true);
+			SendUpdate("LateUpdate");
+			SendUpdate("OnGUI");
 			Coroutines.Run(Coroutines.Phase.EndOfFrame);
 			RunDestroys();
 			RunPendingLevel();
@@ -247,26 +247,26 @@ namespace UnityEngine
 			return list;
 		}
 
-		// an engine message to every live script; "update" messages need the script enabled and started
+		// a per-frame message: only to started, enabled scripts of active objects
+		private static void SendUpdate(string message)
+		{
+			foreach (MonoBehaviour mb in LiveScripts())
+			{
+				if (!mb.mDestroyed && mb.mGameObject.mActive && mb.mAwoken && mb.mEnabled && mb.mStarted)
+					Messages.Call(mb, message);
+			}
+		}
+
+		// an engine message (with its argument) to every live script of an active object
 		private static void SendToAll(string message, object arg)
 		{
-			bool isUpdate = arg is bool && (bool)arg && message != "OnApplicationPause";
 			foreach (MonoBehaviour mb in LiveScripts())
 			{
 				if (mb.mDestroyed || !mb.mGameObject.mActive || !mb.mAwoken)
 					continue;
-				if (isUpdate)
-				{
-					if (!mb.mEnabled || !mb.mStarted)
-						continue;
-					Messages.Call(mb, message);
-				}
-				else
-				{
-					MethodInfo m = Messages.Find(mb.GetType(), message);
-					if (m != null)
-						Messages.Invoke(mb, m, arg);
-				}
+				MethodInfo m = Messages.Find(mb.GetType(), message);
+				if (m != null)
+					Messages.Invoke(mb, m, arg);
 			}
 		}
 
