@@ -220,8 +220,9 @@ public class PetTests
 		int stock = food.ProductManager[0].Quantity;
 		game.Run(1f);
 		Assert.Equal(coins + Mathf.CeilToInt(1 * stock * (1f + bonus)) + Mathf.CeilToInt(2 * stock * (1f + bonus)), PlayerData.instance.SoftMoney);
-		// Sold out, except that a unicorn of full power (Royal, 100%) stocks them again at once.
-		Assert.Equal(bonus == 1f ? 3 : 0, food.ProductManager.ProductsSellingMask());
+		// Sold out, except that a unicorn of full power (Royal, 100%) casts the wizard's spell on
+		// each of the floor's three products and so puts all of them on sale at once.
+		Assert.Equal(bonus == 1f ? 7 : 0, food.ProductManager.ProductsSellingMask());
 		Assert.Contains("[EarningsFadeOut(Clone)]\n  Text: " + Mathf.CeilToInt(2 * stock * (1f + bonus)), game.Show().Replace("\r", ""));
 
 		// A dragon from a dragon hatchery goes to the floor that has no pet yet, a second food floor.
