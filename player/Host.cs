@@ -1,4 +1,4 @@
-// The host's part of the game, as Unity's player does it on the device: it builds the main scene,
+// The host's part of the game, as Unity's player does it on the device: it starts the intro scene,
 // runs frames, turns typed commands into touches and keys, and prints what is on the screen.
 using System;
 using System.Collections.Generic;
@@ -17,6 +17,7 @@ namespace Player
 	{
 		public const float kFrameTime = 1f / 30f;
 		public const float kFramesAfterCommand = 0.5f;
+		public const int kMaxIntroFrames = 300;
 
 		private TextWriter mOut;
 
@@ -30,17 +31,23 @@ namespace Player
 			get { return Engine.QuitRequested; }
 		}
 
-		// Builds the main scene and runs its first half second.
+		// Starts the app and runs the main scene's first half second.
 		public void Start()
 		{
 			Load();
 			RunFrames(kFramesAfterCommand, false);
 		}
 
-		// Builds the main scene; its objects have woken but no frame has run.
-		public GameObject[] Load()
+		// Starts the app as the device does: the intro scene, whose IntroMovie loads the main scene
+		// once the update check has answered. Returns when the main scene's objects have woken, before
+		// a frame of theirs has run.
+		public void Load()
 		{
-			return Engine.LoadScene("Scenes/MainScene");
+			Engine.LoadScene("Scenes/IntroMovie");
+			for (int i = 0; i < kMaxIntroFrames && UnityEngine.Object.FindObjectOfType(typeof(Main)) == null; i++)
+			{
+				Engine.RunFrame();
+			}
 		}
 
 		public void RunFrames(float seconds, bool keepPace)
@@ -70,16 +77,25 @@ namespace Player
 				return true;
 			}
 			string arg = words.Length > 1 ? words[1] : null;
+			int n = 1;
+			float number = 0f;
+			if ((words[0] == "tap" && words.Length > 2 && !int.TryParse(words[2], out n)) ||
+				(words[0] == "drag" && (words.Length < 3 || !float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out number))) ||
+				(words[0] == "wait" && !float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out number)))
+			{
+				mOut.WriteLine("can't read the number in: " + line.Trim());
+				return false;
+			}
 			switch (words[0])
 			{
 			case "tap":
-				Tap(arg, words.Length > 2 ? int.Parse(words[2]) : 1);
+				Tap(arg, n);
 				break;
 			case "touch":
 				Touch(arg, 0f);
 				break;
 			case "drag":
-				Touch(arg, float.Parse(words[2], CultureInfo.InvariantCulture));
+				Touch(arg, number);
 				break;
 			case "type":
 				string text = line.Trim().Substring(4).Trim();
@@ -89,10 +105,19 @@ namespace Player
 				}
 				break;
 			case "key":
-				Input.SetKeyDown(arg == "menu" ? KeyCode.Menu : KeyCode.Escape);
+				if (arg == "home")
+				{
+					// the app goes to the background, and the user comes back to it
+					Engine.SendApplicationPause(true);
+					Engine.SendApplicationPause(false);
+				}
+				else
+				{
+					Input.SetKeyDown(arg == "menu" ? KeyCode.Menu : KeyCode.Escape);
+				}
 				break;
 			case "wait":
-				RunFrames(float.Parse(arg, CultureInfo.InvariantCulture), true);
+				RunFrames(number, true);
 				return true;
 			case "show":
 				mOut.Write(Show());
@@ -116,11 +141,11 @@ namespace Player
 			Engine.RunFrame();
 		}
 
-		// PrefabSprite hides a menu by sliding it to x = 2.5, off the screen; menus move single
-		// controls off the screen too.
+		// PrefabSprite hides a menu by sliding it to x = 2.5, off the screen; MenuScrollManager parks
+		// unused list rows at x = 1.5, and menus move single controls off the screen too.
 		public static bool OnScreen(GameObject gob)
 		{
-			return gob.activeInHierarchy && gob.transform.root.position.x < 2.5f && gob.transform.position.x < 2.5f;
+			return gob.activeInHierarchy && gob.transform.root.position.x < 1.5f && gob.transform.position.x < 1.5f;
 		}
 
 		// Visible controls of that name, the newest top-level object (the top menu) first.
@@ -199,7 +224,8 @@ namespace Player
 				Floor floor = gob.GetComponent<Floor>();
 				if (control != null && !control.IsHidden())
 				{
-					line = gob.name + ": " + (control.spriteText != null ? control.spriteText.PlainText : control.Text ?? "") + " [" + control.GetType().Name + "]";
+					// a disabled control shows its text but takes no tap
+					line = gob.name + ": " + (control.spriteText != null ? control.spriteText.PlainText : control.Text ?? "") + (control.controlIsEnabled ? " [" + control.GetType().Name + "]" : "");
 				}
 				else if (text != null && !text.IsHidden() && !string.IsNullOrEmpty(text.PlainText) && (owner == null || owner.spriteText != text))
 				{

@@ -15,21 +15,37 @@ public class DataTableTests
 		return File.ReadAllText(Path.Combine(Engine.ResourcesFolder, "DataBundle", "DataTables.txt"));
 	}
 
-	// An update is forced only online, when the tables' version is below the game's own.
+	// Job 25: coming back to the game checks for a forced update: only online, and only when the
+	// tables' version is below the game's own, does it bring the update alert.
 	[Fact]
-	public void ForceUpdateFollowsTheTablesVersion()
+	public void ComingBackOnlineWithOlderTablesAsksForTheUpdate()
 	{
-		GameRun.Playing();
-		Assert.False(DynamicValueGrabber.instance.ForceUpdateRequired());
-
+		GameRun game = GameRun.Playing();
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-		Assert.False(DynamicValueGrabber.instance.ForceUpdateRequired());
+		Assert.DoesNotContain("Alert: ", Log(game, "key home"));
 
 		Assert.True(DataBundleRuntime.Load(Tables().Replace("\"DataBundleVersion\": {\"mValue\": 91}", "\"DataBundleVersion\": {\"mValue\": 90}")));
-		Assert.True(DynamicValueGrabber.instance.ForceUpdateRequired());
+		Assert.Contains("Alert: Force Update Title: Force Update Body [Force Update Accept -> http", Log(game, "key home"));
 
 		Application.internetReachability = NetworkReachability.NotReachable;
-		Assert.False(DynamicValueGrabber.instance.ForceUpdateRequired());
+		Assert.DoesNotContain("Alert: ", Log(game, "key home"));
+	}
+
+	// The log of a command.
+	private static string Log(GameRun game, string command)
+	{
+		StringWriter log = new StringWriter();
+		TextWriter error = Console.Error;
+		Console.SetError(log);
+		try
+		{
+			game.Do(command);
+		}
+		finally
+		{
+			Console.SetError(error);
+		}
+		return log.ToString();
 	}
 
 	// A sale is on between its start and its end, and not before or after.

@@ -145,7 +145,7 @@ public class ServiceTests
 		Assert.StartsWith("Notification Return To Game", list[1].Text);
 		Assert.InRange((list[1].FireTime - DateTime.UtcNow).TotalHours, 71.9, 72);
 
-		Engine.SendApplicationPause(false);
+		game.Do("key home");
 		Assert.Empty(ANotificationManager.Notifications);
 	}
 

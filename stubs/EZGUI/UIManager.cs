@@ -36,7 +36,7 @@ public class UIManager : MonoBehaviour
 	// Host hook: taps the control. A hidden or disabled control, or one whose object is not
 	// active, takes no tap (false). Otherwise the control gets PRESS, TAP and RELEASE in turn
 	// (its input delegates, then its own reaction), and the pointer counts as having hit the UI
-	// for the rest of this frame.
+	// for the rest of this frame. An exception in a delegate is logged and the game goes on.
 	public bool Tap(IUIObject control)
 	{
 		if (control == null || (control as Object) == null || control.IsHidden() || !control.controlIsEnabled ||
@@ -52,7 +52,14 @@ public class UIManager : MonoBehaviour
 			POINTER_INFO ptr = new POINTER_INFO();
 			ptr.evt = evt;
 			ptr.targetObj = control;
-			control.OnInput(ref ptr);
+			try
+			{
+				control.OnInput(ref ptr);
+			}
+			catch (System.Exception e)
+			{
+				Engine.LogException(e);
+			}
 		}
 		return true;
 	}

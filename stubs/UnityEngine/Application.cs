@@ -1,6 +1,7 @@
 // Stand-in for Unity's Application (UnityEngine): an Android player whose data folder is
-// Engine.DataFolder; OpenURL prints the URL on standard output; Quit sends OnApplicationQuit and asks
-// the host to stop; levels are scene views Resources/Scenes/<name>.scene.
+// Engine.DataFolder; the device is offline unless the setting GAME_ONLINE is 1 (environment); OpenURL
+// prints the URL on standard output; Quit sends OnApplicationQuit and asks the host to stop; levels
+// are scene views Resources/Scenes/<name>.scene.
 using System;
 
 namespace UnityEngine
@@ -22,13 +23,18 @@ namespace UnityEngine
 	{
 		private static bool s_runInBackground;
 
-		internal static void Reset() { s_runInBackground = false; internetReachability = NetworkReachability.NotReachable; }
+		internal static void Reset() { s_runInBackground = false; internetReachability = Reachability(); }
+
+		private static NetworkReachability Reachability()
+		{
+			return Environment.GetEnvironmentVariable("GAME_ONLINE") == "1" ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+		}
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static string dataPath { get { return Engine.DataFolder; } }
 		public static string persistentDataPath { get { return Engine.DataFolder; } }
-		// no network here; the host may say otherwise (tests of the game's online branches)
-		public static NetworkReachability internetReachability { get; set; }
+		// the host may say otherwise (tests of the game's online branches)
+		public static NetworkReachability internetReachability { get; set; } = Reachability();
 		public static bool runInBackground { get { return s_runInBackground; } set { s_runInBackground = value; } }
 
 		public static void OpenURL(string url)
