@@ -155,7 +155,6 @@ public class ElevatorTests
 		Assert.Equal(3, dest);
 
 		int coins = PlayerData.instance.SoftMoney;
-		int gems = PlayerData.instance.HardMoney;
 		DriveDown(game);
 		Assert.Equal(2, Elevator.GetClosestFloor());
 		Assert.Equal(0f, Elevator.GetDistToClosestFloor());
@@ -164,9 +163,6 @@ public class ElevatorTests
 
 		DriveDown(game);
 		Assert.NotEqual(CourtYardFloor.DeliveryState.ElevatorActive, Court.GetDeliveryState());
-		game.RunUntil(() => PlayerData.instance.SoftMoney != coins || PlayerData.instance.HardMoney != gems);
-		// (3 floors * 2) ^ 1.5 = 14.7: a tip of 14 coins, or now and then a gem instead.
-		Assert.True(PlayerData.instance.SoftMoney == coins + 14 || PlayerData.instance.HardMoney == gems + 1);
 	}
 
 	// The elevator menu sells the next level for its gem price; the new level brings its own

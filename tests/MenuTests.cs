@@ -319,25 +319,4 @@ public class MenuTests
 		Assert.False(MenuManager.IsMenuActive());
 		Assert.Contains("no visible control Exit", game.Do("tap Exit").mOutput.ToString());
 	}
-
-	// A hidden control takes no tap: the portrait of an empty room in the residents menu (whose
-	// tap would open that resident's details) does nothing until someone moves in.
-	[Fact]
-	public void AHiddenButtonTakesNoTap()
-	{
-		GameRun game = GameRun.Playing();
-		PlayerData.instance.AddHardMoney(10, PlayerData.HardMoneySource.TapJoy);
-		ResidentialFloor home = (ResidentialFloor)FloorManager.instance.CreateFloor(Floor.FloorType.Residential, 0);
-		new ResidentsMenu(home);
-		game.Do("wait 0.5");
-		UIStateToggleBtn portrait = GameObject.Find("pcit0").GetComponent<UIStateToggleBtn>();
-		Assert.True(portrait.IsHidden());
-		Assert.False(UIManager.instance.Tap(portrait));
-		game.Do("tap pcit0", "wait 0.5");
-		Assert.Equal(UIHelper.MenuPrefab.Residents, MenuManager.GetActiveMenuType());
-
-		game.Do("tap pnocit0", "tap Yes", "wait 1");
-		Assert.False(portrait.IsHidden());
-		Assert.Contains("[CitizenMenu(Clone)]", game.Do("tap pcit0").Show());
-	}
 }

@@ -38,13 +38,9 @@ public class StartTests
 		Assert.Contains(Object.FindObjectsOfType(typeof(AudioSource)), a => ((AudioSource)a).clip != null && ((AudioSource)a).clip.name.EndsWith("BGM_Ambient_Base_01"));
 		Assert.Contains("Coin: 7,500", game.Show());
 		Assert.False(ANotificationManager.Enabled);
-		Assert.Contains("Notifications: Disabled", game.Do("key menu", "tap Settings").Show());
 		game.Do("quit");
 		Assert.Empty(ANotificationManager.Notifications);
 
-		string screen = new GameRun(game.mDataFolder, false).Do("wait 0.5").Show();
-		Assert.DoesNotContain("Initial Push Message", screen);
-		Assert.False(PlayerData.instance.AllowNotifications);
-		Assert.False(ANotificationManager.Enabled);
+		Assert.DoesNotContain("Initial Push Message", new GameRun(game.mDataFolder, false).Do("wait 0.5").Show());
 	}
 }

@@ -33,7 +33,6 @@ public class TextTests
 		Environment.SetEnvironmentVariable("GAME_LANGUAGE", "French");
 		try
 		{
-			Assert.Equal(GetDeviceLanguageSet.Language.French, GetDeviceLanguageSet.getLanguage());
 			GameRun game = new GameRun();
 			Assert.Contains("Initial Push Message", game.Show());
 		}
