@@ -147,6 +147,7 @@ public class ConstructionPrompt : MonoBehaviour
 				if(SaveManager.IsBaught != 100 && FloorManager.instance.FloorList.Count >= 5)
 				{
 					//request purchase of IAP product
+					ZenmetorIap.SetEventBuyProductCallbacks(StoreMenu.CallbackOnSuccess, StoreMenu.CallbackOnFailed, StoreMenu.CallbackOnCancelled);
 					Main.instance.mIAP.BuyProduct("com.zenmetor.tinydungeon.hard1");
 				}
 				else

@@ -123,9 +123,9 @@ public class EconomyTests : IDisposable
 	}
 
 	// Job 16: the store lists gem products with their prices; buying one ends unpaid through the
-	// billing stand-in: the game's failure message, no gems added.
+	// billing stand-in, whose charge fails: the game's cancellation message, no gems added.
 	[Fact]
-	public void StorePurchaseEndsUnpaidWithTheFailureMessage()
+	public void StorePurchaseEndsUnpaidWithTheCancellationMessage()
 	{
 		GameRun game = GameRun.Playing();
 		game.Do("key menu", "tap Gems");
@@ -136,12 +136,12 @@ public class EconomyTests : IDisposable
 
 		game.Do("tap sell0(Clone) 2");
 		screen = game.Show();
-		Assert.Contains("Text: IAP Server Fail", screen);
+		Assert.Contains("Text: IAP Transaction Cancelled", screen);
 		Assert.DoesNotContain("IAP Server Connecting", screen);
 		Assert.Equal(0, PlayerData.instance.HardMoney);
 
 		game.Do("tap OK");
-		Assert.DoesNotContain("IAP Server Fail", game.Show());
+		Assert.DoesNotContain("IAP Transaction Cancelled", game.Show());
 		Assert.Equal(0, PlayerData.instance.HardMoney);
 	}
 
@@ -158,7 +158,7 @@ public class EconomyTests : IDisposable
 
 		// The approval was for one purchase only.
 		game.Do("tap OK", "tap sell0(Clone) 2");
-		Assert.Contains("IAP Server Fail", game.Show());
+		Assert.Contains("IAP Transaction Cancelled", game.Show());
 		Assert.Equal(20, PlayerData.instance.HardMoney);
 	}
 
@@ -188,7 +188,7 @@ public class EconomyTests : IDisposable
 		Assert.DoesNotContain("timer0: " + timer, game.Show());
 
 		game.Do("tap DealPack1");
-		Assert.Contains("IAP Server Fail", game.Show());
+		Assert.Contains("IAP Transaction Cancelled", game.Show());
 		Assert.Equal(7500, PlayerData.instance.SoftMoney);
 		Assert.Equal(0, PlayerData.instance.HardMoney);
 

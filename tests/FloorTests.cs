@@ -165,12 +165,11 @@ public class FloorTests
 	}
 
 	// The floors cost more as the tower grows; the fourth floor of the player's own is offered only
-	// with the paid pack, which the billing stand-in does not sell.
+	// with the paid unlock, which the billing stand-in leaves unpaid unless the test approves it.
 	[Fact]
-	public void FloorPricesGrowAndTheFourthOwnFloorNeedsThePaidPack()
+	public void FloorPricesGrowAndTheFourthOwnFloorNeedsThePaidUnlock()
 	{
 		GameRun game = GameRun.Playing();
-		SaveManager.IsBaught = -1;
 		BuildFloor(game, "Menu5");
 		Assert.Contains("Price: 500", game.Show());
 		BuildFloor(game, "Menu0");
@@ -182,9 +181,16 @@ public class FloorTests
 
 		game.Do("touch Construction");
 		screen = game.Show();
-		Assert.Contains("Text: IAP Server Fail", screen);
+		Assert.Contains("Text: IAP Transaction Cancelled", screen);
 		Assert.Contains("Coin: 5,450", screen);
 		Assert.Equal(5, FloorManager.instance.GetFloorCount());
+
+		AInAppPurchase.TestApproveNextPurchase();
+		game.Do("tap OK", "touch Construction");
+		Assert.Contains("Text: Confirm IAP IAP Product 7 Name", game.Show());
+		game.Do("tap OK");
+		BuildFloor(game, "Menu2");
+		Assert.Equal(6, FloorManager.instance.GetFloorCount());
 	}
 
 	// The special floor button opens only in a tower of five floors; the dragon hatchery is then
@@ -199,9 +205,8 @@ public class FloorTests
 
 		FloorManager.instance.CreateFloor(Floor.FloorType.Food);
 		FloorManager.instance.CreateFloor(Floor.FloorType.Service);
-		SaveManager.IsBaught = 100;
-		game.Do("touch Construction", "tap Yes", "wait 0.5", "tap OK", "tap Menu6");
-		SaveManager.IsBaught = -1;
+		AInAppPurchase.TestApproveNextPurchase();
+		game.Do("touch Construction", "tap OK", "touch Construction", "tap Yes", "wait 0.5", "tap OK", "tap Menu6");
 		string screen = game.Show();
 		Assert.Contains("[SelectSpecialFloor(Clone)]", screen);
 		Assert.Contains("TitleText: Add Dragons Title Text", screen);

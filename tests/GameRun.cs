@@ -33,17 +33,37 @@ public class GameRun
 		Run(Host.kFramesAfterCommand);
 	}
 
+	// The game's other static fields as they stand before the first start.
+	private static Dictionary<FieldInfo, object> s_firstStatics;
+
 	// Each start is a new process on the device: the game's singletons (a static field of the
-	// class's own type) are made anew.
+	// class's own type) are made anew, and its other static fields start from their first values.
 	private static void RestartGameStatics()
 	{
+		bool first = s_firstStatics == null;
+		if (first)
+		{
+			s_firstStatics = new Dictionary<FieldInfo, object>();
+		}
 		foreach (Type type in typeof(Main).Assembly.GetTypes())
 		{
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (field.FieldType == type && !field.IsLiteral && !field.IsInitOnly && !type.ContainsGenericParameters)
+				if (field.IsLiteral || field.IsInitOnly || type.ContainsGenericParameters)
+				{
+					continue;
+				}
+				if (field.FieldType == type)
 				{
 					field.SetValue(null, null);
+				}
+				else if (first)
+				{
+					s_firstStatics[field] = field.GetValue(null);
+				}
+				else
+				{
+					field.SetValue(null, s_firstStatics[field]);
 				}
 			}
 		}

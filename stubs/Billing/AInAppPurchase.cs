@@ -49,7 +49,7 @@ public static class AInAppPurchase
 		s_receiver = null;
 	}
 
-	// Test hook: the next purchase of a known product is paid.
+	// Test hook: the next purchase is paid.
 	public static void TestApproveNextPurchase()
 	{
 		BillingService.ApproveNextPurchase();

@@ -1,7 +1,8 @@
-// Stand-in for the store's billing service behind both billing plugins: it knows the products the game
-// describes (identifier and price) and the store's reserved test identifiers, and no payment can be
-// taken here, so a purchase ends unpaid: failed, or cancelled for the reserved "canceled" test item.
-// Only a test's own AInAppPurchase.TestApproveNextPurchase() lets the next purchase of a known product be paid.
+// Stand-in for the store's billing service behind both billing plugins: it sells every product the game buys
+// by its identifier, as the store does (an empty identifier is unavailable), knows the prices of the products
+// the game describes and the store's reserved test identifiers, and no payment can be taken here, so a
+// purchase ends unpaid: failed, or cancelled for the reserved "canceled" test item.
+// Only a test's own AInAppPurchase.TestApproveNextPurchase() lets the next purchase be paid.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -49,7 +50,7 @@ internal static class BillingService
 	{
 		Outcome outcome;
 		float price;
-		if (productId == null || !s_products.TryGetValue(productId, out price) || productId.Equals("android.test.item_unavailable", StringComparison.OrdinalIgnoreCase))
+		if (string.IsNullOrEmpty(productId) || productId.Equals("android.test.item_unavailable", StringComparison.OrdinalIgnoreCase))
 		{
 			outcome = Outcome.Unavailable;
 		}

@@ -1,7 +1,9 @@
 // Stand-in for the game maker's Java launcher activity com.zenmetor.plugins.AUnityInstaller.UnityLauncherActivity,
-// which takes the game's commands: "BuyProduct" goes to the billing stand-in, whose answer comes back to the
-// ZenmetorIap object as a real one would (CallbackBuyOk / CallbackBuyFailed / CallbackBuyCancelled with the
-// product id); "StartSendGoods" (the gift-code dialog) can reach no server, so no goods come back.
+// which takes the game's commands: "BuyProduct" goes to the billing stand-in, and its answer comes back to the
+// ZenmetorIap object as the launcher's does: WaitBuyComplete while the payment is under way, then
+// BuyComplete("STATE|product|cookie"), PURCHASED when paid and CANCELED otherwise (the store's state for a
+// charge that failed, and the one for a purchase called off). "StartSendGoods" (the gift-code dialog) can
+// reach no server, so no goods come back.
 using UnityEngine;
 
 namespace AndroidJava
@@ -15,20 +17,9 @@ namespace AndroidJava
 			switch (command)
 			{
 				case "BuyProduct":
-					string answer;
-					switch (BillingService.Purchase(argument))
-					{
-						case BillingService.Outcome.Paid:
-							answer = "CallbackBuyOk";
-							break;
-						case BillingService.Outcome.Cancelled:
-							answer = "CallbackBuyCancelled";
-							break;
-						default:
-							answer = "CallbackBuyFailed";
-							break;
-					}
-					UnityPlayer.UnitySendMessage(kPurchaseReceiver, answer, argument);
+					UnityPlayer.UnitySendMessage(kPurchaseReceiver, "WaitBuyComplete", "");
+					string state = BillingService.Purchase(argument) == BillingService.Outcome.Paid ? "PURCHASED" : "CANCELED";
+					UnityPlayer.UnitySendMessage(kPurchaseReceiver, "BuyComplete", state + "|" + argument + "|");
 					break;
 				case "StartSendGoods":
 					Debug.Log("Gift code: no server can be reached, no goods sent");
