@@ -590,6 +590,7 @@ public class ActiveBundlePack
 			}
 
 			string bundleTitle = GameText.BuildString(messageId, GameText.GetString(this.mBundlePack.mTitleText));
+			ANotificationManager.ScheduleNotificationSecFromNow(timeToNotify * 60, bundleTitle);
 		}
 	}
 

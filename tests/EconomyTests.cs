@@ -209,6 +209,20 @@ public class EconomyTests : IDisposable
 		Assert.Contains("Bundle Pack Princess Title", screen);
 	}
 
+	// Jobs 17 and 23: leaving while a pack is on offer schedules its reminder, six hours before the
+	// offer ends.
+	[Fact]
+	public void APackOnOfferSchedulesItsReminderOnLeaving()
+	{
+		GameRun game = PlayingDuringSale("BundleSale");
+		game.Run(10.5f);
+		Assert.Contains("title0: Bundle Pack Beginner Title - 4.99", game.Show());
+		game.Do("quit");
+		ANotificationManager.Notification reminder = ANotificationManager.Notifications.Find(n => n.Text == "Bundle Pack Expiration Far Bundle Pack Beginner Title");
+		Assert.NotNull(reminder);
+		Assert.InRange((reminder.FireTime - DateTime.UtcNow).TotalHours, 41.9, 42);
+	}
+
 	// Job 17: without a sale the packs of a new game wait their days before they are offered.
 	[Fact]
 	public void NoBundlePackIsOfferedInANewGameWithoutASale()
