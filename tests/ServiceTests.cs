@@ -149,7 +149,7 @@ public class ServiceTests
 		Assert.Empty(ANotificationManager.Notifications);
 	}
 
-	// Job 26: the gift code button asks the maker's server, which can't be reached, so nothing is
+	// Job 26: the gift code button finds no goods for this device on the gift server, so nothing is
 	// given; free gems and more games are not offered; the Tapjoy check on coming back finds no points.
 	[Fact]
 	public void GiftCodeAndOffersGiveNothingWithoutTheirServers()
@@ -172,29 +172,27 @@ public class ServiceTests
 		Assert.Equal(gems, PlayerData.instance.HardMoney);
 	}
 
-	// The gift code's goods, as the maker's Java side sends them: "A" and an amount of gold, "B"
-	// and an amount of gems; anything shorter is ignored.
+	// Job 26: the gift code brings the goods that the gift server holds for this device, gems ("B")
+	// and gold ("A"), each once.
 	[Fact]
-	public void GiftCodeGoodsArriveAsGoldOrGems()
+	public void GiftCodeGoodsReachTheHudOnce()
 	{
 		GameRun game = GameRun.Playing();
-		GameObject iap = GameObject.Find("ZenmetorIap");
+		File.WriteAllLines(Path.Combine(game.mDataFolder, "goods.txt"), new[] { "B25", "A1000" });
 		int coins = PlayerData.instance.SoftMoney;
 		int gems = PlayerData.instance.HardMoney;
-
-		iap.SendMessage("GoodsComplete", "B");
-		Assert.Equal(gems, PlayerData.instance.HardMoney);
-
-		iap.SendMessage("GoodsComplete", "B25");
-		game.Do("wait 0.2");
-		Assert.Equal(gems + 25, PlayerData.instance.HardMoney);
-		Assert.Contains("Text: MM Get Gems25", game.Show());
+		game.Do("key menu", "tap GGN(Clone)", "wait 0.2");
+		string screen = game.Show();
+		Assert.Contains("Text: MM Get Gold1000", screen);
+		Assert.Contains("Gem: " + (gems + 25), screen);
+		Assert.Contains("Coin: " + (coins + 1000).ToString("N0"), screen);
 		game.Do("tap OK");
+		Assert.Contains("Text: MM Get Gems25", game.Show());
 
-		iap.SendMessage("GoodsComplete", "a1000");
-		game.Do("wait 0.2");
+		game.Do("tap OK", "tap GGN(Clone)", "wait 0.2");
+		Assert.DoesNotContain("[Popup(Clone)]", game.Show());
+		Assert.Equal(gems + 25, PlayerData.instance.HardMoney);
 		Assert.Equal(coins + 1000, PlayerData.instance.SoftMoney);
-		Assert.Contains("Text: MM Get Gold1000", game.Show());
 	}
 
 	// Job 27: the ambient music starts after the load and plays at the music volume; turning music

@@ -2,8 +2,10 @@
 // which takes the game's commands: "BuyProduct" goes to the billing stand-in, and its answer comes back to the
 // ZenmetorIap object as the launcher's does: WaitBuyComplete while the payment is under way, then
 // BuyComplete("STATE|product|cookie"), PURCHASED when paid and CANCELED otherwise (the store's state for a
-// charge that failed, and the one for a purchase called off). "StartSendGoods" (the gift-code dialog) can
-// reach no server, so no goods come back.
+// charge that failed, and the one for a purchase called off). "StartSendGoods" (the gift-code dialog) sends
+// the goods the maker's gift server holds for this device, kept here in goods.txt in the data folder (one
+// item a line, as GoodsComplete reads them, e.g. "B25" for gems, "A1000" for gold): each is sent once.
+using System.IO;
 using UnityEngine;
 
 namespace AndroidJava
@@ -11,6 +13,7 @@ namespace AndroidJava
 	internal static class UnityLauncherActivity
 	{
 		private const string kPurchaseReceiver = "ZenmetorIap";
+		private const string kGoodsFile = "goods.txt";
 
 		public static void InCommand(string command, string argument)
 		{
@@ -22,7 +25,18 @@ namespace AndroidJava
 					UnityPlayer.UnitySendMessage(kPurchaseReceiver, "BuyComplete", state + "|" + argument + "|");
 					break;
 				case "StartSendGoods":
-					Debug.Log("Gift code: no server can be reached, no goods sent");
+					string goods = Path.Combine(Engine.DataFolder, kGoodsFile);
+					if (!System.IO.File.Exists(goods))
+					{
+						Debug.Log("Gift code: no goods for this device");
+						break;
+					}
+					string[] items = System.IO.File.ReadAllLines(goods);
+					System.IO.File.Delete(goods);
+					foreach (string item in items)
+					{
+						UnityPlayer.UnitySendMessage(kPurchaseReceiver, "GoodsComplete", item.Trim());
+					}
 					break;
 				default:
 					Debug.Log("UnityLauncherActivity: command " + command + " not handled");
