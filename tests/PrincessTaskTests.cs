@@ -120,6 +120,43 @@ public class PrincessTaskTests
 			(extraGems == 0 && extraCoins == 0 && screen.Contains("TrayHeading: ")), screen);
 	}
 
+	// Job 14: the bonus of a task done in time, when it is the last piece of a collectible set (as
+	// the task reward cheat chooses it), completes the set in the task menu; going on fades the set
+	// out, closes the menu and brings the completion dialog, whose OK gives the set's reward.
+	[Fact]
+	public void ATaskBonusThatCompletesASetShowsItAndGivesTheReward()
+	{
+		GameRun game = TaskReady();
+		CollectibleManager collectibles = CollectibleManager.instance;
+		for (int i = 0; i < 4; i++)
+		{
+			collectibles.MarkCollectibleEarned(0, i);
+		}
+		game.Dismiss();
+		new TaskRewardCheatMenu();
+		try
+		{
+			TutorialTests.Play(game, "wait 0.1", "tap Menu0", "tap Menu1", "tap Menu1", "tap Menu1", "tap Menu1", "tap Exit",
+				"touch Princess", "wait 1", "tap Yes");
+			HoldElevatorDown(2.5f);
+			TutorialTests.Play(game, "wait 10");
+			string set = GameRun.Text(collectibles.mCollectibleSets[0].mDisplayName);
+			Assert.Contains("TrayHeading: " + GameRun.Text(GameText.ID.TaskCollectibleComplete, set), game.Show());
+
+			TutorialTests.Play(game, "tap Yes", "wait 2");
+			string screen = game.Show();
+			Assert.DoesNotContain("[PrincessTaskMenu(Clone)]", screen);
+			Assert.Contains("Text: " + GameRun.Text(GameText.ID.Collectible_FirstCompletion, set, 0), screen);
+			Assert.Contains("floor 5: Smuggler [ProductFloor]", screen);
+			game.Do("tap OK");
+			Assert.Contains("Text: Construction Completed Powerhouse Smuggler", game.Show());
+		}
+		finally
+		{
+			TaskRewardCheatMenu.ResetCheat();
+		}
+	}
+
 	// A task is offered only while some product floor sells at least ten of a product; the offer
 	// is taken back when none does.
 	[Fact]
