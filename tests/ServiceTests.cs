@@ -37,7 +37,7 @@ public class ServiceTests
 	private static List<AudioSource> Playing(string clipName)
 	{
 		return Engine.AllGameObjects().Select(g => g.GetComponent<AudioSource>())
-			.Where(a => a != null && a.clip != null && a.clip.name == clipName).ToList();
+			.Where(a => a != null && a.isPlaying && a.clip != null && a.clip.name == clipName).ToList();
 	}
 
 	// Job 21: the friends' dungeons from the leaderboard, tallest first with the player's own among
@@ -198,8 +198,8 @@ public class ServiceTests
 	}
 
 	// Job 27: the ambient music starts after the load and plays at the music volume; turning music
-	// off in the settings silences it; the stinger of a finished floor plays, and the next one plays
-	// once it has ended.
+	// off in the settings silences it; the track changes when it ends; the stinger of a finished
+	// floor plays, and the next one plays once it has ended.
 	[Fact]
 	public void MusicAndStingersPlayAtTheMusicVolume()
 	{
@@ -215,35 +215,44 @@ public class ServiceTests
 		Assert.Equal(1f, music.volume);
 		game.Do("tap Exit", "tap Exit");
 
-		game.Do("touch Construction", "tap Yes", "wait 0.5", "tap OK", "tap Menu0", "touch Construction(Clone)", "tap Button", "wait 1");
+		game.Do("touch Construction", "tap Yes", "wait 0.5", "tap OK", "tap Menu0", "touch Construction(Clone)", "tap Button");
+		Assert.True(music.isPlaying);
+		Assert.NotEqual("BGM_Ambient_Base_01", music.clip.name);
+		Assert.Single(Playing("Sting_Floor_Complete_01"));
+		MusicManager.instance.PlayerStinger(MusicManager.StingerID.DenizenMoveIn);
+		Assert.Empty(Playing("Sting_Denizen_MoveIn_01"));
+		game.Do("wait 5");
 		Assert.Empty(Playing("Sting_Floor_Complete_01"));
 		MusicManager.instance.PlayerStinger(MusicManager.StingerID.DenizenMoveIn);
 		Assert.Single(Playing("Sting_Denizen_MoveIn_01"));
 	}
 
-	// Sound effects play through the sound themes (the engine scene's, set up here as that scene
-	// would hold it) at the sound volume; with sound off none plays.
+	// Job 27: a menu tap plays its event from the UI theme of the sound effects scene at the sound
+	// volume, and with sound off none plays; the elevator's loop plays from its level's theme.
 	[Fact]
-	public void SoundEffectsPlayFromTheirThemeUnlessSoundIsOff()
+	public void SoundEffectsPlayFromTheirThemesUnlessSoundIsOff()
 	{
 		GameRun game = GameRun.Playing();
-		GameObject themeObject = new GameObject("SFXTheme_UI");
-		SoundTheme theme = themeObject.AddComponent<SoundTheme>();
-		SoundThemeEvent select = new SoundThemeEvent();
-		select.name = "Select";
-		select.clips = new AudioClip[] { Resources.Load("Sounds/UI_Select", typeof(AudioClip)) as AudioClip };
-		theme.soundEvents = new SoundThemeEvent[] { select };
-		SoundThemeManager.RegisterTheme(theme);
+		AudioSource loop = Assert.Single(Playing("Elevator1_Loop"));
+		Assert.True(loop.loop);
 
-		game.Do("key menu", "tap Settings");
-		AudioSource played = Assert.Single(Playing("UI_Select"));
+		game.Do("key menu");
+		List<AudioSource> before = Playing("UI_Select");
+		game.Do("tap Settings");
+		AudioSource played = Assert.Single(Playing("UI_Select").Except(before));
 		Assert.Equal(1f, played.volume);
 
 		game.Do("tap Sound");
 		Assert.True(AudioManager.instance.SFXDisabled);
 		Assert.Equal(0f, SoundThemeManager.Instance.masterVolume);
-		played.clip = null;
+		before = Playing("UI_Select");
 		game.Do("tap Legal");
-		Assert.Empty(Playing("UI_Select"));
+		Assert.Empty(Playing("UI_Select").Except(before));
+		game.Do("key back", "key back", "key back");
+
+		PlayerData.instance.AddHardMoney(60, PlayerData.HardMoneySource.Unspecified);
+		game.Do("key menu", "tap Elevator", "tap ConfirmButton", "tap Yes");
+		Assert.Single(Playing("Elevator2_Loop"));
+		Assert.Empty(Playing("Elevator1_Loop"));
 	}
 }

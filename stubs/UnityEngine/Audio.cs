@@ -1,12 +1,13 @@
 // Stand-in for Unity's AudioClip, AudioSource and AudioListener (UnityEngine): nothing is heard; a
-// source plays for its clip's length (a placeholder clip, missing art, lasts one frame).
+// source plays for its clip's length. A placeholder clip (missing art) lasts five seconds: the music's
+// countdown, a track's length less one second, still runs, and a stinger soon ends.
 using System;
 
 namespace UnityEngine
 {
 	public sealed class AudioClip : Object
 	{
-		internal float mLength = 1f / 30f;
+		internal float mLength = 5f;
 
 		private AudioClip() { Engine.RegisterOther(this); }
 
