@@ -1,9 +1,7 @@
-// Stand-in for the ads plugin's CAdManager: only the banner positions are named by src.
+// Stand-in for the ads plugin's CAdManager: src names only the banner position type (a parameter).
 public class CAdManager
 {
 	public enum AdPosition
 	{
-		Top,
-		Bottom
 	}
 }

@@ -10,21 +10,12 @@ public class SpriteText : MonoBehaviour
 	public enum Anchor_Pos
 	{
 		Upper_Left,
-		Upper_Center,
-		Upper_Right,
-		Middle_Left,
-		Middle_Center,
-		Middle_Right,
-		Lower_Left,
-		Lower_Center,
-		Lower_Right,
+		Middle_Left = 3,
 	}
 
 	public enum Alignment_Type
 	{
 		Left,
-		Center,
-		Right,
 	}
 
 	const float kCharAdvance = 0.5f;	// width of a character, in character sizes

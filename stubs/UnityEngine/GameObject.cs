@@ -69,9 +69,6 @@ namespace UnityEngine
 				child.mGameObject.SetActiveRecursively(state);
 		}
 
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
-
 		public Component AddComponent(Type componentType)
 		{
 			return Lifecycle.AddComponent(this, componentType);
@@ -119,8 +116,6 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
 
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
 		{
 			List<Component> list = new List<Component>();
@@ -129,7 +124,6 @@ namespace UnityEngine
 		}
 
 		public T[] GetComponentsInChildren<T>() where T : Component { return (T[])GetComponentsInChildren(typeof(T), false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return (T[])GetComponentsInChildren(typeof(T), includeInactive); }
 
 		// depth first, this object first; inactive objects are skipped unless asked for
 		private void Collect(Type type, bool recurse, bool includeInactive, List<Component> list)
@@ -150,10 +144,8 @@ namespace UnityEngine
 				child.mGameObject.Collect(type, true, includeInactive, list);
 		}
 
-		public void SendMessage(string methodName) { Messages.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { Messages.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { Messages.Send(this, methodName, value, true, options); }
-		public void SendMessage(string methodName, SendMessageOptions options) { Messages.Send(this, methodName, null, false, options); }
+		public void SendMessage(string methodName) { Messages.Send(this, methodName, null); }
+		public void SendMessage(string methodName, object value) { Messages.Send(this, methodName, value); }
 
 
 
@@ -171,10 +163,6 @@ namespace UnityEngine
 
 	public enum PrimitiveType
 	{
-		Sphere = 0,
-		Capsule = 1,
-		Cylinder = 2,
-		Cube = 3,
-		Plane = 4
+		Capsule = 1
 	}
 }

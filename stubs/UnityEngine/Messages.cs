@@ -41,7 +41,7 @@ namespace UnityEngine
 		}
 
 		// calls the method; exceptions are logged as Unity does and the frame goes on
-		internal static object Invoke(MonoBehaviour target, string name, object value, bool hasValue)
+		internal static object Invoke(MonoBehaviour target, string name, object value)
 		{
 			MethodInfo m = Find(target.GetType(), name);
 			if (m == null)
@@ -86,13 +86,8 @@ namespace UnityEngine
 				target.StartCoroutine((IEnumerator)result);
 		}
 
-		internal static bool Has(MonoBehaviour target, string name)
-		{
-			return Find(target.GetType(), name) != null;
-		}
-
 		// SendMessage: every script on the object that has the method gets it
-		internal static bool Send(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
+		internal static void Send(GameObject go, string name, object value)
 		{
 			bool received = false;
 			if (go != null && !go.mDestroyed)
@@ -111,9 +106,8 @@ namespace UnityEngine
 						mb.StartCoroutine((IEnumerator)result);
 				}
 			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
+			if (!received)
 				Debug.LogError("SendMessage " + name + " has no receiver!");
-			return received;
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			IEnumerator routine = Messages.Invoke(this, methodName, value, value != null) as IEnumerator;
+			IEnumerator routine = Messages.Invoke(this, methodName, value) as IEnumerator;
 			if (routine == null)
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");

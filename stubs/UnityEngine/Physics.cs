@@ -13,27 +13,17 @@ namespace UnityEngine
 
 		public Vector3 origin { get { return mOrigin; } }
 		public Vector3 direction { get { return mDirection; } }
-		public Vector3 GetPoint(float distance) { return mOrigin + mDirection * distance; }
 	}
 
 	public struct RaycastHit
 	{
-		private Vector3 mPoint;
-		private float mDistance;
-		private Collider mCollider;
 		private Transform mTransform;
 
-		internal RaycastHit(Vector3 point, float distance, GameObject hit)
+		internal RaycastHit(GameObject hit)
 		{
-			mPoint = point;
-			mDistance = distance;
-			mCollider = hit.GetComponent<Collider>();
 			mTransform = hit.transform;
 		}
 
-		public Vector3 point { get { return mPoint; } }
-		public float distance { get { return mDistance; } }
-		public Collider collider { get { return mCollider; } }
 		public Transform transform { get { return mTransform; } }
 	}
 
@@ -48,7 +38,7 @@ namespace UnityEngine
 			float d = Mathf.Max(0f, Vector3.Dot(hit.transform.position - ray.origin, ray.direction));
 			if (d > distance)
 				return false;
-			hitInfo = new RaycastHit(ray.GetPoint(d), d, hit);
+			hitInfo = new RaycastHit(hit);
 			return true;
 		}
 	}

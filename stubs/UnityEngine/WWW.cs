@@ -1,7 +1,6 @@
 // Stand-in for Unity's WWW (UnityEngine): local file:// paths and jar:file://...!/assets/<path>
 // (the app package's assets, here Engine.StreamingAssetsFolder/<path>) are read from disk at once;
-// there is no network, so any other URL finishes with an error.
-using System;
+// there is no network, so any other URL (or a missing file) finishes with no text.
 using System.IO;
 using System.Text;
 
@@ -10,16 +9,11 @@ namespace UnityEngine
 	public sealed class WWW
 	{
 		private byte[] mBytes = new byte[0];
-		private string mError;
 
 		public WWW(string url)
 		{
 			string path = LocalPath(url);
-			if (path == null)
-				mError = "Could not resolve host: no network";
-			else if (!File.Exists(path))
-				mError = "Couldn't open file " + path;
-			else
+			if (path != null && File.Exists(path))
 				mBytes = File.ReadAllBytes(path);
 		}
 
@@ -40,7 +34,6 @@ namespace UnityEngine
 		}
 
 		public bool isDone { get { return true; } }
-		public string error { get { return mError; } }
 		public string text { get { return Encoding.UTF8.GetString(mBytes); } }
 	}
 }

@@ -7,14 +7,7 @@ namespace UnityEngine
 {
 	public enum iPhoneKeyboardType
 	{
-		Default = 0,
-		ASCIICapable = 1,
-		NumbersAndPunctuation = 2,
-		URL = 3,
-		NumberPad = 4,
-		PhonePad = 5,
-		NamePhonePad = 6,
-		EmailAddress = 7
+		Default = 0
 	}
 
 	public sealed class iPhoneKeyboard
@@ -24,12 +17,10 @@ namespace UnityEngine
 		private string mText;
 		private bool mActive = true;
 		private bool mDone;
-		private readonly string mPlaceholder;
 
-		private iPhoneKeyboard(string text, string placeholder)
+		private iPhoneKeyboard(string text)
 		{
 			mText = text ?? "";
-			mPlaceholder = placeholder ?? "";
 		}
 
 		internal static void Reset() { s_current = null; }
@@ -54,7 +45,7 @@ namespace UnityEngine
 
 		public static iPhoneKeyboard Open(string text, iPhoneKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
 		{
-			s_current = new iPhoneKeyboard(text, textPlaceholder);
+			s_current = new iPhoneKeyboard(text);
 			return s_current;
 		}
 
@@ -67,8 +58,5 @@ namespace UnityEngine
 			get { return mActive; }
 			set { mActive = value; }
 		}
-
-		// host helper: the grey hint shown while the field is empty
-		public string placeholder { get { return mPlaceholder; } }
 	}
 }

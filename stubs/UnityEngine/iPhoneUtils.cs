@@ -6,18 +6,12 @@ namespace UnityEngine
 {
 	public enum iPhoneMovieControlMode
 	{
-		Full = 0,
-		Minimal = 1,
-		CancelOnTouch = 2,
-		Hidden = 3
+		CancelOnTouch = 2
 	}
 
 	public enum iPhoneMovieScalingMode
 	{
-		None = 0,
-		AspectFit = 1,
-		AspectFill = 2,
-		Fill = 3
+		AspectFill = 2
 	}
 
 	public sealed class iPhoneUtils
