@@ -5,11 +5,9 @@ using System;
 [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 public class DataBundleDropdownFilterAttribute : Attribute
 {
-	public string Name;
 	public string Filter;
 
 	public DataBundleDropdownFilterAttribute(string name)
 	{
-		Name = name;
 	}
 }

@@ -5,10 +5,7 @@ using System;
 [AttributeUsage(AttributeTargets.Field)]
 public class DataBundleSchemaFilterAttribute : Attribute
 {
-	public Type Schema;
-
 	public DataBundleSchemaFilterAttribute(Type schema)
 	{
-		Schema = schema;
 	}
 }

@@ -5,6 +5,4 @@ public interface IUIListObject
 {
 	GameObject gameObject { get; }
 	Transform transform { get; }
-	int Index { get; set; }				// place in its list
-	UIScrollList List { get; set; }		// the list holding it, or null
 }

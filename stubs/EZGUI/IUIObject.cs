@@ -3,10 +3,10 @@ using UnityEngine;
 
 public interface IUIObject
 {
-	string name { get; set; }
+	string name { get; }
 	GameObject gameObject { get; }
-	object Data { get; set; }
-	bool controlIsEnabled { get; set; }
+	object Data { get; }
+	bool controlIsEnabled { get; }
 	bool IsHidden();
 	void OnInput(ref POINTER_INFO ptr);	// one pointer event: delegates first, then the control's own reaction
 }

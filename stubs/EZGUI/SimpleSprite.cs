@@ -1,11 +1,9 @@
-// Stand-in for SimpleSprite (SpriteManager 2): a sprite showing one area (UVs) of a material.
+// Stand-in for SimpleSprite (SpriteManager 2): a sprite showing one area (UVs) of a material. Nothing
+// is drawn, so the area and the material are not kept.
 using UnityEngine;
 
 public class SimpleSprite : SpriteRoot
 {
-	public Rect uvs;
-	public Material material;
-
 	public static SimpleSprite Create(string name, Vector3 pos, Quaternion rotation)
 	{
 		GameObject go = new GameObject(name);
@@ -16,11 +14,9 @@ public class SimpleSprite : SpriteRoot
 
 	public void SetUVs(Rect uv)
 	{
-		uvs = uv;
 	}
 
 	public void SetMaterial(Material mat)
 	{
-		material = mat;
 	}
 }

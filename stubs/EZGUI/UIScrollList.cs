@@ -10,8 +10,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	public float itemSpacing = 0.1f;
 	[NonSerialized] List<IUIListObject> m_items = new List<IUIListObject>();
 	[NonSerialized] float m_scrollPos;
-	[NonSerialized] object m_data;
-	bool m_controlIsEnabled = true;
 	[NonSerialized] EZInputDelegate inputDelegate;
 
 	public void AddItem(GameObject itemGO)
@@ -24,7 +22,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		if (position > m_items.Count)
 			position = m_items.Count;
 		item.transform.parent = transform;
-		item.List = this;
 		m_items.Insert(position, item);
 		PositionItems();
 	}
@@ -55,7 +52,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	{
 		IUIListObject item = m_items[index];
 		m_items.RemoveAt(index);
-		item.List = null;
 		if (doDestroy)
 		{
 			UnityEngine.Object.Destroy(item.gameObject);
@@ -67,14 +63,11 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		PositionItems();
 	}
 
-	// Numbers the items in list order and lays them out top to bottom.
+	// Lays the items out top to bottom, in list order.
 	public void PositionItems()
 	{
 		for (int i = 0; i < m_items.Count; ++i)
-		{
-			m_items[i].Index = i;
 			m_items[i].transform.localPosition = new Vector3(0f, -i * itemSpacing, 0f);
-		}
 	}
 
 	// 0 shows the top of the list, 1 its end.
@@ -90,16 +83,15 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		get { return false; }
 	}
 
+	// Nothing gives a list data or disables it.
 	public object Data
 	{
-		get { return m_data; }
-		set { m_data = value; }
+		get { return null; }
 	}
 
 	public bool controlIsEnabled
 	{
-		get { return m_controlIsEnabled; }
-		set { m_controlIsEnabled = value; }
+		get { return true; }
 	}
 
 	// A list is no sprite and has nothing to hide.

@@ -91,7 +91,7 @@ namespace UnityEngine
 					if (!all && !f.IsPublic && f.GetCustomAttribute(typeof(SerializeField)) == null)
 						continue;
 					object value;
-					if (CopyValue(f.GetValue(from), f.FieldType, map, fromAsset, 0, out value))
+					if (CopyValue(f.GetValue(from), map, fromAsset, 0, out value))
 						f.SetValue(to, value);
 				}
 			}
@@ -101,7 +101,7 @@ namespace UnityEngine
 		}
 
 		// false: leave the field as the constructor made it
-		private static bool CopyValue(object value, Type fieldType, Dictionary<Object, Object> map, bool fromAsset, int depth, out object result)
+		private static bool CopyValue(object value, Dictionary<Object, Object> map, bool fromAsset, int depth, out object result)
 		{
 			result = value;
 			if (value == null)
@@ -127,7 +127,7 @@ namespace UnityEngine
 				for (int i = 0; i < src.Length; i++)
 				{
 					object v;
-					if (CopyValue(src.GetValue(i), et, map, fromAsset, depth + 1, out v))
+					if (CopyValue(src.GetValue(i), map, fromAsset, depth + 1, out v))
 						dst.SetValue(v, i);
 				}
 				result = dst;
@@ -137,11 +137,10 @@ namespace UnityEngine
 			{
 				IList src = (IList)value;
 				IList dst = (IList)Activator.CreateInstance(vt);
-				Type et = vt.GetGenericArguments()[0];
 				foreach (object item in src)
 				{
 					object v;
-					dst.Add(CopyValue(item, et, map, fromAsset, depth + 1, out v) ? v : null);
+					dst.Add(CopyValue(item, map, fromAsset, depth + 1, out v) ? v : null);
 				}
 				result = dst;
 				return true;
@@ -164,7 +163,7 @@ namespace UnityEngine
 						if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
 							continue;
 						object v;
-						if (CopyValue(f.GetValue(value), f.FieldType, map, fromAsset, depth + 1, out v))
+						if (CopyValue(f.GetValue(value), map, fromAsset, depth + 1, out v))
 							f.SetValue(dst, v);
 					}
 				}

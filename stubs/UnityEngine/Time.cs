@@ -12,13 +12,12 @@ namespace UnityEngine
 		private static float s_deltaTime;
 		private static float s_realtime;
 		private static int s_frameCount;
-		private static float s_timeScale = 1f;
 
 		public static float time { get { return s_time; } }
 		public static float deltaTime { get { return s_deltaTime; } }
 		public static float realtimeSinceStartup { get { return s_realtime; } }
 		public static int frameCount { get { return s_frameCount; } }
-		public static float timeScale { get { return s_timeScale; } set { s_timeScale = value; } }
+		public static float timeScale { get { return 1f; } }	// nothing changes it
 
 		internal static void Reset()
 		{
@@ -26,12 +25,11 @@ namespace UnityEngine
 			s_deltaTime = 0f;
 			s_realtime = 0f;
 			s_frameCount = 0;
-			s_timeScale = 1f;
 		}
 
 		internal static void Step()
 		{
-			s_deltaTime = FrameStep * s_timeScale;
+			s_deltaTime = FrameStep;
 			s_time += s_deltaTime;
 			s_realtime += FrameStep;
 			s_frameCount++;
