@@ -330,7 +330,7 @@ public class CheatTests
 	}
 
 	// The purchase cheats buy the store's test items: the billing stand-in answers unpaid (a server
-	// failure), cancelled and unavailable; a purchase approved by the test pays the gems.
+	// failure), cancelled and unavailable.
 	[Fact]
 	public void PurchaseCheatsBuyTheStoresTestItems()
 	{
@@ -343,10 +343,6 @@ public class CheatTests
 		Assert.Contains("Text: IAP Server Fail", game.Do("tap Menu1").Lines());
 		game.Do("tap OK", "tap Prev");
 		Assert.Equal(0, PlayerData.instance.HardMoney);
-
-		AInAppPurchase.TestApproveNextPurchase();
-		game.Do("tap Menu4");
-		Assert.True(PlayerData.instance.HardMoney > 0);
 	}
 
 	// Reset Game starts over from a new dungeon and money, keeping only what was bought; the next

@@ -122,10 +122,11 @@ public class EconomyTests : IDisposable
 		Assert.Equal(0, PlayerData.instance.HardMoney);
 	}
 
-	// Job 16: the store lists gem products with their prices; buying one ends unpaid through the
-	// billing stand-in, whose charge fails: the game's cancellation message, no gems added.
+	// Job 16: the store lists gem products with their prices; a purchase the store approves (only a
+	// test can approve one) adds that product's gems; without approval the billing stand-in's charge
+	// fails: the game's cancellation message, no gems added.
 	[Fact]
-	public void StorePurchaseEndsUnpaidWithTheCancellationMessage()
+	public void StorePurchaseApprovedAddsTheProductsGemsAndAnUnpaidOneNone()
 	{
 		GameRun game = GameRun.Playing();
 		game.Do("key menu", "tap Gems");
@@ -134,23 +135,6 @@ public class EconomyTests : IDisposable
 		Assert.Contains("price0: 1.99", screen);
 		Assert.Contains("price0: 99.99", screen);
 
-		game.Do("tap sell0(Clone) 2");
-		screen = game.Show();
-		Assert.Contains("Text: IAP Transaction Cancelled", screen);
-		Assert.DoesNotContain("IAP Server Connecting", screen);
-		Assert.Equal(0, PlayerData.instance.HardMoney);
-
-		game.Do("tap OK");
-		Assert.DoesNotContain("IAP Transaction Cancelled", game.Show());
-		Assert.Equal(0, PlayerData.instance.HardMoney);
-	}
-
-	// Job 16: a purchase the store approves (only a test can approve one) adds that product's gems.
-	[Fact]
-	public void StorePurchaseApprovedAddsTheProductsGems()
-	{
-		GameRun game = GameRun.Playing();
-		game.Do("key menu", "tap Gems");
 		AInAppPurchase.TestApproveNextPurchase();
 		game.Do("tap sell0(Clone) 2");
 		Assert.Equal(20, PlayerData.instance.HardMoney);
@@ -158,7 +142,9 @@ public class EconomyTests : IDisposable
 
 		// The approval was for one purchase only.
 		game.Do("tap OK", "tap sell0(Clone) 2");
-		Assert.Contains("IAP Transaction Cancelled", game.Show());
+		screen = game.Show();
+		Assert.Contains("Text: IAP Transaction Cancelled", screen);
+		Assert.DoesNotContain("IAP Server Connecting", screen);
 		Assert.Equal(20, PlayerData.instance.HardMoney);
 	}
 

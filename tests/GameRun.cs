@@ -29,6 +29,8 @@ public class GameRun
 		RestartGameStatics();
 		mHost = new Host(mOutput);
 		mHost.Load();
+		// Hud's Awake seeds the draws with the clock; the tests draw the same at each run.
+		UnityEngine.Random.seed = 1;
 		PlayerData.instance.mEditorDisableTutorial = !tutorial;
 		Run(Host.kFramesAfterCommand);
 	}

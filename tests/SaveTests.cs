@@ -31,14 +31,17 @@ public class SaveTests
 		PlayerData.instance.AddTaskCompleted();
 		CollectibleManager.instance.MarkCollectibleEarned(0, 1);
 		CollectibleManager.instance.MarkCollectibleEarned(0, 1);
-		game.Do("wait 0.5", "quit");
+		game.Do("wait 0.5");
+		// 9, and the gems of a dream job if the resident's is the brewery
+		int gems = PlayerData.instance.HardMoney;
+		game.Do("quit");
 		Assert.True(Engine.QuitRequested);
 
 		GameRun next = new GameRun(game.mDataFolder, false);
 		string screen = next.Do("wait 0.5").Show();
 		Assert.DoesNotContain("Initial Push Message", screen);
 		Assert.Contains("Coin: 8,734", screen);
-		Assert.Contains("Gem: 9", screen);
+		Assert.Contains("Gem: " + gems, screen);
 		Assert.Contains("floor 2: Pretty Princess Apts [ResidentialFloor]", screen);
 		Assert.Contains("floor 3: Brewery [ProductFloor]", screen);
 		Assert.Contains("floor 4: ", screen);

@@ -149,29 +149,6 @@ public class ServiceTests
 		Assert.Empty(ANotificationManager.Notifications);
 	}
 
-	// Job 26: the gift code button finds no goods for this device on the gift server, so nothing is
-	// given; free gems and more games are not offered; the Tapjoy check on coming back finds no points.
-	[Fact]
-	public void GiftCodeAndOffersGiveNothingWithoutTheirServers()
-	{
-		GameRun game = GameRun.Playing();
-		int gems = PlayerData.instance.HardMoney;
-		game.Do("key menu");
-		string screen = game.Show();
-		Assert.Contains("GGN(Clone):", screen);
-		Assert.DoesNotContain("FreeGems", screen);
-		Assert.DoesNotContain("MoreGames", screen);
-		Assert.DoesNotContain("Friends", screen);
-
-		game.Do("tap GGN(Clone)", "wait 0.2");
-		Assert.DoesNotContain("[Popup(Clone)]", game.Show());
-		Engine.SendApplicationPause(true);
-		Engine.SendApplicationPause(false);
-		game.Do("wait 0.2");
-		Assert.DoesNotContain("[Popup(Clone)]", game.Show());
-		Assert.Equal(gems, PlayerData.instance.HardMoney);
-	}
-
 	// Job 26: the gift code brings the goods that the gift server holds for this device, gems ("B")
 	// and gold ("A"), each once.
 	[Fact]

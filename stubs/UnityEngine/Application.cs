@@ -15,7 +15,6 @@ namespace UnityEngine
 	public enum NetworkReachability
 	{
 		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
 		ReachableViaLocalAreaNetwork = 2
 	}
 
@@ -32,7 +31,6 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static string dataPath { get { return Engine.DataFolder; } }
-		public static string persistentDataPath { get { return Engine.DataFolder; } }
 		// the host may say otherwise (tests of the game's online branches)
 		public static NetworkReachability internetReachability { get; set; } = Reachability();
 		public static bool runInBackground { get { return s_runInBackground; } set { s_runInBackground = value; } }
