@@ -78,23 +78,24 @@ namespace Player
 			}
 			string arg = words.Length > 1 ? words[1] : null;
 			int n = 1;
-			float number = 0f;
-			if ((words[0] == "tap" && words.Length > 2 && !int.TryParse(words[2], out n)) ||
-				(words[0] == "drag" && (words.Length < 3 || !float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out number))) ||
-				(words[0] == "wait" && !float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out number)))
-			{
-				mOut.WriteLine("can't read the number in: " + line.Trim());
-				return false;
-			}
+			float number;
 			switch (words[0])
 			{
 			case "tap":
+				if (words.Length > 2 && !int.TryParse(words[2], out n))
+				{
+					return Unreadable(line);
+				}
 				Tap(arg, n);
 				break;
 			case "touch":
 				Touch(arg, 0f);
 				break;
 			case "drag":
+				if (words.Length < 3 || !TryParse(words[2], out number))
+				{
+					return Unreadable(line);
+				}
 				Touch(arg, number);
 				break;
 			case "type":
@@ -117,6 +118,10 @@ namespace Player
 				}
 				break;
 			case "wait":
+				if (!TryParse(arg, out number))
+				{
+					return Unreadable(line);
+				}
 				RunFrames(number, true);
 				return true;
 			case "show":
@@ -131,6 +136,17 @@ namespace Player
 			}
 			RunFrames(kFramesAfterCommand, false);
 			return true;
+		}
+
+		private static bool TryParse(string word, out float number)
+		{
+			return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
+		}
+
+		private bool Unreadable(string line)
+		{
+			mOut.WriteLine("can't read the number in: " + line.Trim());
+			return false;
 		}
 
 		// The user leaves the game: Android pauses the app, then it quits.

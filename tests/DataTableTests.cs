@@ -22,30 +22,13 @@ public class DataTableTests
 	{
 		GameRun game = GameRun.Playing();
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-		Assert.DoesNotContain("Alert: ", Log(game, "key home"));
+		Assert.DoesNotContain("Alert: ", GameRun.Log(() => game.Do("key home")));
 
 		Assert.True(DataBundleRuntime.Load(Tables().Replace("\"DataBundleVersion\": {\"mValue\": 91}", "\"DataBundleVersion\": {\"mValue\": 90}")));
-		Assert.Contains("Alert: Force Update Title: Force Update Body [Force Update Accept -> http", Log(game, "key home"));
+		Assert.Contains("Alert: Force Update Title: Force Update Body [Force Update Accept -> http", GameRun.Log(() => game.Do("key home")));
 
 		Application.internetReachability = NetworkReachability.NotReachable;
-		Assert.DoesNotContain("Alert: ", Log(game, "key home"));
-	}
-
-	// The log of a command.
-	private static string Log(GameRun game, string command)
-	{
-		StringWriter log = new StringWriter();
-		TextWriter error = Console.Error;
-		Console.SetError(log);
-		try
-		{
-			game.Do(command);
-		}
-		finally
-		{
-			Console.SetError(error);
-		}
-		return log.ToString();
+		Assert.DoesNotContain("Alert: ", GameRun.Log(() => game.Do("key home")));
 	}
 
 	// A sale is on between its start and its end, and not before or after.

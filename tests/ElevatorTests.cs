@@ -4,7 +4,6 @@
 // CreateFloor, StartConstruction), so the tests do not wait for a construction.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -79,18 +78,7 @@ public class ElevatorTests
 	// Runs a part of a test and fails it if a script threw meanwhile (the engine logs and goes on).
 	private static void WithoutExceptions(Action part)
 	{
-		StringWriter log = new StringWriter();
-		TextWriter error = Console.Error;
-		Console.SetError(log);
-		try
-		{
-			part();
-		}
-		finally
-		{
-			Console.SetError(error);
-		}
-		Assert.DoesNotContain("Exception: ", log.ToString());
+		Assert.DoesNotContain("Exception: ", GameRun.Log(part));
 	}
 
 	// Job 10: the knock shows at the door; the visitor rides to the floor on its sign, and a full

@@ -131,6 +131,23 @@ public class GameRun
 		}
 	}
 
+	// What the game logged (standard error) while the part ran.
+	public static string Log(Action part)
+	{
+		StringWriter log = new StringWriter();
+		TextWriter error = Console.Error;
+		Console.SetError(log);
+		try
+		{
+			part();
+		}
+		finally
+		{
+			Console.SetError(error);
+		}
+		return log.ToString();
+	}
+
 	// The lines of the screen, trimmed.
 	public List<string> Lines()
 	{

@@ -20,18 +20,7 @@ public class IntroTests
 	{
 		Engine.Reset(Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")));
 		Host host = new Host(new StringWriter());
-		StringWriter log = new StringWriter();
-		TextWriter error = Console.Error;
-		Console.SetError(log);
-		try
-		{
-			host.Start();
-		}
-		finally
-		{
-			Console.SetError(error);
-		}
-		Assert.Contains("PlayMovie Zenmetor_logo_480x800.3gp", log.ToString());
+		Assert.Contains("PlayMovie Zenmetor_logo_480x800.3gp", GameRun.Log(host.Start));
 		Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
 		Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(IntroMovie)));
 		Assert.Null(GameObject.Find("UpdateSystem"));
