@@ -112,9 +112,14 @@ namespace Player
 					Engine.SendApplicationPause(true);
 					Engine.SendApplicationPause(false);
 				}
-				else
+				else if (arg == "back" || arg == "menu")
 				{
 					Input.SetKeyDown(arg == "menu" ? KeyCode.Menu : KeyCode.Escape);
+				}
+				else
+				{
+					mOut.WriteLine("unknown key in: " + line.Trim());
+					return false;
 				}
 				break;
 			case "wait":

@@ -1,4 +1,4 @@
-// Starts the game: builds the main scene and takes the user's commands from standard input.
+// Starts the game: starts the intro scene, which loads the main scene, and takes the user's commands from standard input.
 using System;
 
 namespace Player
