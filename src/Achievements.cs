@@ -262,9 +262,9 @@ public class Achievements : GrSingleton<Achievements>
 	/// </summary>
 	public void earn(eType type, bool forceEarn = false)
 	{
-		// Forced earns are used while replaying an older save. CanUnlockAchievement is false
-		// during loading, so an unforced earn would be dropped.
-		if (CanUnlockAchievement == false && forceEarn == false)
+		// Forced earns and the back-fill of an older save pass. CanUnlockAchievement is false
+		// during loading, so any other earn then is dropped.
+		if (CanUnlockAchievement == false && forceEarn == false && mBackFilling == false)
 		{
 			return;
 		}
@@ -723,6 +723,7 @@ public class Achievements : GrSingleton<Achievements>
 			return;
 		}
 
+		mBackFilling = true;
 		for (Floor.FloorType type = Floor.FloorType.Food; type <= Floor.FloorType.Residential; ++type)
 		{
 			CheckFloorTypeCountAchievements(type);
@@ -753,6 +754,7 @@ public class Achievements : GrSingleton<Achievements>
 		}
 
 		HandleNewlyStockedItem();
+		mBackFilling = false;
 	}
 	#endregion
 
@@ -857,6 +859,7 @@ public class Achievements : GrSingleton<Achievements>
 
 	private int[] mFriendsVisited = new int[kVisitFriendCount];
 	private bool[] mEarnedAchievements = new bool[(int)eType.Count];
+	private bool mBackFilling = false;
 	#endregion
 
 	#region Constants
