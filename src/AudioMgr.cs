@@ -89,12 +89,12 @@ public class AudioManager : MonoBehaviour {
 
 	public static void PlayUIEvent( string eventName )
 	{
-		if( !s_instance.mSFXDisabled )
+		if( !instance.mSFXDisabled )
 		{
 			// The shared player's base theme is overwritten on every call, so the last caller's
 			// theme is the one in effect.
-			s_instance.mSoundThemePlayer.baseTheme = "SFXTheme_UI";
-			s_instance.mSoundThemePlayer.PlaySoundEvent( eventName );
+			instance.mSoundThemePlayer.baseTheme = "SFXTheme_UI";
+			instance.mSoundThemePlayer.PlaySoundEvent( eventName );
 		}
 	}
 
