@@ -10,7 +10,9 @@ public class CZalvodorIAPInterface {
 	/// </summary>
 	public static IntPtr GetIAPPtr() {
 		if( IntPtr.Zero == m_AndroidClass ) {
-			m_AndroidClass = AndroidJNI.FindClass("com.zenmetor.android.zalvodorIAP.ZalvodorIAP");
+			IntPtr localClass = AndroidJNI.FindClass("com.zenmetor.android.zalvodorIAP.ZalvodorIAP");
+			m_AndroidClass = AndroidJNI.NewGlobalRef(localClass);
+			AndroidJNI.DeleteLocalRef(localClass);
 		}
 		return m_AndroidClass;
 	}

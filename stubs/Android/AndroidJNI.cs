@@ -62,6 +62,17 @@ namespace UnityEngine
 			method.Invoke(null, values);
 		}
 
+		// Handles here live as long as the program, so a global reference is the handle itself and
+		// deleting a local one frees nothing.
+		public static IntPtr NewGlobalRef(IntPtr obj)
+		{
+			return obj;
+		}
+
+		public static void DeleteLocalRef(IntPtr obj)
+		{
+		}
+
 		// Classes and method IDs keep one handle each, as src caches them.
 		private static IntPtr StableRef(object target)
 		{
