@@ -1689,7 +1689,7 @@ public class CitizenController : MonoBehaviour
 							}
 							else
 							{
-								mMoveSpeed = CitizenController.kNormalMoveSpeed * mSpeedMultiplier;
+								mMoveSpeed = CitizenController.kNormalMoveSpeed;
 							}
 						}
 					}
