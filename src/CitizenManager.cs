@@ -652,7 +652,7 @@ public class CitizenManager : MonoBehaviour
         GameObject bodyGob;
 
 		CharacterParts list = null;
-		if(GetCharacterList(citizen, ref list))
+		if(GetCharacterList(citizen, ref list) && !(citizen.Type == CitizenType.Pet && citizen.TextureIndex == kOlympicFlywacketIndex && citizen.PetType == PetType.Flywacket))
 		{
 			// Try to find
 			CitizenPart part = null;
