@@ -24,9 +24,9 @@ public class CollectibleMenu : BaseMenu
 		
 		int numSets = CollectibleManager.instance.mCollectibleSets.Length;
 		// This is the display order by set index, and it must contain every set index. The loop
-		// walks it in reverse, so visibleOrder[0] ends up as the first row.
+		// walks it in order, so visibleOrder[0] ends up as the first row.
 		int[] visibleOrder = { 0, 3, 4, 1, 2, 5, 6, 7, 8, 9 };
-		for (int u=numSets-1; u>=0; u--)
+		for (int u=0; u<numSets; u++)
 		{
 			int i = visibleOrder[u];
 			if (!CollectibleManager.instance.mCollectibleSets[i].mHideOnMenu)
