@@ -760,7 +760,7 @@ public class CourtYardFloor : Floor {
 
 				if(charTaskCompleted) {
 					// The elevator is sent back to this floor before the rider reference is
-					// cleared; ReturnElevator waits for that GoTo state.
+					// cleared; ReturnElevator waits for that GoTo to finish.
 					mElevator.SetControlState(ElevatorControl.ControlState.GoTo, mFloorNumber);
 
 					GameEventHandler.GameMessageBase msg = new GameEventHandler.GameMessageBase(GameEventHandler.MessageID.ElevatorDeliveredCitizen);
@@ -771,7 +771,7 @@ public class CourtYardFloor : Floor {
 				}
 				break;
 			case DeliveryState.ReturnElevator:
-				if(mElevator.GetControlState() == ElevatorControl.ControlState.GoTo) {
+				if(mElevator.GetControlState() != ElevatorControl.ControlState.GoTo) {
 					switch(mElevatorMode) {
 					case ElevatorMode.Delivery:
 						mDeliveryStateTimer = Random.Range(mNextKnockerMinTime, mNextKnockerMaxTime);
