@@ -19,7 +19,7 @@ public class ElevatorMenu : BaseMenu
 		this.mDynamicMenuInfo = DynamicValueGrabber.instance.GetDynamicMenuInfo("ElevatorMenuKey", "Menus", -1);
 		// A sale counts only when an upgrade is possible and dynamic pricing exists, because
 		// HideSaleInfo(false) reads mDynamicPricingInfo without a null check.
-		this.mIsSaleGoingOn = (this.mCanUpgrade && this.mDynamicPricingInfo != null && DynamicValueGrabber.instance.IsDynamicSalesEventGoingOn(this.mDynamicMenuInfo.mSaleEventId));
+		this.mIsSaleGoingOn = (this.mCanUpgrade && this.mDynamicPricingInfo != null && this.mDynamicMenuInfo != null && DynamicValueGrabber.instance.IsDynamicSalesEventGoingOn(this.mDynamicMenuInfo.mSaleEventId));
 		this.HideSaleInfo(!this.mIsSaleGoingOn);
 		UIButton uibutton = this.mPrefabSprite.ButtonEntry("Price");
 		UIButton uibutton2 = this.mPrefabSprite.ButtonEntry("ConfirmButton");
