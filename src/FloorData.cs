@@ -387,7 +387,7 @@ public class FloorData : UnityEngine.MonoBehaviour
 		{
 			get
 			{
-				if (index < mFloorEntries.Length)
+				if (index >= 0 && index < mFloorEntries.Length)
 				{
 					return mFloorEntries[index];
 				}
