@@ -453,8 +453,8 @@ public class FloorManager : MonoBehaviour
 	
 	public Floor GetFloor (int num)
 	{
-		// The bound is mTotalFloorsBuilt rather than the list count. These can differ when
-		// FinishFloor fails after CreateFloor has already incremented the counter.
+		// The bound is mTotalFloorsBuilt rather than the list count. CreateFloor keeps these
+		// equal by rolling back the counter when FinishFloor fails.
 		if (num < 0 || num >= mTotalFloorsBuilt) {
 			return null;
 		}
@@ -620,11 +620,12 @@ public class FloorManager : MonoBehaviour
 	public Floor CreateFloor (Floor.FloorType type, int floorIndex = -1)
 	{		
 		// The counter is incremented before the floor exists, because the new floor's number is
-		// mTotalFloorsBuilt - 1. The counter is not rolled back if FinishFloor returns null.
+		// mTotalFloorsBuilt - 1. The counter is rolled back if FinishFloor returns null.
 		mTotalFloorsBuilt++;
 		
 		Floor addedFloor = FinishFloor (new FloorManager.ConstructFloorDetails (type, floorIndex, mTotalFloorsBuilt - 1,true));
 		if (addedFloor == null) {
+			mTotalFloorsBuilt--;
 			return addedFloor;
 		}
 		
