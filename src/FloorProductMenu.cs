@@ -405,6 +405,11 @@ class FloorStockingProductMenu : BaseFloorProductMenu
                 {
                     case GetDeviceLanguageSet.Language.GR:
                     case GetDeviceLanguageSet.Language.SV:
+                        if (mStockTimeAdjusted)
+                        {
+                            break;
+                        }
+                        mStockTimeAdjusted = true;
                         //Move slightly up so when the time can switch between being between two lines. Otherwise we have it be too low.
                         Transform textTransform = stockTime.transform;
                         Vector3 pos = textTransform.localPosition;
@@ -520,6 +525,9 @@ class FloorStockingProductMenu : BaseFloorProductMenu
 
     // Cached hard currency calculation
     private int mHurryProductionCost = 0;
+
+    // The long-language timer offset and size are applied once per menu
+    private bool mStockTimeAdjusted = false;
 }
 
 /////////////////////////////////////////////////////////////////////
