@@ -132,17 +132,18 @@ public class ICloudMenu : BaseMenu
 					EnableExitButton(false);
 
 					// Look for save game
+					mState = newState;
 					FileManager.FindFilePathInCloud("autosave",  iCloudFindFileResultCallback);
-					break;
+					return;
 
 				case State.LoadFromCloud:
+					// The state and timer are set before the load request, so a load that reports
+					// back during LoadFile sees LoadFromCloud and any state it moves to is kept.
+					mState = newState;
+					mCloudLoadTimer = kCloudLoadTimer;
 					// Get the file now
 					FileManager.LoadFile(mCloudSavePath, iCloudLoadFileResultCallback);
-					// The timer starts after the load request, so a load that reports back and
-					// changes state during LoadFile leaves a timer that Update no longer counts
-					// down.
-					mCloudLoadTimer = kCloudLoadTimer;
-					break;
+					return;
 
 				case State.LoadFromCloudLoadDungeon:
 					// Load current dungeon then go to an error or success message
