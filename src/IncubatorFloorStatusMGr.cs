@@ -207,7 +207,7 @@ public class IncubatorStatusIcon
         // from it.
         mNotifyType = notifyType;
 
-        if(isInView)
+        if(isInView && notifyType != HudNotificationManager.NotificationType.Num)
         {
             Visible = true;
         }
