@@ -164,11 +164,11 @@ class StatSort : IComparer<CitizenJobEntry>
     public int mStat; //Where in the list the desired stat is
     public int Compare(CitizenJobEntry itemA, CitizenJobEntry itemB)
     {
-        // When both entries are pets, this returns 1 either way, so pets keep no consistent order
+        // When both entries are pets, they compare as equal, so pets keep no particular order
         // among themselves.
         if (itemA.mDenizen.pet)
         {
-            return 1;
+            return itemB.mDenizen.pet ? 0 : 1;
         }
         if (itemB.mDenizen.pet)
         {
@@ -196,7 +196,7 @@ class FloorSort : IComparer<CitizenJobEntry>
         Floor.FloorType typeA = Floor.FloorType.NumFloorTypes;
         Floor.FloorType typeB = Floor.FloorType.NumFloorTypes;
         if (itemA.mFloor != null) typeA = itemA.mFloor.GetFloorType;
-        else return -1;
+        else return itemB.mFloor == null ? 0 : -1;
         if (itemB.mFloor != null) typeB = itemB.mFloor.GetFloorType;
         else return 1;
 
@@ -238,7 +238,7 @@ class JobSort : IComparer<CitizenJobEntry>
     {
         if (itemA.mDenizen.pet)
         {
-            return 1;
+            return itemB.mDenizen.pet ? 0 : 1;
         }
         if (itemB.mDenizen.pet)
         {
