@@ -48,6 +48,7 @@ public class PrincessTaskHUD : BaseMenu
         {
             this.mQuitPopup.Close();
             this.mQuitPopup = null;
+            this.mPrincessTask.Pause = false;
         }
     }
 
