@@ -187,15 +187,20 @@ public static class SaveManager
     }
     // The temporary object is destroyed whether or not the save succeeded.
     GameObject.Destroy(go);
-    int numCompFloors = FloorManager.instance.NumberOfCompletedFloors();
-    if (!didFail)
+    try
     {
-      // The backup should be functional at this point.  Now copy it to the normal autosave.
-      if (File.Exists(mBackupSavePath))
-        File.Copy(mBackupSavePath, mAutoSavePath, true);
+      int numCompFloors = FloorManager.instance.NumberOfCompletedFloors();
+      if (!didFail)
+      {
+        // The backup should be functional at this point.  Now copy it to the normal autosave.
+        if (File.Exists(mBackupSavePath))
+          File.Copy(mBackupSavePath, mAutoSavePath, true);
+      }
     }
-    
-    mDisableSaves = false;
+    finally
+    {
+      mDisableSaves = false;
+    }
   }
 
   // --------------------------------------------------------------
