@@ -288,8 +288,9 @@ public class EconomyTests : IDisposable
 		Assert.Equal(0f, CollectibleManager.instance.GetPercentComplete());
 	}
 
-	// Job 14: the collection menu lists every set with its reward and the duplicates found; a set
-	// completed the first time builds its power floor, and later completions pay the set's reward.
+	// Job 14: the collection menu lists every set in its display order with its reward and the
+	// duplicates found; a set completed the first time builds its power floor, and later completions
+	// pay the set's reward.
 	[Fact]
 	public void ACompletedSetGivesItsReward()
 	{
@@ -303,7 +304,7 @@ public class EconomyTests : IDisposable
 		game.Do("key menu", "tap Collectibles");
 		string screen = game.Show();
 		Assert.Equal(10, Regex.Matches(screen, "SetName: ").Count);
-		Assert.Contains("SetName: Collection Smuggler", screen);
+		Assert.StartsWith("SetName: Collection Smuggler", Regex.Match(screen, "SetName: .*").Value);
 		Assert.Contains("RewardText: Reward Smugglers", screen);
 		Assert.Contains("Count0: 2", screen);
 		Assert.Equal(4f / 50f, collectibles.GetPercentComplete());
