@@ -443,7 +443,7 @@ public class ProductFloor : Floor
 		base.ActivateVIP( vipController );
 	}
 
-	public bool CanWorkersBeReassignedOrEvicted()
+	public bool WorkersCannotBeReassignedOrEvicted()
 	{
 		// True while any product is stocking or stocked.
 		return ( mFloorProductManager.IsAnyProductStocking() || mFloorProductManager.AnyProductStocked() );

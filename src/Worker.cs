@@ -432,7 +432,7 @@ public class Worker : Denizen
 		ProductFloor floor = mWorkFloor as ProductFloor;
 		// Returns false only when the current floor refuses reassignment; a worker with no job can
 		// always be reassigned.
-		if(HasJob && floor != null && floor.CanWorkersBeReassignedOrEvicted() )
+		if(HasJob && floor != null && floor.WorkersCannotBeReassignedOrEvicted() )
 		{
 			if(displayPopupOnFalse)
 			{
