@@ -448,11 +448,10 @@ public class SaveData : MonoBehaviour
 				fileStream.Read (fileBuffer, 0, fileBuffer.Length);
 				MemoryStream memoryStream = new MemoryStream (fileBuffer, 0, fileBuffer.Length, true, true);
 
-				// BUGLY 55512 workaround.  If we are currently trying to load the autosave file, and the autosave file is zero, then load our backup instead.
+				// Workaround: if we are currently trying to load the autosave file, and the autosave file is zero, then load our backup instead.
 				// This is to work around the MemoryStream memory corruption issue.
 				using (mBReader = new BinaryReader (memoryStream)) {
 					if (!usingBackupSave && mBReader.BaseStream.Length == 0) {
-						// BUGLY 55512
 						filePath = SaveManager.BackupSavePath;
 						usingBackupSave = true;
 					} else {

@@ -10,8 +10,8 @@ namespace Tests;
 using Assert = Xunit.Assert;
 
 // Jobs 21, 23, 26 and 27: friends and achievements, notifications, gift code and offers, music and sound;
-// with the service check of issue 8 that achievements are kept (SettingsTests holds the one that
-// notifications turned off are cleared).
+// with the check that achievements are kept (SettingsTests holds the one that notifications turned
+// off are cleared).
 public class ServiceTests
 {
 	private const string kHighScoreBoard = "955136";
@@ -108,7 +108,7 @@ public class ServiceTests
 		Assert.Contains("Text: No Internet Connection", game.Show());
 	}
 
-	// Issue 8: an achievement the game reports is kept across a restart and unlocked on OpenFeint
+	// An achievement the game reports is kept across a restart and unlocked on OpenFeint
 	// when the player signs in.
 	[Fact]
 	public void AnEarnedAchievementIsKeptAndUnlockedOnOpenFeint()

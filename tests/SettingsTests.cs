@@ -9,7 +9,7 @@ using Assert = Xunit.Assert;
 // Job 22: the settings menu, its credits and legal pages.
 public class SettingsTests
 {
-	// Job 22 and issue 8: the notification toggle turns notifications off, which clears the list
+	// Job 22: the notification toggle turns notifications off, which clears the list
 	// so that leaving schedules none, and they stay off after a restart until turned on again; the
 	// menu offers no cloud button on this build.
 	[Fact]
