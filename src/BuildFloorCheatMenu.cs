@@ -51,7 +51,7 @@ public class BuildFloorCheatMenu : BaseMenu
       switch( cheatButton )
       {
       case CheatButton.FloorType:
-        int floorTypeTextIndex = 59 + (int)floorType;
+        int floorTypeTextIndex = (int)GameText.ID.FloorType0 + (int)floorType;
         button.Text = FloorData.instance.GetFloorTypeColor((int)floorType) + GameText.GetString( (GameText.ID)floorTypeTextIndex );
         break;
 

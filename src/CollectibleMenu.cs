@@ -67,18 +67,18 @@ public class CollectibleMenu : BaseMenu
 		
 		int imageFrame = collectibleIndex;
 		// This default text ID applies to sets that are neither coins nor gems.
-		int rewardImageFrame = 333 + collectibleIndex;
+		int rewardTextID = (int)GameText.ID.RewardSmugglers + collectibleIndex;
 		
 		int reward = set.ModifiedRewardAmount;
 		switch (set.GetRewardType)
 		{
 			case CollectibleSet.RewardType.Coins:
 				imageFrame = 10;
-				rewardImageFrame = 345;
+				rewardTextID = (int)GameText.ID.RewardGold;
 				break;
 			case CollectibleSet.RewardType.Gems:
 				imageFrame = 11;
-				rewardImageFrame = 344;
+				rewardTextID = (int)GameText.ID.RewardGems;
 				break;
 		}
 		switch (GetDeviceLanguageSet.getLanguage())
@@ -91,7 +91,7 @@ public class CollectibleMenu : BaseMenu
 		}
 		sprites[1].SetCurFrame(imageFrame);
 		
-		textFields[0].Text = GameText.BuildString((GameText.ID)rewardImageFrame, reward);
+		textFields[0].Text = GameText.BuildString((GameText.ID)rewardTextID, reward);
 		textFields[1].Text = GameText.GetString(set.mDisplayName);
 		
 		textFields[2].Text = GameText.GetString(GameText.ID.CollectThemAll);

@@ -35,8 +35,8 @@ public class ElevatorMenu : BaseMenu
 		if (this.mCanUpgrade)
 		{
 			// Text ids come in groups of three per level (name, speed, current speed) starting at
-			// 141; for next level Three the group is 147, 148, 149.
-			int num = 141 + (int)(this.mNextElevatorLevel - 1) * 3;
+			// ElevatorName1; for next level Three the group is ElevatorName3, ElevatorSpeed3, ElevatorCurrent3.
+			int num = (int)GameText.ID.ElevatorName1 + (int)(this.mNextElevatorLevel - 1) * 3;
 			if (spriteText != null)
 			{
 				spriteText.text = GameText.GetString((GameText.ID)num);
@@ -217,7 +217,7 @@ public class ElevatorMenu : BaseMenu
 			AudioManager.PlayUIEvent("Select");
 			// Same three-per-level text id layout as in the constructor; only the name entry is
 			// used here.
-			int num = 141 + (int)(this.mNextElevatorLevel - 1) * 3;
+			int num = (int)GameText.ID.ElevatorName1 + (int)(this.mNextElevatorLevel - 1) * 3;
 			PlayerData.instance.ValidateHardCurrencyPopup(this.mUpgradeCost, GameText.BuildString(GameText.ID.UpgradeElevator, new object[]
 			{
 				GameText.GetString((GameText.ID)num),

@@ -183,8 +183,8 @@ public class FloorData : UnityEngine.MonoBehaviour
 
 	public static string GetFloorTypeName(Floor.FloorType type)
 	{
-		// Floor type names sit in consecutive text IDs starting at 59, one per FloorType value.
-		int index = 59 + (int)type;
+		// Floor type names sit in consecutive text IDs starting at FloorType0, one per FloorType value.
+		int index = (int)GameText.ID.FloorType0 + (int)type;
 		return GameText.GetString((GameText.ID)index);
 	}
 

@@ -122,8 +122,8 @@ public class FloorTypeMenu : BaseMenu
 				
 				Color color = Color.white;
 				string text;
-				// Text IDs start at 59 and go up with the button index.
-				int textID = 59 + i;
+				// Text IDs start at FloorType0 and go up with the button index.
+				int textID = (int)GameText.ID.FloorType0 + i;
 				
 				if(special) 
 				{

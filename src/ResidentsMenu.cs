@@ -734,8 +734,8 @@ public class CitizenDetailsMenu : BaseMenu
 			mDenizen.ConfigureUIPortrait( portButton );
 		}
 
-		// Month names are text IDs that begin at 588, and BirthMonth is added to that.
-		int birthMonth = 588 + mDenizen.BirthMonth;
+		// Month names are text IDs that follow MonthNamesStart, and BirthMonth is added to that.
+		int birthMonth = (int)GameText.ID.MonthNamesStart + mDenizen.BirthMonth;
 		mPrefabSprite.SetText( "Bday", GameText.BuildString(GameText.ID.BirthdayText, new object[]{ GameText.GetString( (GameText.ID)birthMonth ), mDenizen.BirthDay } ) );
 		mPrefabSprite.SetText( "Home", GameText.BuildString(GameText.ID.HomeText, new object[]{ mDenizen.LiveFloor.GetFloorName } ) );
 

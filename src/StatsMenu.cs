@@ -13,7 +13,7 @@ public class StatsMenu : BaseMenu
 		this.mPrefabSprite.SetTextVisible("GameCenterText", false);
 		this.mPrefabSprite.SetButtonVisible("GameCenter", false);
 		// Seven rows; any index past Restaurant is shown as Special, and row texts use ids from
-		// 201 upward.
+		// FoodAbbr upward.
 		for (int i = 0; i < 7; i++)
 		{
 			Floor.FloorType floorType = (Floor.FloorType)i;
@@ -22,7 +22,7 @@ public class StatsMenu : BaseMenu
 				floorType = Floor.FloorType.Special;
 			}
 			Color floorTypeColor = FloorData.instance.GetFloorTypeColor((int)floorType);
-			int id = 201 + i;
+			int id = (int)GameText.ID.FoodAbbr + i;
 			string @string = GameText.GetString((GameText.ID)id);
 			// The colour is prefixed to the text so each row is tinted in its floor type's colour.
 			this.mPrefabSprite.SetText("text" + i, floorTypeColor + @string);

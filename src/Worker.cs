@@ -158,35 +158,35 @@ public class Worker : Denizen
     /// </summary>
     public static void GetNameIDIndexes(CitizenManager.WorkerType type, out short fNameStart, out short fNameRange, out short lNameStart, out short lNameRange)
     {
-        fNameStart = 2136;
-        fNameRange = (short)(2392 - fNameStart);
+        fNameStart = (short)GameText.ID.HumanMaleFName_0;
+        fNameRange = (short)((int)GameText.ID.HumanMaleFirstNamesEnd - fNameStart);
 
 
-        lNameStart = 2737;
-        lNameRange = (short)(2951 - lNameStart);
+        lNameStart = (short)GameText.ID.HumanLName_0;
+        lNameRange = (short)((int)GameText.ID.HumanLastNamesEnd - lNameStart);
 
         switch (type)
         {
             case CitizenManager.WorkerType.LastNormalCitizenIndex:
-                lNameStart = 1927;
-                lNameRange = (short)(2134 - lNameStart);
+                lNameStart = (short)GameText.ID.GoblinLName_0;
+                lNameRange = (short)((int)GameText.ID.GoblinLastNamesEnd - lNameStart);
                 break;
 
             case CitizenManager.WorkerType.PeasantFemale:
-                fNameStart = 2394;
-                fNameRange = (short)(2735 - fNameStart);
+                fNameStart = (short)GameText.ID.HumanFemaleFName_0;
+                fNameRange = (short)((int)GameText.ID.HumanFemaleFirstNamesEnd - fNameStart);
                 break;
 
             case CitizenManager.WorkerType.Fairy:
-                fNameStart = 1076;
-                fNameRange = (short)(1206 - fNameStart);
+                fNameStart = (short)GameText.ID.FairyFName_0;
+                fNameRange = (short)((int)GameText.ID.FairyFirstNamesEnd - fNameStart);
                 lNameStart = 0;
                 lNameRange = 0;
                 break;
 
             case CitizenManager.WorkerType.Ogre:
-                fNameStart = 1211;
-                fNameRange = (short)(1333 - fNameStart);
+                fNameStart = (short)GameText.ID.OgreFName_0;
+                fNameRange = (short)((int)GameText.ID.OgreFirstNamesEnd - fNameStart);
                 lNameStart = 0;
                 lNameRange = 0;
                 break;
