@@ -312,12 +312,11 @@ public class ElevatorControl : MonoBehaviour
 				{
 					if (dist > 0)
 					{
-						// The numbers are MoveDirection values: 1 is Up, 2 is Down.
-						UpdateElevatorControl(1); 
+						UpdateElevatorControl((int)MoveDirection.Up); 
 					}
 					else
 					{
-						UpdateElevatorControl(2); 
+						UpdateElevatorControl((int)MoveDirection.Down); 
 					}
 				}
 				else
