@@ -104,8 +104,8 @@ public class ElevatorControl : MonoBehaviour
 		// opinionated on special cases
 		if (state == ControlState.User)
 		{
-			// The top limit sits one floor above floor 0, leaving room to scroll past the top
-			// floor.
+			// The top limit is floor 1's height, the courtyard where the elevator starts; the lobby
+			// above it is out of reach.
 			mMaxHeight = 1.0f * -FloorManager.kFloorYOffset;						// make sure theres some work space at very top.
 			// The lowest reachable height is the last floor's height.
 			mMinHeight = (FloorManager.instance.GetFloorCount() - 1) * -FloorManager.kFloorYOffset;		// max height is the negative floor count * offset (floor 0 is 0, floor 2 is -2*-FloorManager.kFloorYOffset)
