@@ -42,8 +42,8 @@ public class CitizenManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Values before LastNormalCitizenIndex are ordinary workers; Goblin shares that value, so
-	/// Goblin and every later type counts as special.
+	/// Values up to LastNormalCitizenIndex, which Goblin shares, are ordinary workers; every later
+	/// type is special and is made at random only once a floor is restricted to it.
 	/// </summary>
 	public enum WorkerType
 	{
