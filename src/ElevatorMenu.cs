@@ -21,46 +21,44 @@ public class ElevatorMenu : BaseMenu
 		// HideSaleInfo(false) reads mDynamicPricingInfo without a null check.
 		this.mIsSaleGoingOn = (this.mCanUpgrade && this.mDynamicPricingInfo != null && this.mDynamicMenuInfo != null && DynamicValueGrabber.instance.IsDynamicSalesEventGoingOn(this.mDynamicMenuInfo.mSaleEventId));
 		this.HideSaleInfo(!this.mIsSaleGoingOn);
-		UIButton uibutton = this.mPrefabSprite.ButtonEntry("Price");
-		UIButton uibutton2 = this.mPrefabSprite.ButtonEntry("ConfirmButton");
-		uibutton2.Text = GameText.GetString(GameText.ID.UpgradeElevatorButton);
-		uibutton2.SetInputDelegate(new EZInputDelegate(this.InputDelegate_UpgradeButton));
-		SpriteText spriteText = this.mPrefabSprite.SpriteTextEntry("textName");
-		SpriteText spriteText2 = this.mPrefabSprite.SpriteTextEntry("textSpeed");
-		SpriteText spriteText3 = this.mPrefabSprite.SpriteTextEntry("textCurrentSpeed");
-		UIButton uibutton3 = this.mPrefabSprite.ButtonEntry("Price");
-		// The same "Price" button is fetched twice; this height is set before the button may be
-		// destroyed below in the max-level branch.
-		uibutton3.height = 0.048f;
+		UIButton priceButton = this.mPrefabSprite.ButtonEntry("Price");
+		UIButton confirmButton = this.mPrefabSprite.ButtonEntry("ConfirmButton");
+		confirmButton.Text = GameText.GetString(GameText.ID.UpgradeElevatorButton);
+		confirmButton.SetInputDelegate(new EZInputDelegate(this.InputDelegate_UpgradeButton));
+		SpriteText nameText = this.mPrefabSprite.SpriteTextEntry("textName");
+		SpriteText speedText = this.mPrefabSprite.SpriteTextEntry("textSpeed");
+		SpriteText currentSpeedText = this.mPrefabSprite.SpriteTextEntry("textCurrentSpeed");
+		// The height is set before the price button may be destroyed below in the max-level branch.
+		priceButton.height = 0.048f;
 		if (this.mCanUpgrade)
 		{
 			// Text ids come in groups of three per level (name, speed, current speed) starting at
 			// ElevatorName1; for next level Three the group is ElevatorName3, ElevatorSpeed3, ElevatorCurrent3.
-			int num = (int)GameText.ID.ElevatorName1 + (int)(this.mNextElevatorLevel - 1) * 3;
-			if (spriteText != null)
+			int levelTextID = (int)GameText.ID.ElevatorName1 + (int)(this.mNextElevatorLevel - 1) * 3;
+			if (nameText != null)
 			{
-				spriteText.text = GameText.GetString((GameText.ID)num);
+				nameText.text = GameText.GetString((GameText.ID)levelTextID);
 			}
-			if (spriteText2 != null)
+			if (speedText != null)
 			{
-				spriteText2.text = GameText.GetString((GameText.ID)(num + 1));
+				speedText.text = GameText.GetString((GameText.ID)(levelTextID + 1));
 			}
-			if (spriteText3 != null)
+			if (currentSpeedText != null)
 			{
-				spriteText3.text = GameText.GetString((GameText.ID)(num + 2));
+				currentSpeedText.text = GameText.GetString((GameText.ID)(levelTextID + 2));
 			}
 			this.mUpgradeCost = this.GetUpgradeCost();
-			uibutton.Text = this.mUpgradeCost.ToString();
+			priceButton.Text = this.mUpgradeCost.ToString();
 		}
 		else
 		{
 			// At max level only the name text survives, reused for the max-level message, so
-			// spriteText must exist in the prefab.
-			UnityEngine.Object.Destroy(uibutton.gameObject);
-			spriteText.Text = GameText.GetString(GameText.ID.ElevatorUpgradeAtMax);
-			UnityEngine.Object.Destroy(uibutton2.gameObject);
-			UnityEngine.Object.Destroy(spriteText2.gameObject);
-			UnityEngine.Object.Destroy(spriteText3.gameObject);
+			// nameText must exist in the prefab.
+			UnityEngine.Object.Destroy(priceButton.gameObject);
+			nameText.Text = GameText.GetString(GameText.ID.ElevatorUpgradeAtMax);
+			UnityEngine.Object.Destroy(confirmButton.gameObject);
+			UnityEngine.Object.Destroy(speedText.gameObject);
+			UnityEngine.Object.Destroy(currentSpeedText.gameObject);
 		}
 		// The prefab holds one button per level named after the enum; all but the one for the
 		// current level are destroyed, and all of them at max level.
@@ -89,14 +87,14 @@ public class ElevatorMenu : BaseMenu
 		{
 			return this.mDynamicPricingInfo.GetCurrentCost();
 		}
-		int[] array = new int[]
+		int[] upgradeCosts = new int[]
 		{
 			60,
 			120,
 			300,
 			600
 		};
-		return array[(int)PlayerData.instance.CurrentElevatorLevel];
+		return upgradeCosts[(int)PlayerData.instance.CurrentElevatorLevel];
 	}
 
 	/// <summary>
@@ -122,8 +120,8 @@ public class ElevatorMenu : BaseMenu
 				this.mIsSaleGoingOn = false;
 				this.HideSaleInfo(true);
 				this.mUpgradeCost = this.GetUpgradeCost();
-				UIButton uibutton = this.mPrefabSprite.ButtonEntry("Price");
-				uibutton.Text = this.mUpgradeCost.ToString();
+				UIButton priceButton = this.mPrefabSprite.ButtonEntry("Price");
+				priceButton.Text = this.mUpgradeCost.ToString();
 			}
 		}
 		else if (this.mDynamicMenuInfo != null && DynamicValueGrabber.instance.IsDynamicSalesEventGoingOn(this.mDynamicMenuInfo.mSaleEventId))
@@ -131,19 +129,19 @@ public class ElevatorMenu : BaseMenu
 			this.mIsSaleGoingOn = true;
 			this.HideSaleInfo(false);
 			this.mUpgradeCost = this.GetUpgradeCost();
-			UIButton uibutton2 = this.mPrefabSprite.ButtonEntry("Price");
-			uibutton2.Text = this.mUpgradeCost.ToString();
+			UIButton priceButton = this.mPrefabSprite.ButtonEntry("Price");
+			priceButton.Text = this.mUpgradeCost.ToString();
 		}
 	}
 
 	private void HideSaleInfo(bool hide)
 	{
-		UIButton uibutton = this.mPrefabSprite.ButtonEntry("timer");
+		UIButton timerButton = this.mPrefabSprite.ButtonEntry("timer");
 		string spriteName = "MenuStarburstElevator";
 		PackedSprite packedSprite = this.mPrefabSprite.PackedSpriteEntry(ref spriteName);
-		if (uibutton != null)
+		if (timerButton != null)
 		{
-			uibutton.Hide(hide);
+			timerButton.Hide(hide);
 		}
 		if (hide)
 		{
@@ -217,10 +215,10 @@ public class ElevatorMenu : BaseMenu
 			AudioManager.PlayUIEvent("Select");
 			// Same three-per-level text id layout as in the constructor; only the name entry is
 			// used here.
-			int num = (int)GameText.ID.ElevatorName1 + (int)(this.mNextElevatorLevel - 1) * 3;
+			int levelTextID = (int)GameText.ID.ElevatorName1 + (int)(this.mNextElevatorLevel - 1) * 3;
 			PlayerData.instance.ValidateHardCurrencyPopup(this.mUpgradeCost, GameText.BuildString(GameText.ID.UpgradeElevator, new object[]
 			{
-				GameText.GetString((GameText.ID)num),
+				GameText.GetString((GameText.ID)levelTextID),
 				this.mUpgradeCost
 			}), new Popup.PopupDelegate(this.OnPopupYes_UpgradeElevator));
 		}
