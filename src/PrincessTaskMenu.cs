@@ -144,11 +144,11 @@ public class PrincessTaskMenu : BaseMenu
             AudioManager.PlayThemeEvent("SFXTheme_Princess", "Task_PopUp", false);
             // In offer mode mStateTime counts down the proposal emote delay of kProposalEmoteDelay
             // seconds.
-            this.mStateTime = 1f;
+            this.mStateTime = kProposalEmoteDelay;
         }
         this.mPrefabSprite.SetText("PrincessName", GameText.BuildString(GameText.ID.Princess, PlayerData.instance.PrincessName));
-        GetDeviceLanguageSet.Language language2 = GetDeviceLanguageSet.getLanguage();
-        if (language2 == GetDeviceLanguageSet.Language.French || language2 == GetDeviceLanguageSet.Language.Italian || language2 == GetDeviceLanguageSet.Language.InternationalEnglish)
+        GetDeviceLanguageSet.Language deviceLanguage = GetDeviceLanguageSet.getLanguage();
+        if (deviceLanguage == GetDeviceLanguageSet.Language.French || deviceLanguage == GetDeviceLanguageSet.Language.Italian || deviceLanguage == GetDeviceLanguageSet.Language.InternationalEnglish)
         {
             this.mPrefabSprite.SetTextVisible("ElevatorText", false);
         }
@@ -160,8 +160,8 @@ public class PrincessTaskMenu : BaseMenu
             this.mPrefabSprite.SetPackedSpriteVisible("Item" + i, false);
             this.mPrefabSprite.SetTextVisible("Item" + i + "_count", false);
         }
-        SimpleSprite componentInChildren = this.mPrefabSprite.mGob.GetComponentInChildren<SimpleSprite>();
-        SpriteAtlasManager.SetSpriteFrame(componentInChildren, SpriteAtlasManager.Atlas.Main, this.mPrincessTask.SearchIcon);
+        SimpleSprite searchIcon = this.mPrefabSprite.mGob.GetComponentInChildren<SimpleSprite>();
+        SpriteAtlasManager.SetSpriteFrame(searchIcon, SpriteAtlasManager.Atlas.Main, this.mPrincessTask.SearchIcon);
     }
 
     private void KillLoopSound()
@@ -180,12 +180,12 @@ public class PrincessTaskMenu : BaseMenu
     /// </summary>
     private void ChangeState(PrincessTaskMenu.ResultsState newState)
     {
-        bool flag = this.mPrincessTask.BonusEarned();
+        bool bonusEarned = this.mPrincessTask.BonusEarned();
         switch (newState)
         {
             case PrincessTaskMenu.ResultsState.RewardRollUp:
                 // When no bonus was earned, the roll-up is skipped and the X branch runs instead.
-                if (!flag)
+                if (!bonusEarned)
                 {
                     newState = PrincessTaskMenu.ResultsState.XSlamIn;
                 }
@@ -217,8 +217,8 @@ public class PrincessTaskMenu : BaseMenu
                 this.mLoopSound = AudioManager.PlayThemeEvent("SFXTheme_Princess", "BonusMoney_Countup_LP", true);
                 this.mPrefabSprite.SetText("BonusTimeHeading", GameText.GetString(GameText.ID.TaskRewardHeading));
                 this.mPrefabSprite.SetTextVisible("BonusTimeFooting", false);
-                this.mFrameCounter = 0.1f;
-                this.mStateTime = 3f;
+                this.mFrameCounter = kFastFrameTime;
+                this.mStateTime = kRollUpTime;
                 break;
             }
             case PrincessTaskMenu.ResultsState.BonusSlowDown:
@@ -275,7 +275,7 @@ public class PrincessTaskMenu : BaseMenu
                     }
                     this.mAwardType = (PrincessTaskMenu.AwardType)RandomUtils.WeightedChoice(ref array);
                 }
-                this.mStateTime = 2f;
+                this.mStateTime = kSlowDownTime;
                 break;
             case PrincessTaskMenu.ResultsState.BonusPause:
                 switch (this.mAwardType)
@@ -312,7 +312,7 @@ public class PrincessTaskMenu : BaseMenu
                     spriteText.Text = Color.black + GameText.GetString(GameText.ID.TaskBonusEarned);
                 }
                 AudioManager.PlayThemeEvent("SFXTheme_Princess", "WinCollectible", false);
-                this.mStateTime = 1f;
+                this.mStateTime = kPauseTime;
                 break;
             case PrincessTaskMenu.ResultsState.CollectibleSlamIn:
             {
@@ -323,7 +323,7 @@ public class PrincessTaskMenu : BaseMenu
                 PlayerData.instance.NumTaskCollectiblesAwardedSinceBuiltFloor++;
                 // Icon index splits into set and slot; for example, 23 gives set 4 and slot 3.
                 int collectionSetIndex = this.mBonusEarnedIconIndex / 5;
-                int num = this.mBonusEarnedIconIndex % 5;
+                int itemIndex = this.mBonusEarnedIconIndex % 5;
                 CollectibleSet collectibleSet = CollectibleManager.instance.mCollectibleSets[collectionSetIndex];
                 this.mPrefabSprite.SetPackedSpriteVisible("Tray", true);
                 // Dim grey tint for slots that are not owned and are not the item just won.
@@ -335,8 +335,8 @@ public class PrincessTaskMenu : BaseMenu
                     packedSprite.Hide(false);
                     packedSprite.PlayAnim(0);
                     packedSprite.SetCurFrame(collectionSetIndex);
-                    int num2 = collectibleSet.mCollectedCount[i];
-                    if (num == i)
+                    int collectedCount = collectibleSet.mCollectedCount[i];
+                    if (itemIndex == i)
                     {
                         this.mCollectionItem = packedSprite;
                         this.mCollectionItemTran = new Transform[1];
@@ -348,21 +348,21 @@ public class PrincessTaskMenu : BaseMenu
                     }
                     // A count of 1 shows the item without a number; counts above 1 show the count
                     // label.
-                    if (num2 <= 1)
+                    if (collectedCount <= 1)
                     {
-                        if (num2 == 0 && num != i)
+                        if (collectedCount == 0 && itemIndex != i)
                         {
                             packedSprite.Color = color;
                         }
                     }
                     else
                     {
-                        SpriteText spriteText2 = this.mPrefabSprite.SpriteTextEntry(text + "_count");
-                        spriteText2.Hide(false);
-                        spriteText2.Text = num2.ToString();
+                        SpriteText countText = this.mPrefabSprite.SpriteTextEntry(text + "_count");
+                        countText.Hide(false);
+                        countText.Text = collectedCount.ToString();
                     }
                 }
-                this.mStateTime = 0.2f;
+                this.mStateTime = kCollectibleSlamInTime;
                 break;
             }
             case PrincessTaskMenu.ResultsState.CollectionCompleteFadeOut:
@@ -408,83 +408,83 @@ public class PrincessTaskMenu : BaseMenu
                 AudioManager.PlayUIEvent("GainSoftCurrency");
                 this.mBonusTimeText.Text = GameText.BuildString(GameText.ID.TaskRewardMenu, this.mPrincessTask.CoinReward.ToString());
                 string portraitName = "Portrait";
-                PackedSprite packedSprite2 = this.mPrefabSprite.PackedSpriteEntry(ref portraitName);
-                packedSprite2.PlayAnim(0);
-                packedSprite2.SetCurFrame(1);
+                PackedSprite portrait = this.mPrefabSprite.PackedSpriteEntry(ref portraitName);
+                portrait.PlayAnim(0);
+                portrait.SetCurFrame(1);
                 string xName = "X";
-                PackedSprite packedSprite3 = this.mPrefabSprite.PackedSpriteEntry(ref xName);
-                packedSprite3.Hide(false);
+                PackedSprite xSprite = this.mPrefabSprite.PackedSpriteEntry(ref xName);
+                xSprite.Hide(false);
                 this.mCollectionItemTran = new Transform[1];
-                this.mCollectionItemTran[0] = packedSprite3.transform;
+                this.mCollectionItemTran[0] = xSprite.transform;
                 this.mOrigCollectibleScale = this.mCollectionItemTran[0].localScale;
                 this.mCollectionItemTran[0].localScale = this.mOrigCollectibleScale * 2.5f;
                 // Frame changed while the item itself is not shown here. The Guaranteed random
                 // type differs from the Risky pick used for real awards.
                 this.mCollectionItem.SetCurFrame(CollectibleManager.instance.RandomCollectible(CollectibleManager.RandomType.Guaranteed));
-                SpriteText spriteText3 = this.mPrefabSprite.SpriteTextEntry("BonusTimeFooting");
-                if (spriteText3 != null)
+                SpriteText footingText = this.mPrefabSprite.SpriteTextEntry("BonusTimeFooting");
+                if (footingText != null)
                 {
-                    spriteText3.Hide(false);
-                    spriteText3.Text = GameText.GetString(GameText.ID.TaskBonusLost);
+                    footingText.Hide(false);
+                    footingText.Text = GameText.GetString(GameText.ID.TaskBonusLost);
                 }
                 this.mStateTime = 0.2f;
                 break;
             }
             case PrincessTaskMenu.ResultsState.None:
             {
-                SpriteText spriteText4 = this.mPrefabSprite.SpriteTextEntry("Bonus");
+                SpriteText bonusText = this.mPrefabSprite.SpriteTextEntry("Bonus");
                 switch (this.mAwardType)
                 {
                     case PrincessTaskMenu.AwardType.Collectible:
                     {
-                        int num3 = this.mBonusEarnedIconIndex / 5;
-                        int num4 = this.mBonusEarnedIconIndex % 5;
+                        int setIndex = this.mBonusEarnedIconIndex / 5;
+                        int itemIndex = this.mBonusEarnedIconIndex % 5;
                         // The collectible is recorded only now, at the end of the sequence.
                         // Skipping ahead with input still reaches this point because every path
                         // ends in None.
-                        this.mCollectibleSetComplete = CollectibleManager.instance.MarkCollectibleEarned(num3, num4);
-                        CollectibleSet collectibleSet2 = CollectibleManager.instance.mCollectibleSets[num3];
-                        SpriteText spriteText5 = this.mPrefabSprite.SpriteTextEntry("TrayHeading");
-                        if (spriteText5 != null)
+                        this.mCollectibleSetComplete = CollectibleManager.instance.MarkCollectibleEarned(setIndex, itemIndex);
+                        CollectibleSet collectibleSet = CollectibleManager.instance.mCollectibleSets[setIndex];
+                        SpriteText headingText = this.mPrefabSprite.SpriteTextEntry("TrayHeading");
+                        if (headingText != null)
                         {
-                            spriteText5.Hide(false);
+                            headingText.Hide(false);
                             if (this.mCollectibleSetComplete)
                             {
-                                spriteText5.Text = Color.black + GameText.BuildString(GameText.ID.TaskCollectibleComplete, GameText.GetString(collectibleSet2.mDisplayName));
+                                headingText.Text = Color.black + GameText.BuildString(GameText.ID.TaskCollectibleComplete, GameText.GetString(collectibleSet.mDisplayName));
                                 // On a completed set, all five tray slots are tracked so that the
                                 // pulse and fade animations apply to the whole set.
                                 this.mCollectionItemTran = new Transform[5];
-                                for (int i2 = 0; i2 < this.mCollectionItemTran.Length; i2++)
+                                for (int i = 0; i < this.mCollectionItemTran.Length; i++)
                                 {
-                                    string name = "Item" + i2;
-                                    PackedSprite packedSprite4 = this.mPrefabSprite.PackedSpriteEntry(ref name);
-                                    this.mCollectionItemTran[i2] = packedSprite4.transform;
+                                    string name = "Item" + i;
+                                    PackedSprite item = this.mPrefabSprite.PackedSpriteEntry(ref name);
+                                    this.mCollectionItemTran[i] = item.transform;
                                 }
                             }
                             else
                             {
-                                spriteText5.Text = Color.black + GameText.BuildString(GameText.ID.TaskCollectibleIncomplete, GameText.GetString(collectibleSet2.mDisplayName));
+                                headingText.Text = Color.black + GameText.BuildString(GameText.ID.TaskCollectibleIncomplete, GameText.GetString(collectibleSet.mDisplayName));
                                 // Resets the item from the end of the slam-in back to its base
                                 // scale.
                                 this.mCollectionItemTran[0].localScale = this.mOrigCollectibleScale;
                             }
                         }
-                        int num5 = collectibleSet2.mCollectedCount[num4];
-                        if (num5 > 1)
+                        int collectedCount = collectibleSet.mCollectedCount[itemIndex];
+                        if (collectedCount > 1)
                         {
-                            SpriteText spriteText6 = this.mPrefabSprite.SpriteTextEntry("Item" + num4 + "_count");
-                            spriteText6.Hide(false);
-                            spriteText6.Text = num5.ToString();
+                            SpriteText countText = this.mPrefabSprite.SpriteTextEntry("Item" + itemIndex + "_count");
+                            countText.Hide(false);
+                            countText.Text = collectedCount.ToString();
                         }
                         if (!this.mCollectibleSetComplete)
                         {
-                            UIButton uIButton2 = this.mPrefabSprite.ButtonEntry("GoThere");
-                            uIButton2.Hide(false);
-                            uIButton2.SetInputDelegate(new EZInputDelegate(this.InputDelegate_GoToCollections));
-                            SpriteText spriteText7 = this.mPrefabSprite.SpriteTextEntry("GoThereText");
-                            spriteText7.Hide(false);
-                            spriteText7.Text = GameText.GetString(GameText.ID.TaskGoThere);
-                            Utils.ScaleSpriteText(spriteText7);
+                            UIButton goThereButton = this.mPrefabSprite.ButtonEntry("GoThere");
+                            goThereButton.Hide(false);
+                            goThereButton.SetInputDelegate(new EZInputDelegate(this.InputDelegate_GoToCollections));
+                            SpriteText goThereText = this.mPrefabSprite.SpriteTextEntry("GoThereText");
+                            goThereText.Hide(false);
+                            goThereText.Text = GameText.GetString(GameText.ID.TaskGoThere);
+                            Utils.ScaleSpriteText(goThereText);
                         }
                         CFlurry.LogCustomEvent("TaskCompleted", "Collectible", 1, FloorManager.instance.GetFloorCount());
                         break;
@@ -493,15 +493,15 @@ public class PrincessTaskMenu : BaseMenu
                     {
                         // Unity's integer Range excludes the upper bound, so this awards 1 or 2
                         // gems.
-                        int num6 = UnityEngine.Random.Range(1, 3);
-                        PlayerData.instance.AddHardMoney(num6, PlayerData.HardMoneySource.Task, "Random loot from princess", "CREDIT_IN_GAME_AWARD");
-                        if (spriteText4 != null)
+                        int gems = UnityEngine.Random.Range(1, 3);
+                        PlayerData.instance.AddHardMoney(gems, PlayerData.HardMoneySource.Task, "Random loot from princess", "CREDIT_IN_GAME_AWARD");
+                        if (bonusText != null)
                         {
-                            spriteText4.Hide(false);
-                            spriteText4.Text = num6.ToString();
+                            bonusText.Hide(false);
+                            bonusText.Text = gems.ToString();
                             if (GetDeviceLanguageSet.getLanguage() == GetDeviceLanguageSet.Language.French)
                             {
-                                Transform transform = spriteText4.transform;
+                                Transform transform = bonusText.transform;
                                 Vector3 localPosition = transform.localPosition;
                                 // French text is nudged to a fixed local y, presumably so it fits;
                                 // the value is absolute, not an offset.
@@ -509,29 +509,29 @@ public class PrincessTaskMenu : BaseMenu
                                 transform.localPosition = localPosition;
                             }
                         }
-                        CFlurry.LogCustomEvent("TaskCompleted", num6 + " Gems", 1, FloorManager.instance.GetFloorCount());
+                        CFlurry.LogCustomEvent("TaskCompleted", gems + " Gems", 1, FloorManager.instance.GetFloorCount());
                         break;
                     }
                     case PrincessTaskMenu.AwardType.Coins:
                     {
                         // Bonus coins are 2x to 3x the base reward, truncated; for example, 2.4 x
                         // 150 gives 360.
-                        int num7 = (int)(UnityEngine.Random.Range(2f, 3f) * (float)this.mPrincessTask.CoinReward);
-                        PlayerData.instance.AddSoftMoney(num7);
+                        int coins = (int)(UnityEngine.Random.Range(2f, 3f) * (float)this.mPrincessTask.CoinReward);
+                        PlayerData.instance.AddSoftMoney(coins);
                         AudioManager.PlayUIEvent("GainSoftCurrency");
-                        if (spriteText4 != null)
+                        if (bonusText != null)
                         {
-                            spriteText4.Hide(false);
-                            spriteText4.Text = num7.ToString();
+                            bonusText.Hide(false);
+                            bonusText.Text = coins.ToString();
                             if (GetDeviceLanguageSet.getLanguage() == GetDeviceLanguageSet.Language.French)
                             {
-                                Transform transform2 = spriteText4.transform;
-                                Vector3 localPosition2 = transform2.localPosition;
-                                localPosition2.y = -0.06f;
-                                transform2.localPosition = localPosition2;
+                                Transform transform = bonusText.transform;
+                                Vector3 localPosition = transform.localPosition;
+                                localPosition.y = -0.06f;
+                                transform.localPosition = localPosition;
                             }
                         }
-                        CFlurry.LogCustomEvent("TaskCompleted", num7 + " Coins", 1, FloorManager.instance.GetFloorCount());
+                        CFlurry.LogCustomEvent("TaskCompleted", coins + " Coins", 1, FloorManager.instance.GetFloorCount());
                         break;
                     }
                     case PrincessTaskMenu.AwardType.None:
@@ -572,19 +572,19 @@ public class PrincessTaskMenu : BaseMenu
             }
             // Progress runs from 0 to 1 within the current state. It can exceed 1 in None, and in
             // the same frame as a state change it reflects the new state, which starts at 0.
-            float num = this.mStateTimer / this.mStateTime;
+            float progress = this.mStateTimer / this.mStateTime;
             switch (this.mResultsState)
             {
                 case PrincessTaskMenu.ResultsState.RewardRollUp:
                 {
                     // The coin text counts up linearly; at 1.5s of 3s with a reward of 200 it
                     // shows 100.
-                    int num2 = (int)((float)this.mPrincessTask.CoinReward * num);
-                    this.mBonusTimeText.Text = GameText.BuildString(GameText.ID.TaskRewardMenu, num2.ToString());
+                    int coins = (int)((float)this.mPrincessTask.CoinReward * progress);
+                    this.mBonusTimeText.Text = GameText.BuildString(GameText.ID.TaskRewardMenu, coins.ToString());
                     this.mFrameCounter -= Time.deltaTime;
                     if (this.mFrameCounter <= 0f)
                     {
-                        this.mFrameCounter += 0.1f;
+                        this.mFrameCounter += kFastFrameTime;
                         this.NextCollectionFrame();
                     }
                     break;
@@ -595,52 +595,52 @@ public class PrincessTaskMenu : BaseMenu
                     {
                         // The frame interval grows from 0.1s toward 0.5s as the slowdown
                         // progresses, so the icon cycle visibly decelerates.
-                        this.mFrameCounter += 0.1f + 0.4f * num;
+                        this.mFrameCounter += kFastFrameTime + kSlowFrameTime * progress;
                         this.NextCollectionFrame();
                         AudioManager.PlayThemeEvent("SFXTheme_Princess", "BonusTime_CountUpOS", false);
                     }
                     break;
                 case PrincessTaskMenu.ResultsState.BonusPause:
                 {
-                    float num3 = 1f;
+                    float scale = 1f;
                     // During the first kBounceTime seconds the scale rises up to 1.5x and comes
                     // back to 1 along half a sine wave.
-                    if (this.mStateTimer <= 0.2f)
+                    if (this.mStateTimer <= kBounceTime)
                     {
-                        num3 += Mathf.Sin(this.mStateTimer / 0.2f * 3.14159274f) * 0.5f;
+                        scale += Mathf.Sin(this.mStateTimer / kBounceTime * Mathf.PI) * kCollectibleBounceMulti;
                     }
-                    this.mCollectionItemTran[0].localScale = this.mOrigCollectibleScale * num3;
+                    this.mCollectionItemTran[0].localScale = this.mOrigCollectibleScale * scale;
                     break;
                 }
                 case PrincessTaskMenu.ResultsState.CollectibleSlamIn:
                 {
                     // Shrinks from 2.5x at the start of the slam-in down to 1x at the end.
-                    float num4 = 1f + (1f - num) * 1.5f;
-                    this.mCollectionItemTran[0].localScale = this.mOrigCollectibleScale * num4;
+                    float scale = 1f + (1f - progress) * kCollectibleScaleMulti;
+                    this.mCollectionItemTran[0].localScale = this.mOrigCollectibleScale * scale;
                     break;
                 }
                 case PrincessTaskMenu.ResultsState.CollectionCompleteFadeOut:
                 {
                     // Fades from half grey to white while alpha drops to 0 and the items grow to
                     // 2.5x.
-                    float num5 = 0.5f + 0.5f * num;
+                    float grey = 0.5f + 0.5f * progress;
                     Color color = this.mCollectibleMat.color;
-                    color.a = 1f - num;
-                    color.r = num5;
-                    color.g = num5;
-                    color.b = num5;
+                    color.a = 1f - progress;
+                    color.r = grey;
+                    color.g = grey;
+                    color.b = grey;
                     this.mCollectibleMat.color = color;
-                    float num6 = 1f + num * 1.5f;
+                    float scale = 1f + progress * kCollectibleScaleMulti;
                     for (int i = 0; i < this.mCollectionItemTran.Length; i++)
                     {
-                        this.mCollectionItemTran[i].localScale = this.mOrigCollectibleScale * num6;
+                        this.mCollectionItemTran[i].localScale = this.mOrigCollectibleScale * scale;
                     }
                     break;
                 }
                 case PrincessTaskMenu.ResultsState.XSlamIn:
                 {
-                    float num7 = 1f + (1f - num) * 1.5f;
-                    this.mCollectionItemTran[0].localScale = this.mOrigCollectibleScale * num7;
+                    float scale = 1f + (1f - progress) * kCollectibleScaleMulti;
+                    this.mCollectionItemTran[0].localScale = this.mOrigCollectibleScale * scale;
                     break;
                 }
                 case PrincessTaskMenu.ResultsState.None:
@@ -648,14 +648,14 @@ public class PrincessTaskMenu : BaseMenu
                     {
                         // The timer wraps every second, so the 1.0 to 1.25x sine pulse repeats
                         // indefinitely.
-                        if (this.mStateTimer >= 1f)
+                        if (this.mStateTimer >= kCollectibleBounceTime)
                         {
-                            this.mStateTimer -= 1f;
+                            this.mStateTimer -= kCollectibleBounceTime;
                         }
-                        float num8 = 1f + Mathf.Sin(this.mStateTimer / 1f * 3.14159274f) * 0.25f;
+                        float scale = 1f + Mathf.Sin(this.mStateTimer / kCollectibleBounceTime * Mathf.PI) * kCollectibleBounceMulti2;
                         for (int j = 0; j < this.mCollectionItemTran.Length; j++)
                         {
-                            this.mCollectionItemTran[j].localScale = this.mOrigCollectibleScale * num8;
+                            this.mCollectionItemTran[j].localScale = this.mOrigCollectibleScale * scale;
                         }
                     }
                     break;
