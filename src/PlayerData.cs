@@ -183,18 +183,18 @@ public class PlayerData : MonoBehaviour
 					// Binary search over seconds, starting at 172800 (48 hours) and running at
 					// most 11 steps, for the shortest wait after which projected income lets the
 					// player buy the next floor.
-					int num = 0;
-					int num2 = 172800;
-					int num3 = 0;
+					int lowerSec = 0;
+					int waitSec = 172800;
+					int affordableSec = 0;
 					for (int i = 0; i < 11; i++)
 					{
-						int num4 = FloorManager.instance.ProjectIncome(num2);
-						if (softMoney + num4 > nextFloorCost)
+						int income = FloorManager.instance.ProjectIncome(waitSec);
+						if (softMoney + income > nextFloorCost)
 						{
 							// Affordable at this wait, so remember it and try a shorter one
 							// halfway back toward the lower bound.
-							num3 = num2;
-							num2 -= (num2 - num) / 2;
+							affordableSec = waitSec;
+							waitSec -= (waitSec - lowerSec) / 2;
 							continue;
 						}
 						if (i == 0)
@@ -203,16 +203,16 @@ public class PlayerData : MonoBehaviour
 							// buy next floor" reminder is scheduled.
 							break;
 						}
-						int num5 = num2;
+						int lastWaitSec = waitSec;
 						// Not affordable yet, so move halfway further out; for example 0 to 172800
 						// becomes 259200 once the lower bound is 172800.
-						num2 += (num2 - num) / 2;
-						num = num5;
+						waitSec += (waitSec - lowerSec) / 2;
+						lowerSec = lastWaitSec;
 					}
-					if (num3 > 0)
+					if (affordableSec > 0)
 					{
 						bodyText = GameText.GetString(GameText.ID.Notification_CanBuyNextFloor);
-						ANotificationManager.ScheduleNotificationSecFromNow(num3, bodyText);
+						ANotificationManager.ScheduleNotificationSecFromNow(affordableSec, bodyText);
 					}
 				}
 				int residentCount = Hud.instance.GetResidentCount();
@@ -222,8 +222,8 @@ public class PlayerData : MonoBehaviour
 					fireInSec = 169200;
 					// The next tax bonus level wraps from 4 back to 0; for example level 2
 					// previews level 3 and level 4 previews level 0.
-					int num6 = ((mTaxBonusLevel != 4) ? (mTaxBonusLevel + 1) : 0);
-					int taxAward = GetTaxAward(residentCount, num6);
+					int nextBonusLevel = ((mTaxBonusLevel != 4) ? (mTaxBonusLevel + 1) : 0);
+					int taxAward = GetTaxAward(residentCount, nextBonusLevel);
 					// Only a next level of 4 pays gems, so the reminder names gems there and coins
 					// otherwise.
 					if (mTaxBonusLevel + 1 == 4)
@@ -287,22 +287,22 @@ public class PlayerData : MonoBehaviour
 	{
 		// Default per-citizen coins per level, or the flat gem amount at level 4, used when no
 		// remote "TaxAwardBonus" value exists for this level.
-		int num = 100;
+		int award = 100;
 		if (bonusLevel == 4)
 		{
-			num = 5;
+			award = 5;
 		}
 		DynamicIntInfo dynamicIntInfo = DynamicValueGrabber.instance.GetDynamicIntInfo("TaxAwardBonus", "IntValues", bonusLevel);
 		if (dynamicIntInfo != null)
 		{
-			num = dynamicIntInfo.mValue;
+			award = dynamicIntInfo.mValue;
 		}
 		if (bonusLevel == 4)
 		{
-			return num;
+			return award;
 		}
 		// For example 10 citizens at 100 coins and bonus level 2 give 10 * 100 * 3 = 3000 coins.
-		return numCitizens * num * (bonusLevel + 1);
+		return numCitizens * award * (bonusLevel + 1);
 	}
 
 	public int SoftMoney

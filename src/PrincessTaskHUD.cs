@@ -13,22 +13,22 @@ public class PrincessTaskHUD : BaseMenu
         : base(UIHelper.MenuPrefab.PrincessTaskHUD)
     {
         this.mPrincessTask = task;
-        foreach (UIButton current in this.mPrefabSprite.mButtons)
+        foreach (UIButton button in this.mPrefabSprite.mButtons)
         {
-            if (current.name == "Cancel")
+            if (button.name == "Cancel")
             {
-                current.SetInputDelegate(new EZInputDelegate(this.InputDelegate_Cancel));
+                button.SetInputDelegate(new EZInputDelegate(this.InputDelegate_Cancel));
             }
         }
-        foreach (SpriteText current2 in this.mPrefabSprite.mSpriteText)
+        foreach (SpriteText spriteText in this.mPrefabSprite.mSpriteText)
         {
-            if (current2.name == "Instruction")
+            if (spriteText.name == "Instruction")
             {
-                current2.Text = this.mPrincessTask.GetHUDInstructionText();
+                spriteText.Text = this.mPrincessTask.GetHUDInstructionText();
             }
         }
-        SimpleSprite componentInChildren = this.mPrefabSprite.mGob.GetComponentInChildren<SimpleSprite>();
-        SpriteAtlasManager.SetSpriteFrame(componentInChildren, SpriteAtlasManager.Atlas.Main, this.mPrincessTask.SearchIcon);
+        SimpleSprite searchIcon = this.mPrefabSprite.mGob.GetComponentInChildren<SimpleSprite>();
+        SpriteAtlasManager.SetSpriteFrame(searchIcon, SpriteAtlasManager.Atlas.Main, this.mPrincessTask.SearchIcon);
     }
 
     /// <summary>
@@ -37,11 +37,11 @@ public class PrincessTaskHUD : BaseMenu
     /// </summary>
     public void DisableCancelButton()
     {
-        foreach (UIButton current in this.mPrefabSprite.mButtons)
+        foreach (UIButton button in this.mPrefabSprite.mButtons)
         {
-            if (current.name == "Cancel")
+            if (button.name == "Cancel")
             {
-                current.Hide(true);
+                button.Hide(true);
             }
         }
         if (this.mQuitPopup != null)
@@ -66,8 +66,8 @@ public class PrincessTaskHUD : BaseMenu
         // again.
         this.mQuitPopup = Popup.CreateYesNo(GameText.GetString(GameText.ID.TaskQuit), new Popup.PopupDelegate(this.OnPopupQuit_Yes), new Popup.PopupDelegate(this.OnPopupQuit_No), false);
         this.Visible = true;
-        UIButton uIButton = this.mPrefabSprite.ButtonEntry("Cancel");
-        uIButton.Hide(true);
+        UIButton cancelButton = this.mPrefabSprite.ButtonEntry("Cancel");
+        cancelButton.Hide(true);
         this.mPrincessTask.Pause = true;
     }
 
@@ -78,8 +78,8 @@ public class PrincessTaskHUD : BaseMenu
 
     private void OnPopupQuit_No(Popup popup)
     {
-        UIButton uIButton = this.mPrefabSprite.ButtonEntry("Cancel");
-        uIButton.Hide(false);
+        UIButton cancelButton = this.mPrefabSprite.ButtonEntry("Cancel");
+        cancelButton.Hide(false);
         this.mPrincessTask.Pause = false;
     }
 
