@@ -25,9 +25,9 @@ public class SettingsMenu : BaseMenu
 		this.mPrefabSprite.SetText("NotificationsText", GameText.GetString(GameText.ID.SM_Notifications));
 		this.mPrefabSprite.SetText("LegalText", GameText.GetString(GameText.ID.SM_About));
 		this.mPrefabSprite.SetText("CreditsText", GameText.GetString(GameText.ID.SM_Credits));
-		this.mButtons[4].Text = GameText.GetString(GameText.ID.SM_ResetGame);
-		Utils.ScaleSpriteText(this.mButtons[4].spriteText);
-		this.mButtons[5].Text = GameText.GetString(GameText.ID.SM_ICloud);
+		this.mButtons[(int)SettingsMenu.ButtonType.ResetButton].Text = GameText.GetString(GameText.ID.SM_ResetGame);
+		Utils.ScaleSpriteText(this.mButtons[(int)SettingsMenu.ButtonType.ResetButton].spriteText);
+		this.mButtons[(int)SettingsMenu.ButtonType.ICloudButton].Text = GameText.GetString(GameText.ID.SM_ICloud);
 		this.UpdateNotifications(PlayerData.instance.AllowNotifications);
 		this.mSlider = this.mPrefabSprite.mGob.GetComponentsInChildren<UISlider>();
 		// Slider index 0 is music and 1 is sound, matching ButtonType Music and Sound; without
@@ -45,11 +45,11 @@ public class SettingsMenu : BaseMenu
 		}
 		// The cloud button is always removed and the reset button is centred on the menu in its
 		// place.
-		UnityEngine.Object.Destroy(this.mButtons[5].gameObject);
-		UIButton uibutton = this.mButtons[4];
-		Vector3 position = uibutton.transform.position;
+		UnityEngine.Object.Destroy(this.mButtons[(int)SettingsMenu.ButtonType.ICloudButton].gameObject);
+		UIButton resetButton = this.mButtons[(int)SettingsMenu.ButtonType.ResetButton];
+		Vector3 position = resetButton.transform.position;
 		position.x = this.mPrefabSprite.mGob.transform.position.x;
-		uibutton.transform.position = position;
+		resetButton.transform.position = position;
 	}
 
 	/// <summary>
@@ -84,8 +84,8 @@ public class SettingsMenu : BaseMenu
 
 	private void UpdateVolume(SettingsMenu.ButtonType type, float volume, bool updateSliderValue)
 	{
-		bool flag = volume > 0f;
-		if (!flag)
+		bool audible = volume > 0f;
+		if (!audible)
 		{
 			// State 3 marks the speaker button as muted and state 0 as audible.
 			this.mButtons[(int)type].SetState(3);
@@ -105,7 +105,7 @@ public class SettingsMenu : BaseMenu
 	private void UpdateNotifications(bool allowNotifications)
 	{
 		GameText.ID id = (!allowNotifications) ? GameText.ID.SM_None : GameText.ID.SM_All;
-		this.mButtons[2].Text = GameText.GetString(id);
+		this.mButtons[(int)SettingsMenu.ButtonType.Notifications].Text = GameText.GetString(id);
 	}
 
 	private void InputDelegate_Slider(IUIObject obj)
@@ -151,11 +151,11 @@ public class SettingsMenu : BaseMenu
 			{
 			case SettingsMenu.ButtonType.Notifications:
 			{
-				bool flag2 = PlayerData.instance.AllowNotifications;
-				flag2 = !flag2;
+				bool allowNotifications = PlayerData.instance.AllowNotifications;
+				allowNotifications = !allowNotifications;
 				// Turning notifications off also clears active and scheduled ones, so none fire
 				// after opting out.
-				if (flag2)
+				if (allowNotifications)
 				{
 					ANotificationManager.ToggleEnabled(true);
 				}
@@ -165,8 +165,8 @@ public class SettingsMenu : BaseMenu
 					ANotificationManager.ClearActiveNotifications();
 					ANotificationManager.ClearScheduledNotifications();
 				}
-				PlayerData.instance.AllowNotifications = flag2;
-				this.UpdateNotifications(flag2);
+				PlayerData.instance.AllowNotifications = allowNotifications;
+				this.UpdateNotifications(allowNotifications);
 				break;
 			}
 			case SettingsMenu.ButtonType.Legal:

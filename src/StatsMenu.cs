@@ -23,46 +23,46 @@ public class StatsMenu : BaseMenu
 			}
 			Color floorTypeColor = FloorData.instance.GetFloorTypeColor((int)floorType);
 			int id = (int)GameText.ID.FoodAbbr + i;
-			string @string = GameText.GetString((GameText.ID)id);
+			string floorTypeName = GameText.GetString((GameText.ID)id);
 			// The colour is prefixed to the text so each row is tinted in its floor type's colour.
-			this.mPrefabSprite.SetText("text" + i, floorTypeColor + @string);
+			this.mPrefabSprite.SetText("text" + i, floorTypeColor + floorTypeName);
 			float value = FloorManager.instance.FloorDemand(floorType);
 			// The prefab must have at least seven progress bars in row order.
 			componentsInChildren[i].Value = value;
 			componentsInChildren[i].Color = floorTypeColor;
-			int num = FloorManager.instance.NumberOfBuiltFloorType(floorType, false);
+			int floorCount = FloorManager.instance.NumberOfBuiltFloorType(floorType, false);
 			if (floorType == Floor.FloorType.Special)
 			{
 				// The Special count is four minus those still available, not a count of built
 				// floors.
-				num = 4 - FloorData.instance.GetNumSpecialFloorsAvailable();
+				floorCount = 4 - FloorData.instance.GetNumSpecialFloorsAvailable();
 			}
-			this.mPrefabSprite.SetText("num" + i, floorTypeColor + num.ToString());
+			this.mPrefabSprite.SetText("num" + i, floorTypeColor + floorCount.ToString());
 		}
-		UIButton uibutton = this.mPrefabSprite.ButtonEntry("RenameCastle");
-		if (uibutton)
+		UIButton renameButton = this.mPrefabSprite.ButtonEntry("RenameCastle");
+		if (renameButton)
 		{
-			uibutton.SetInputDelegate(new EZInputDelegate(this.InputDelegate_RenameCastle));
-			uibutton.Text = GameText.GetString(GameText.ID.RenameCastle);
-			Utils.ScaleSpriteText(uibutton.spriteText);
-			Vector3 position = uibutton.transform.position;
+			renameButton.SetInputDelegate(new EZInputDelegate(this.InputDelegate_RenameCastle));
+			renameButton.Text = GameText.GetString(GameText.ID.RenameCastle);
+			Utils.ScaleSpriteText(renameButton.spriteText);
+			Vector3 position = renameButton.transform.position;
 			position.x = this.mPrefabSprite.mGob.transform.position.x;
-			uibutton.transform.position = position;
+			renameButton.transform.position = position;
 		}
 		this.mCastleNameSprite = this.mPrefabSprite.SpriteTextEntry("CastleName");
 		if (this.mCastleNameSprite)
 		{
 			this.mCastleNameSprite.Text = PlayerData.instance.CastleName;
 		}
-		uibutton = this.mPrefabSprite.ButtonEntry("RenamePrincess");
-		if (uibutton)
+		renameButton = this.mPrefabSprite.ButtonEntry("RenamePrincess");
+		if (renameButton)
 		{
-			uibutton.SetInputDelegate(new EZInputDelegate(this.InputDelegate_RenamePrincess));
-			uibutton.Text = GameText.GetString(GameText.ID.RenamePrincess);
-			Utils.ScaleSpriteText(uibutton.spriteText);
-			Vector3 position2 = uibutton.transform.position;
-			position2.x = this.mPrefabSprite.mGob.transform.position.x;
-			uibutton.transform.position = position2;
+			renameButton.SetInputDelegate(new EZInputDelegate(this.InputDelegate_RenamePrincess));
+			renameButton.Text = GameText.GetString(GameText.ID.RenamePrincess);
+			Utils.ScaleSpriteText(renameButton.spriteText);
+			Vector3 position = renameButton.transform.position;
+			position.x = this.mPrefabSprite.mGob.transform.position.x;
+			renameButton.transform.position = position;
 		}
 		this.mPrincessNameSprite = this.mPrefabSprite.SpriteTextEntry("PrincessName");
 		if (this.mPrincessNameSprite)
