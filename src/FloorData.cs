@@ -155,17 +155,17 @@ public class FloorData : UnityEngine.MonoBehaviour
 	{
 		// At most four special floors in total; each built special floor and each built
 		// residential design with a worker restriction uses one slot.
-		int num = 4;
-		num -= GetNumberOfFloorTypeBuilt(Floor.FloorType.Special);
-		FloorBuildData floorBuildData = mFloorBuildData[5];
+		int available = 4;
+		available -= GetNumberOfFloorTypeBuilt(Floor.FloorType.Special);
+		FloorBuildData floorBuildData = mFloorBuildData[(int)Floor.FloorType.Residential];
 		for (int i = 0; i < floorBuildData.NumFloors; i++)
 		{
 			if (floorBuildData[i].mResidenceRestriction != CitizenManager.WorkerType.None && floorBuildData.mBuilt[i])
 			{
-				num--;
+				available--;
 			}
 		}
-		return num;
+		return available;
 	}
 
 	public int GetFloorByName(Floor.FloorType type, string floorName)
@@ -219,21 +219,21 @@ public class FloorData : UnityEngine.MonoBehaviour
 			// Slots 6 to 9 each wrap one utility entry, ordered by mUtilityFloorIndexTable; slot
 			// 10 holds the special floors.
 			mFloorBuildData = new FloorBuildData[11];
-			mFloorBuildData[0].Init(ref foodFloors);
-			mFloorBuildData[1].Init(ref serviceFloors);
-			mFloorBuildData[2].Init(ref recFloors);
-			mFloorBuildData[3].Init(ref retailFloors);
-			mFloorBuildData[4].Init(ref creativeFloors);
-			mFloorBuildData[5].Init(ref residentialFloors);
-			mFloorBuildData[10].Init(ref specialFloors);
-			int num = 0;
+			mFloorBuildData[(int)Floor.FloorType.Food].Init(ref foodFloors);
+			mFloorBuildData[(int)Floor.FloorType.Service].Init(ref serviceFloors);
+			mFloorBuildData[(int)Floor.FloorType.Recreation].Init(ref recFloors);
+			mFloorBuildData[(int)Floor.FloorType.Retail].Init(ref retailFloors);
+			mFloorBuildData[(int)Floor.FloorType.Creative].Init(ref creativeFloors);
+			mFloorBuildData[(int)Floor.FloorType.Residential].Init(ref residentialFloors);
+			mFloorBuildData[(int)Floor.FloorType.Special].Init(ref specialFloors);
+			int utilityIndex = 0;
 			// FloorBuildData is a struct, so Init is called on the array element in place; a copy
 			// would leave the array slot unset.
-			for (int i = 6; i <= 9; i++)
+			for (int i = (int)Floor.FloorType.Lobby; i <= (int)Floor.FloorType.Construction; i++)
 			{
-				FloorEntry[] fih = new FloorEntry[1];
-				fih[0] = utilityFloors[this.mUtilityFloorIndexTable[num++]];
-				mFloorBuildData[i].Init(ref fih);
+				FloorEntry[] utilityEntry = new FloorEntry[1];
+				utilityEntry[0] = utilityFloors[this.mUtilityFloorIndexTable[utilityIndex++]];
+				mFloorBuildData[i].Init(ref utilityEntry);
 			}
 		}
 		// The gate pools are rebuilt on every call, whether or not the build data already existed.
@@ -367,17 +367,17 @@ public class FloorData : UnityEngine.MonoBehaviour
 			{
 				if (mFloorEntries != null)
 				{
-					int num = mFloorEntries.Length;
+					int buildable = mFloorEntries.Length;
 					for (int i = 0; i < mFloorEntries.Length; i++)
 					{
 						// Designs excluded from random building and those already built are both
 						// subtracted.
 						if (mFloorEntries[i].mNotToBeBuildRandomly || mBuilt[i])
 						{
-							num--;
+							buildable--;
 						}
 					}
-					return num;
+					return buildable;
 				}
 				return 0;
 			}
@@ -419,8 +419,8 @@ public class FloorData : UnityEngine.MonoBehaviour
 			// Once every design is built, returns -1 without scanning.
 			if (mNumBuilt < mFloorEntries.Length)
 			{
-				int num = 0;
-				int[] array = new int[mFloorEntries.Length];
+				int count = 0;
+				int[] candidates = new int[mFloorEntries.Length];
 				int floorCount = FloorManager.instance.GetFloorCount();
 				for (int i = 0; i < mFloorEntries.Length; i++)
 				{
@@ -428,32 +428,32 @@ public class FloorData : UnityEngine.MonoBehaviour
 					// the second pass ignores unlock level.
 					if (mFloorEntries[i].mUnlockLevel <= floorCount && !mBuilt[i] && !mFloorEntries[i].mNotToBeBuildRandomly)
 					{
-						array[num] = i;
-						num++;
+						candidates[count] = i;
+						count++;
 					}
 				}
-				if (num > 0)
+				if (count > 0)
 				{
-					int num2 = array[UnityEngine.Random.Range(0, num)];
-					mBuilt[num2] = true;
+					int picked = candidates[UnityEngine.Random.Range(0, count)];
+					mBuilt[picked] = true;
 					mNumBuilt += 1;
-					return num2;
+					return picked;
 				}
-				num = 0;
+				count = 0;
 				for (int j = 0; j < mFloorEntries.Length; j++)
 				{
 					if (!mBuilt[j] && !mFloorEntries[j].mNotToBeBuildRandomly)
 					{
-						array[num] = j;
-						num++;
+						candidates[count] = j;
+						count++;
 					}
 				}
-				if (num > 0)
+				if (count > 0)
 				{
-					int num3 = array[UnityEngine.Random.Range(0, num)];
-					mBuilt[num3] = true;
+					int picked = candidates[UnityEngine.Random.Range(0, count)];
+					mBuilt[picked] = true;
 					mNumBuilt += 1;
-					return num3;
+					return picked;
 				}
 			}
 			return -1;

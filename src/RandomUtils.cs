@@ -26,21 +26,21 @@ public class RandomUtils
 	/// </summary>
 	public static int WeightedChoice(ref int[] nWeights)
 	{
-		int num = 0;
+		int totalWeight = 0;
 		for (int i = 0; i < nWeights.Length; i++)
 		{
-			num += nWeights[i];
+			totalWeight += nWeights[i];
 		}
-		int num2 = UnityEngine.Random.Range(0, num);
+		int pick = UnityEngine.Random.Range(0, totalWeight);
 		for (int j = 0; j < nWeights.Length; j++)
 		{
-			if (num2 < nWeights[j])
+			if (pick < nWeights[j])
 			{
-				num2 = j;
+				pick = j;
 				break;
 			}
-			num2 -= nWeights[j];
+			pick -= nWeights[j];
 		}
-		return num2;
+		return pick;
 	}
 }
