@@ -516,7 +516,7 @@ public class PrincessTaskMenu : BaseMenu
                     {
                         // Bonus coins are 2x to 3x the base reward, truncated; for example, 2.4 x
                         // 150 gives 360.
-                        int coins = (int)(UnityEngine.Random.Range(2f, 3f) * (float)this.mPrincessTask.CoinReward);
+                        int coins = (int)(UnityEngine.Random.Range(2f, 3f) * this.mPrincessTask.CoinReward);
                         PlayerData.instance.AddSoftMoney(coins);
                         AudioManager.PlayUIEvent("GainSoftCurrency");
                         if (bonusText != null)
@@ -579,7 +579,7 @@ public class PrincessTaskMenu : BaseMenu
                 {
                     // The coin text counts up linearly; at 1.5s of 3s with a reward of 200 it
                     // shows 100.
-                    int coins = (int)((float)this.mPrincessTask.CoinReward * progress);
+                    int coins = (int)(this.mPrincessTask.CoinReward * progress);
                     this.mBonusTimeText.Text = GameText.BuildString(GameText.ID.TaskRewardMenu, coins.ToString());
                     this.mFrameCounter -= Time.deltaTime;
                     if (this.mFrameCounter <= 0f)
