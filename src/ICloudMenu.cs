@@ -79,6 +79,10 @@ public class ICloudMenu : BaseMenu
 		// unless mState is reset first.
 		if(mState != newState)
 		{
+			// The state is stored before the entry actions, so a request that reports back during
+			// them sees the new state, and any state its callback moves to is kept.
+			mState = newState;
+
 			// Handle entry into a state
 			switch(newState)
 			{
@@ -132,18 +136,17 @@ public class ICloudMenu : BaseMenu
 					EnableExitButton(false);
 
 					// Look for save game
-					mState = newState;
 					FileManager.FindFilePathInCloud("autosave",  iCloudFindFileResultCallback);
-					return;
+					break;
 
 				case State.LoadFromCloud:
-					// The state and timer are set before the load request, so a load that reports
-					// back during LoadFile sees LoadFromCloud and any state it moves to is kept.
-					mState = newState;
-					mCloudLoadTimer = kCloudLoadTimer;
 					// Get the file now
 					FileManager.LoadFile(mCloudSavePath, iCloudLoadFileResultCallback);
-					return;
+					// The timer starts after the load request, so a load that reports back and
+					// changes state during LoadFile leaves a timer that Update no longer counts
+					// down.
+					mCloudLoadTimer = kCloudLoadTimer;
+					break;
 
 				case State.LoadFromCloudLoadDungeon:
 					// Load current dungeon then go to an error or success message
@@ -170,9 +173,6 @@ public class ICloudMenu : BaseMenu
 										OnPopupNo_ResetState);
 					break;
 			}
-
-			// Everything ok, set new state
-			mState = newState;
 		}
 	}
 
