@@ -26,11 +26,14 @@ public class TextTests
 		Assert.Equal("Days Left 3", GameText.BuildString(GameText.ID.DaysLeft, 3));
 	}
 
-	// A device language with no text file shows English.
-	[Fact]
-	public void LanguageWithoutTextShowsEnglish()
+	// A device language with no text file shows English, also Chinese, the language GameText
+	// holds before its first load.
+	[Theory]
+	[InlineData("French")]
+	[InlineData("Chinese")]
+	public void LanguageWithoutTextShowsEnglish(string language)
 	{
-		Environment.SetEnvironmentVariable("GAME_LANGUAGE", "French");
+		Environment.SetEnvironmentVariable("GAME_LANGUAGE", language);
 		try
 		{
 			GameRun game = new GameRun();
